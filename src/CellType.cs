@@ -20,6 +20,11 @@ public class CellType : MonoBehaviour
     public const Char Enemy = 'E';
     public const Char EnemyZ = 'Z';
     public const Char EnemyR = 'B';
+    /// <summary>Where the tutorial plants; only grass can be planted (World.CanCreatePlant)</summary>
+    public const Char Fertile = GrassPlantable;
+    public const Char EColour = 'e';
+    public const Char EGray = 'z';
+    public const Char ETile = 'C';
 
     /// <summary>
     /// This reduced list differs from the full one: it has 'Y', and lacks 'z', EnemyZ and EnemyR.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Orion.Util;
 
 public class Conversation : MonoBehaviour
 {
@@ -7,6 +6,7 @@ public class Conversation : MonoBehaviour
     {
         Chronological,
         Index,
+        Collection,
     }
 
     #region Public methods

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Orion.Util;
 
 [ExecuteInEditMode]
 public class ConversationSetInline : Conversation

@@ -5,4 +5,5 @@ public enum EntityLoadState {
     None,
     Uninit,
     Initialised,
+    Loaded,
 }

@@ -1072,6 +1072,7 @@ public class Game : MonoBehaviour {
             serializer.Serialize(ref meta.DeviceName);
         }
 
+        meta.ChannelId = serializer.IsWriting ? Persistence.ChannelId : null;
         if (serializer.Version >= 20) {
             serializer.Serialize(ref meta.ChannelId);
         }

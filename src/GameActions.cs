@@ -225,9 +225,9 @@ public class GameActions : MonoBehaviour
 			var delta = (ray.ProjectTo(Vector3.up) - cameraM.MainCamera.transform.position).normalized;
 
 			this.cameraModification = Scene.Instance.CameraManager.BeginModification(
-				pos: -0.04f * delta,
-				rot: Quaternion.identity,
-				delta: 0.04f, deltaStep: float.MaxValue);
+				delta: -0.04f * delta,
+				rotation: Quaternion.identity,
+				durIn: 0.04f, durOut: float.MaxValue);
 		}
 	}
 

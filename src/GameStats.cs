@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GarsaVio;
 
 /// <summary>
 /// Holds per-round, best and lifetime counters; NotifyPrestiege ends a round by zeroing the
@@ -78,7 +77,7 @@ public class GameStats
         }
     }
 
-    public void NotifyGrowth(float amount, bool tap)
+    public void NotifyGrowth(float amount, bool tap = false)
     {
         this.AllGrowth.Increase(amount);
         if (tap) {

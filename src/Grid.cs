@@ -203,6 +203,13 @@ public partial class Map : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Make sure Data is loaded (a plain map has no source of its own)
+	/// </summary>
+	protected virtual void RequireData()
+	{
+	}
+
+	/// <summary>
 	/// Retrive the original source of the map
 	/// </summary>
 	protected virtual Cell[,] ReadSourceData(TextAsset source)
@@ -250,7 +257,8 @@ public partial class Map : MonoBehaviour
 		// first remaining line sets the map width.
 		string[] lines = asset.Replace(" ", string.Empty).Split(_NewLines, System.StringSplitOptions.RemoveEmptyEntries);
 
-		Cell[,] data = new Cell[lines[0].Length, lines.Length];
+		// Width counts cells: a data digit belongs to the cell before it.
+		Cell[,] data = new Cell[System.Text.RegularExpressions.Regex.Replace(lines[0], @"(.)\d", "$1").Length, lines.Length];
 		int caveData = 0;
 		for (int i = 0; i < lines.Length; i++)
 		{
@@ -259,7 +267,7 @@ public partial class Map : MonoBehaviour
 			string line = lines[lines.Length - i -1];
 			int lineRead = 0;
 
-			for (int j = 0; j < line.Length; j++)
+			for (int j = 0; lineRead < line.Length; j++)
 			{
 				// A cell is a type character, optionally followed by one digit of data, e.g. "a3"
 				// gives Type 'a', Data '3'.
@@ -276,8 +284,8 @@ public partial class Map : MonoBehaviour
 					cell.Data = (char)caveData++;
 				}
 
-				// j counts cells rather than characters, so a line whose data digits make it
-				// shorter in cells than the first line leaves default cells at the end of the row.
+				// j counts cells rather than characters, so a line with fewer cells than the first
+				// line leaves default cells at the end of the row.
 				data[j, i] = cell;
 			}
 		}

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GarsaVio;
 using UnityEngine;
 
 public class GridChunkMelt : MonoBehaviour

@@ -1,4 +1,3 @@
-using GarsaVio;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Extensions;
 using UnityEngine;
 
 /// <summary> An entity placed on the world grid </summary>

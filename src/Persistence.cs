@@ -516,7 +516,7 @@ public class Persistence : MonoBehaviour {
 
 	static GameMeta Serialize( Serializer serializer, Game game ) {
 		serializer.Version = serializer.SerializeInline( ( ushort )serializer.Version );
-		GameMeta meta = new GameMeta();
+		GameMeta meta = new GameMeta { SerialVersion = serializer.Version };
 		Game.Serialize( serializer, game, ref meta );
 		return meta;
 	}

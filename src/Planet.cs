@@ -221,7 +221,7 @@ public class Planet : SolarEntity, ISerializedItemChar, ISerializedItemNotable, 
     
     public void MarkUnlockable(IUnlockable source) => Stats.MarkUnlockable();
 
-    public void MarkUnlocked(bool skipAnim)
+    public void MarkUnlocked(bool skipAnim = false)
     {
         Stats.MarkUnlocked(skipAnim);
         if (Visuals == null) return;

@@ -113,7 +113,7 @@ public class PlantFriendly : Plant
 		SetState(States.Growing);
 		GrowthProgress = 0f;
 
-		var yield = Yield;
+		float yield = Yield;
 		// The technology factor scales the base yield; for example a yield of 10 with factor 1.5
 		// gives 15.
 		yield *= World.TechnologyState.MelonIncomeFactor;

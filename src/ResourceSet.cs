@@ -57,6 +57,7 @@ public struct ResourceSet
 		Review = 4,
 		MoreGames = 5,
 		SharkJump = 6,
+		AlveLin = 7,
 	}
 
 	/// <summary>

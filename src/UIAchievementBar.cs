@@ -102,7 +102,7 @@ public class UIAchievementBar : MonoBehaviour, IPointerClickHandler
 			{
 				AchieveTime = Time.time;
 
-				Scene.Instance.TimeQuality.Require();
+				Scene.Instance.TimeQuality.RequireFrame();
 				gameObject.SetActive(true);
 
 				Scene.Instance.AudioManager.Achievement.PlayOrNull();

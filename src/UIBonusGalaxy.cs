@@ -34,7 +34,7 @@ public class UIBonusGalaxy : MonoBehaviour, IUIItem<UIBonusGalaxy, Galaxy> {
 			}
 		}
 		// Tiles are built from BonusPrefab, one per pair.
-		bonuses.RefreshList(pairs.ToArray(), BonusPrefab, null);
+		UIListItems.RefreshList(bonuses, pairs.ToArray(), BonusPrefab, null);
 	}
 
 	public UIBonusGalaxy Create() {

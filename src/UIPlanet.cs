@@ -35,6 +35,9 @@ public class UIPlanet : UIGamePage {
 
     public Slider SLD_GalaxyComplete;
 
+    public Color SelectedColor = Color.white;
+    public Color UnselectedColor = Color.gray;
+
 
     private readonly List<UIPlanetItem> items = new List<UIPlanetItem>();
 
@@ -88,7 +91,7 @@ public class UIPlanet : UIGamePage {
     /// Call before activation, since Activate and NotifyContentActive read the mode. For
     /// SubspaceTraversal the array is origin then destination.
     /// </summary>
-    public void BeginAnimation(IntroAnimations mode, SolarEntity[] targets) {
+    public void BeginAnimation(IntroAnimations mode, SolarEntity[] targets = null) {
         this.IntroAnimation = mode;
         this.targetPlanets = targets;
     }

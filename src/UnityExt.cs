@@ -11,6 +11,14 @@ public static class UnityExt
     return Object.Instantiate( component );
   }
 
+  /// <summary>
+  /// The copy stays inactive until its owner sets it up and activates it.
+  /// </summary>
+  public static T Instantiate<T>( this T component, Transform parent ) where T : Component
+  {
+    return Instantiate( component, parent, false );
+  }
+
   public static T Instantiate<T>( this T component, Transform parent, bool enable, bool inheritLayer = false ) where T : Component
   {
     bool enabled = component.gameObject.activeSelf;
