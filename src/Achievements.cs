@@ -109,7 +109,7 @@ public class Achievements : MonoBehaviour
 
         public void Intercept(ResourceSet set)
         {
-            ResourceItem.Modifier modifier = Scene.Instance.Game.DeliverResource(set);
+            ResourceItem.Modifier modifier = Scene.Instance.Game.DeliverResource(set, 0f, 0f);
             Modifiers.Add(modifier);
         }
 

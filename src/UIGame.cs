@@ -3,7 +3,8 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// How the planet view was entered: zoomed out of a world, or not.
+/// How the page shown was entered: zoomed out of a world into the planet view, zoomed from the
+/// planet view into a world, or neither.
 /// </summary>
 public enum ZoomMode
 {

@@ -78,6 +78,13 @@ public class UIGamePage : UIPage
 	public void Update()
 	{
 		this.RefreshContent();
+
+		// A page that its Deactivate left enabled on the way into the next page is switched off
+		// here, with its content.
+		if (!this.IsActive)
+		{
+			this.gameObject.SetActive(false);
+		}
 	}
 
 	public void RefreshContent()

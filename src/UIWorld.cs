@@ -32,20 +32,6 @@ public class UIWorld : UIGamePage
 		}
 	}
 
-	public override void Deactivate()
-	{
-		// The planet view opens over this page, which stays enabled until the planet view leaves
-		// for somewhere else.
-		if (this.Manager.Active is UIPlanet)
-		{
-			this.Deactivate_NoDisable();
-		}
-		else
-		{
-			base.Deactivate();
-		}
-	}
-
 	public new void Update()
 	{
 		base.Update();

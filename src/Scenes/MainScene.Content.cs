@@ -321,7 +321,7 @@ public static partial class MainScene
 		Achievements achievements = Go<Achievements>("Achievements");
 		game.Achievements = achievements;
 		NewAchievement(achievements.transform, "First Harvest", GameStats.StatTypes.Resource1, Upg("Harvest Reward", "", "Resource2+=1"), 1, 100, 1000);
-		NewAchievement(achievements.transform, "Gardener", GameStats.StatTypes.PlantCount, null, 5, 50);
+		NewAchievement(achievements.transform, "Gardener", GameStats.StatTypes.PlantCount, Upg("Gardener Reward", "", "Resource1+=10"), 5, 50);
 	}
 
 	static TechItem hoe, seeder, groBot;

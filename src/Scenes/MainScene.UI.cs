@@ -121,7 +121,7 @@ public static partial class MainScene
 
 		// The tab buttons sit in a bar at the bottom; the tabs open above it.
 		RectTransform bar = (RectTransform)Ui("PANEL_Tabs", page.Panel_Content, 0f, 0f, 1f, 0.08f).transform;
-		GUITabManager tabs = Ui<GUITabManager>("Tabs", t, 0f, 0.08f, 1f, 0.6f);
+		GUITabManager tabs = Tabs("Tabs", t, 0f, 0.08f, 1f, 0.6f);
 		page.Tabs = tabs;
 
 		UITTech tools = Tab<UITTech>("TAB_Tools", tabs, bar, 0);
@@ -174,6 +174,14 @@ public static partial class MainScene
 		return game.TechnologyGlobal.transform.Find(name).GetComponent<TechItem>();
 	}
 
+	/// <summary>A tab manager with no entry page: going back closes the open tab.</summary>
+	static GUITabManager Tabs(string name, Transform parent, float x0, float y0, float x1, float y1)
+	{
+		GUITabManager tabs = Ui<GUITabManager>(name, parent, x0, y0, x1, y1);
+		tabs.BackAction = GUIManager.BackActions.Entry;
+		return tabs;
+	}
+
 	/// <summary>A tab page inside its manager, with its button in the bar.</summary>
 	static T Tab<T>(string name, GUITabManager tabs, RectTransform bar, int index) where T : UITab
 	{
@@ -188,6 +196,7 @@ public static partial class MainScene
 		UITechItem ui = Ui<UITechItem>(item.name, tab.transform, 0f, 0.85f - n * 0.15f, 1f, 1f - n * 0.15f);
 		ui.Item = item;
 		ui.TechUI = tab;
+		ui.Charges.Prefab = Ui<Image>("Charge", ui.transform, 0f, 0f, 0.1f, 0.2f).transform;
 		ui.gameObject.AddComponent<Image>();
 		return ui.gameObject.AddComponent<Button>();
 	}
@@ -196,6 +205,7 @@ public static partial class MainScene
 	{
 		UITechItem prefab = Ui<UITechItem>("ItemPrefab", tab.transform, 0f, 0.85f, 1f, 1f, false);
 		prefab.TechUI = tab;
+		prefab.Charges.Prefab = Ui<Image>("Charge", prefab.transform, 0f, 0f, 0.1f, 0.2f).transform;
 		prefab.gameObject.AddComponent<Image>();
 		prefab.gameObject.AddComponent<Button>();
 		return prefab;
@@ -220,11 +230,11 @@ public static partial class MainScene
 		page.ItemPrefab = Ui<UIPlanetItem>("ItemPrefab", page.Panel_Content, 0f, 0.9f, 0.2f, 1f, false);
 		page.ItemPrefab.PlanetUI = page;
 
-		GUITabManager tabs = Ui<GUITabManager>("PlanetTabs", t, 0f, 0f, 1f, 0.5f);
+		GUITabManager tabs = Tabs("PlanetTabs", t, 0f, 0f, 1f, 0.5f);
 		UIPlanetUpgrades shop = Ui<UIPlanetUpgrades>("TAB_PlanetUpgrades", tabs.transform, false);
 		shop.AutoRefreshListMask = 4;
 		shop.ItemPrefab = TechItemPrefab(shop);
-		GUITabManager shopTabs = Ui<GUITabManager>("ShopTabs", shop.transform);
+		GUITabManager shopTabs = Tabs("ShopTabs", shop.transform, 0f, 0f, 1f, 1f);
 		shop.TAB_Upgrades = Ui<UITab>("TAB_Upgrades", shopTabs.transform, false);
 		shop.TAB_Laboratory = Ui<UITLaboratory>("TAB_Laboratory", shopTabs.transform, false);
 		shop.TAB_Laboratory.ParentPage = shop;
@@ -249,7 +259,7 @@ public static partial class MainScene
 		page.Panel_Content = (RectTransform)Ui("Panel_Content", t).transform;
 		Go<SolarActions>("SolarActions", t);
 
-		GUITabManager tabs = Ui<GUITabManager>("GalaxyTabs", t, 0f, 0f, 1f, 0.5f);
+		GUITabManager tabs = Tabs("GalaxyTabs", t, 0f, 0f, 1f, 0.5f);
 		page.TAB_GalaxyInfo = Ui<UIPlanetInfo>("TAB_GalaxyInfo", tabs.transform, false);
 		page.TAB_Greenhouse = Ui<UIGreenhouseInfo>("TAB_Greenhouse", tabs.transform, false);
 		tabs.Tabs = new UITab[] { page.TAB_GalaxyInfo, page.TAB_Greenhouse };

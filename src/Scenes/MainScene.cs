@@ -26,7 +26,9 @@ public static partial class MainScene
 
 		GameObject main = Go("Main");
 		scene = main.AddComponent<Scene>();
-		game = Go("Game").AddComponent<Game>();
+		// Game wakes last, as the scene's other objects (planets among them) have woken before it
+		// hides the managers.
+		game = Go("Game", null, false).AddComponent<Game>();
 		GPGames gpg = Go("GPGames").AddComponent<GPGames>();
 
 		BuildCameras();
@@ -52,6 +54,7 @@ public static partial class MainScene
 		for (int i = 0; i < roots.Count; i++)
 			Placeholders.Fill(roots[i]);
 		roots.Clear();
+		game.gameObject.SetActive(true);
 	}
 
 	// Building blocks

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+
+/// <summary>Starts the game as the host does (scene 0, the splash loading the main scene) in a fresh persistent-data folder.</summary>
+public static class Play
+{
+	public const float Frame = 1f / 30f;
+	public static string DataPath { get; private set; }
+
+	public static Game Start()
+	{
+		DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		return Restart();
+	}
+
+	/// <summary>A second start on the same persistent data (continues the save).</summary>
+	public static Game Restart()
+	{
+		Directory.CreateDirectory(DataPath);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
+		Engine.Reset();
+		Scenes.Register();
+		SceneManager.LoadScene(0);
+		Engine.Run(3f, Frame);
+		return Game.Instance;
+	}
+
+	public static void Wait(float seconds)
+	{
+		Engine.Run(seconds, Frame);
+	}
+
+	public static void Tap(Vector2 screen)
+	{
+		PointerInput.Tap(screen);
+	}
+
+	/// <summary>A touch on the screen point of hex cell x,y of the world shown.</summary>
+	public static void TapCell(int x, int y)
+	{
+		PointerInput.Tap(CellPoint(x, y));
+	}
+
+	public static Vector2 CellPoint(int x, int y)
+	{
+		return Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(new PointH(x, y).ToVector2().Y(0f));
+	}
+
+	/// <summary>The active object of type T, as a button wired in the scene would reach it.</summary>
+	public static T Active<T>() where T : Component
+	{
+		foreach (var c in Engine.AllObjects<T>(false))
+			return c;
+		return null;
+	}
+}
