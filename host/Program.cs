@@ -101,7 +101,9 @@ static class Program
 		int dot = target.LastIndexOf('.');
 		var type = typeof(Game).Assembly.GetType(target.Substring(0, dot), true);
 		var methods = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
-			.Where(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Length == (arg == null ? 0 : 1)).ToArray();
+			.Where(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Count(q => !q.IsOptional) <= (arg == null ? 0 : 1)
+				&& m.GetParameters().Length >= (arg == null ? 0 : 1))
+			.OrderBy(m => m.GetParameters().Length > 0 && !Convertible(m.GetParameters()[0].ParameterType) ? 1 : 0).ToArray();
 		if (methods.Length == 0)
 			throw new MissingMethodException(target);
 		var method = methods[0];
@@ -112,10 +114,16 @@ static class Program
 			if (self == null)
 				throw new InvalidOperationException("no active " + type.Name);
 		}
-		object[] args = arg == null ? new object[0] : new[] { Convert(arg, method.GetParameters()[0].ParameterType) };
+		var parameters = method.GetParameters();
+		object[] args = parameters.Select((q, i) => i == 0 && arg != null ? Convert(arg, q.ParameterType) : q.DefaultValue).ToArray();
 		var result = method.Invoke(self, args);
 		if (method.ReturnType != typeof(void))
 			Console.WriteLine("= " + result);
+	}
+
+	static bool Convertible(Type type)
+	{
+		return type.IsEnum || type.IsPrimitive || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type);
 	}
 
 	static object Convert(string arg, Type type)
