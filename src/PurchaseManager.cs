@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 
 public class PurchaseManager : MonoBehaviour, IStoreListener {
-	private static IStoreController m_StoreController;
-	private static IExtensionProvider m_StoreExtensionProvider;
+	private IStoreController m_StoreController;
+	private IExtensionProvider m_StoreExtensionProvider;
 
 	public Technology[] Technologies;
 	public TechItem[] Items;

@@ -21,11 +21,30 @@ public static class Play
 	{
 		Directory.CreateDirectory(DataPath);
 		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
+		// A new process starts with no conversation running and nothing busy; the game keeps both in static lists.
+		var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+		((System.Collections.IList)typeof(Coordinator).GetNestedType("_ConversationInstance", flags).GetField("ActiveConvoStack").GetValue(null)).Clear();
+		((System.Collections.IList)typeof(Scene.Busy).GetField("currentBusyIds", flags).GetValue(null)).Clear();
 		Engine.Reset();
 		Scenes.Register();
 		SceneManager.LoadScene(0);
 		Engine.Run(3f, Frame);
 		return Game.Instance;
+	}
+
+	/// <summary>A fresh game past the intro: taps the cinematic conversation through, presses Begin, lands in the first world (tutorial running).</summary>
+	public static Game StartInWorld()
+	{
+		var game = Start();
+		var intro = Active<UICinematic>();
+		for (int i = 0; i < 60 && !intro.CinematicScene.HasDialog; i++)
+		{
+			Tap(new Vector2(540f, 300f));
+			Wait(0.5f);
+		}
+		intro.BeginGame();
+		Wait(1f);
+		return game;
 	}
 
 	public static void Wait(float seconds)

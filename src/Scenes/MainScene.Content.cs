@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -11,6 +10,22 @@ public static partial class MainScene
 	static CellTypeCollection cellTypes;
 	static Transform prefabs;
 	static ETerraform[] tools;
+	static PlantFriendly plantPrefab;
+	static EPortal portalPrefab;
+	static PlantMother motherPrefab;
+	static ERubble rubblePrefab;
+	static ECollectable collectablePrefab;
+	static EAcorn acornPrefab;
+	static EPlant enemyPrefab;
+	static EThorns thornsPrefab;
+	static EThornRoots rootsPrefab;
+	static EFleaBotEgg eggPrefab;
+	static EPlantCost plantCostPrefab;
+	static MelonAnim melonPrefab;
+	static SPlanetCore coordinatorCore0;
+	static Transform upgrades;
+	static TechItem hoe, seeder, groBot;
+	static Ability doubleAbility;
 
 	// World manager, cell types and entity prefabs
 
@@ -42,8 +57,8 @@ public static partial class MainScene
 
 	static void BuildEntityPrefabs()
 	{
-		MelonAnim melon = Go<MelonAnim>("MelonAnim", prefabs);
-		melon.Animator = melon.gameObject.AddComponent<Animator>();
+		melonPrefab = Go<MelonAnim>("MelonAnim", prefabs);
+		melonPrefab.Animator = melonPrefab.gameObject.AddComponent<Animator>();
 
 		PlantFriendly plant = Go<PlantFriendly>("Plant", prefabs);
 		plant.AttackVinePrefab = Go<AttackVine>("AttackVine", prefabs);
@@ -78,29 +93,15 @@ public static partial class MainScene
 		eggPrefab = Go<EFleaBotEgg>("FleaBotEgg", prefabs);
 		eggPrefab.FleaBotPrefab = Go<FleaBot>("FleaBot", prefabs);
 		plantCostPrefab = Go<EPlantCost>("PlantCost", prefabs);
-
-		cellTypesMelon = melon;
 	}
 
-	static PlantFriendly plantPrefab;
-	static EPortal portalPrefab;
-	static PlantMother motherPrefab;
-	static ERubble rubblePrefab;
-	static ECollectable collectablePrefab;
-	static EAcorn acornPrefab;
-	static EPlant enemyPrefab;
-	static EThorns thornsPrefab;
-	static EThornRoots rootsPrefab;
-	static EFleaBotEgg eggPrefab;
-	static EPlantCost plantCostPrefab;
-	static MelonAnim cellTypesMelon;
 
 	static CellTypeCollection NewCellTypes(string name, Transform parent, MapEntity plant, MapEntity grass)
 	{
 		CellTypeCollection types = Go<CellTypeCollection>(name, parent);
 		Transform t = types.transform;
 		types.MelonAnimPool = cellTypes != null ? cellTypes.MelonAnimPool : types.gameObject.AddComponent<MelonAnimPool>();
-		types.MelonAnimPool.MelonAnimPrefab = cellTypesMelon;
+		types.MelonAnimPool.MelonAnimPrefab = melonPrefab;
 		CellType water = Cell(t, CellType.Water, "Water", -1, null);
 		types.DefaultCell = water;
 		types.CellTypes = new CellType[]
@@ -156,11 +157,9 @@ public static partial class MainScene
 		galaxyManager.GalaxyCentre.transform.position = new Vector3(0f, 0f, 6f);
 	}
 
-	static Galaxy[] galaxies;
-
 	static void BuildGalaxies()
 	{
-		galaxies = new Galaxy[5];
+		Galaxy[] galaxies = new Galaxy[5];
 		for (int g = 0; g < 4; g++)
 		{
 			Galaxy galaxy = NewGalaxy<Galaxy>(g);
@@ -208,7 +207,10 @@ public static partial class MainScene
 		PGreenhouse house = NewPlanet<PGreenhouse>(greenhouse.PlanetsParent, "Greenhouse", 'a', "Greenhouse.txt", 0);
 		house.Connections = new Planet.PlanetConnection[0];
 		World hard = Go<World>("GreenhouseWorld", worldManager.transform, false);
-		hard.CellTypes = NewCellTypes("GreenhouseCellTypes", worldManager.transform, Go<PlantGH>("PlantGH", prefabs), plantCostPrefab);
+		PlantGH plantGH = Go<PlantGH>("PlantGH", prefabs);
+		plantGH.SLD_Grow = Ui<UnityEngine.UI.Slider>("SLD_Grow", plantGH.transform);
+		plantGH.SLD_Grow.fillRect = (RectTransform)Ui("Fill", plantGH.SLD_Grow.transform).transform;
+		hard.CellTypes = NewCellTypes("GreenhouseCellTypes", worldManager.transform, plantGH, plantCostPrefab);
 		hard.ChunkPrefab = worldPrefab.ChunkPrefab;
 		hard.GridDataTex = hard.gameObject.AddComponent<GridDataTex>();
 		hard.ShadowMap = Go<ScarMap>("Shadows", hard.transform);
@@ -222,8 +224,6 @@ public static partial class MainScene
 		galaxyManager.Galaxies = galaxies;
 		galaxies[0].Planets[0].Stats.SetPlanetState(PlanetStates.Unlocked);
 	}
-
-	static SPlanetCore coordinatorCore0;
 
 	static T NewGalaxy<T>(int id) where T : Galaxy
 	{
@@ -256,8 +256,6 @@ public static partial class MainScene
 	}
 
 	// Technology, upgrades, abilities, achievements, resources
-
-	static Transform upgrades;
 
 	static void BuildContent()
 	{
@@ -323,9 +321,6 @@ public static partial class MainScene
 		NewAchievement(achievements.transform, "First Harvest", GameStats.StatTypes.Resource1, Upg("Harvest Reward", "", "Resource2+=1"), 1, 100, 1000);
 		NewAchievement(achievements.transform, "Gardener", GameStats.StatTypes.PlantCount, Upg("Gardener Reward", "", "Resource1+=10"), 5, 50);
 	}
-
-	static TechItem hoe, seeder, groBot;
-	static Ability doubleAbility;
 
 	static Upgrade Upg(string name, string commands, string impulse = "")
 	{

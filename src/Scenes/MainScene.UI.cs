@@ -45,6 +45,7 @@ public static partial class MainScene
 		gameUI.WorldGreenhouse = BuildWorldPage("WorldGreenhouse", pages.transform, dialogs);
 		gameUI.Planet = BuildPlanetPage(pages.transform);
 		gameUI.Galaxy = BuildGalaxyPage(pages.transform);
+		pages.Entry = gameUI.World;
 		pages.SubManagers = new GUISubManager[] { gameUI.World.Tabs, gameUI.WorldGreenhouse.Tabs, gameUI.Planet.TAB_PlanetInfo.Manager, gameUI.Galaxy.TAB_GalaxyInfo.Manager };
 
 		InteractionStage stage = gameUI.GetComponentInChildren<InteractionStage>();
@@ -66,8 +67,8 @@ public static partial class MainScene
 		achievements.BarPrefab = Ui<UIAchievementBar>("BarPrefab", achievements.transform, 0f, 0.85f, 1f, 1f, false);
 		game.AchievementUI = achievements;
 
-		hand = Ui<HandPointer>("Hand", gameUI.transform, false);
-		Ui<Image>("HandImage", hand.transform);
+		hand = Ui<HandPointer>("Hand", gameUI.transform, 0.45f, 0.45f, 0.55f, 0.5f, false);
+		Ui<Image>("HandImage", hand.transform).raycastTarget = false;
 
 		ui.MenuPage = Ui<UIMenu>("Menu", ui.transform, false);
 		Ui<UISettings>("Settings", ui.transform, false);
@@ -90,8 +91,9 @@ public static partial class MainScene
 	static Button Btn(string name, Transform parent, float x0, float y0, float x1, float y1)
 	{
 		GameObject go = Ui(name, parent, x0, y0, x1, y1);
-		go.AddComponent<Image>();
-		return go.AddComponent<Button>();
+		Button button = go.AddComponent<Button>();
+		button.targetGraphic = go.AddComponent<Image>();
+		return button;
 	}
 
 	static ResourceZoomer Zoomer(string name, Transform parent)
@@ -117,7 +119,13 @@ public static partial class MainScene
 		page.BTN_BlastOff = Btn("BTN_BlastOff", page.Panel_Content, 0.8f, 0.85f, 1f, 0.95f);
 		page.PlanetPivot = (RectTransform)Ui("PlanetPivot", page.Panel_Content, 0f, 0.9f, 0.1f, 1f).transform;
 		page.SLD_PoopMeter = Ui<Slider>("SLD_PoopMeter", page.Panel_Content, 0f, 0.8f, 0.3f, 0.85f);
-		page.Overlay_Blastoff = Ui<Image>("Overlay_Blastoff", t).gameObject.AddComponent<ColourStack>();
+		Text resources = Ui<Text>("TXT_Resources", page.Panel_Content, 0.1f, 0.95f, 0.8f, 1f);
+		resources.text = "Melons {{R1}}  Cores {{R2}}";
+		resources.raycastTarget = false;
+		page.DynamicText.Items = new Text[] { resources };
+		Image overlay = Ui<Image>("Overlay_Blastoff", t);
+		overlay.raycastTarget = false;
+		page.Overlay_Blastoff = overlay.gameObject.AddComponent<ColourStack>();
 
 		// The tab buttons sit in a bar at the bottom; the tabs open above it.
 		RectTransform bar = (RectTransform)Ui("PANEL_Tabs", page.Panel_Content, 0f, 0f, 1f, 0.08f).transform;
@@ -150,6 +158,10 @@ public static partial class MainScene
 		stats.BonusGalaxyPrefab.StatsUI = stats;
 		stats.BonusGalaxyPrefab.BonusPrefab = Ui<UIBonus>("BonusPrefab", stats.BonusGalaxyPrefab.transform, 0f, 0f, 0.2f, 1f);
 		stats.BonusGalaxyPrefab.BonusPrefab.StatsUI = stats;
+		Text totals = Ui<Text>("TXT_Totals", stats.transform, 0f, 0.6f, 1f, 0.8f);
+		totals.text = "Taps {{STaps}}  Plants {{SPlants}}  Planets {{SPlanets}}  Melons {{STotalSeed}}  Cores {{STotalPlanetC}}  Coins {{STotalCoins}}  Growth {{TotalGrowth}}  Kills {{TotalKills}}  Loop {{LoopCount}}";
+		totals.raycastTarget = false;
+		stats.DynamicText = new DynamicTextSet { Items = new[] { totals } };
 		page.TAB_Statistics = stats;
 
 		UITTechOffers store = Tab<UITTechOffers>("TAB_Store", tabs, bar, 4);
@@ -187,6 +199,7 @@ public static partial class MainScene
 	{
 		T tab = Ui<T>(name, tabs.transform, false);
 		tab.Button = Btn("BTN_" + name.Substring(4), bar, index * 0.2f, 0f, index * 0.2f + 0.2f, 1f);
+		tab.Button.onClick.AddListener(tab.ToggleSelf);
 		return tab;
 	}
 
@@ -198,7 +211,9 @@ public static partial class MainScene
 		ui.TechUI = tab;
 		ui.Charges.Prefab = Ui<Image>("Charge", ui.transform, 0f, 0f, 0.1f, 0.2f).transform;
 		ui.gameObject.AddComponent<Image>();
-		return ui.gameObject.AddComponent<Button>();
+		Button button = ui.gameObject.AddComponent<Button>();
+		button.onClick.AddListener(ui.Purchase);
+		return button;
 	}
 
 	static UITechItem TechItemPrefab(UITTech tab)
@@ -271,6 +286,9 @@ public static partial class MainScene
 	static DialogBoxManager BuildDialogs(Transform parent)
 	{
 		DialogBoxManager dialogs = Ui<DialogBoxManager>("Dialogs", parent);
+		dialogs.BackAction = GUIManager.BackActions.Entry;
+		// No entry page: hiding a dialog (going back) closes it.
+		dialogs.BackAction = GUIManager.BackActions.Entry;
 		Transform t = dialogs.transform;
 		Game.DialogBoxPrefabs boxes = new Game.DialogBoxPrefabs();
 		boxes.DLG_GenericMessage = Dialog<DLG_MessageBox>("DLG_GenericMessage", t);
@@ -283,6 +301,11 @@ public static partial class MainScene
 		boxes.DLG_PlantLaunch = Dialog<DLG_PlanetLaunch>("DLG_PlanetLaunch", t);
 		game.DialogBoxes = boxes;
 		dlgCloudConflict = Ui<DLG_CloudConflict>("DLG_CloudConflict", t, 0.1f, 0.3f, 0.9f, 0.7f, false);
+		Text local = Ui<Text>("TXT_Local", dlgCloudConflict.transform, 0f, 0.5f, 0.5f, 1f);
+		local.text = "Local: {{LDevice}}, melons {{LStd}}, cores {{LPrem}}, played {{LTime}}, {{LDate}}";
+		Text cloud = Ui<Text>("TXT_Cloud", dlgCloudConflict.transform, 0.5f, 0.5f, 1f, 1f);
+		cloud.text = "Cloud: {{CDevice}}, melons {{CStd}}, cores {{CPrem}}, played {{CTime}}, {{CDate}}";
+		dlgCloudConflict.DynamicText = new DynamicTextSet { Items = new[] { local, cloud } };
 		Ui<DLG_PlantContextMenu>("DLG_PlantContextMenu", t, 0.1f, 0.3f, 0.9f, 0.7f, false);
 		return dialogs;
 	}

@@ -29,7 +29,7 @@ public static partial class MainScene
 		// Game wakes last, as the scene's other objects (planets among them) have woken before it
 		// hides the managers.
 		game = Go("Game", null, false).AddComponent<Game>();
-		GPGames gpg = Go("GPGames").AddComponent<GPGames>();
+		Go("GPGames").AddComponent<GPGames>();
 
 		BuildCameras();
 		BuildWorldManager();
@@ -39,11 +39,13 @@ public static partial class MainScene
 		BuildCoordinator();
 
 		scene.Game = game;
+		scene.IOSAppId = "com.example.melonclicker";
 		scene.CameraManager = cameras;
 		scene.Persistence = main.AddComponent<Persistence>();
 		scene.Settings = main.AddComponent<Settings>();
 		scene.AudioManager = main.AddComponent<AudioManager>();
 		scene.AdvertManager = main.AddComponent<AdvertManager>();
+		scene.AdvertManager.AndroidBannerId = "ca-app-pub-0000000000000000/0000000000";
 		scene.PurchaseManager = main.AddComponent<PurchaseManager>();
 		scene.PurchaseManager.Game = game;
 		scene.PurchaseManager.Technologies = new Technology[] { game.TechnologyGlobal, game.TechnologyOffers };

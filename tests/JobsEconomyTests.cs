@@ -1,0 +1,259 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// Jobs 3, 4, 5, 31, 32, 33, 37, 38, 48. The game measures time by the wall clock against Game.UpdateTime
+/// (DateTime.UtcNow - UpdateTime each frame and on resume), so time is made to pass by moving that stored time back.
+/// </summary>
+public class JobsEconomyTests
+{
+	static void TapAt(PointH cell)
+	{
+		Play.Tap(Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(cell.ToVector2().Y(0f)));
+	}
+
+	/// <summary>Lets the given seconds pass on the game's clock, then runs one frame.</summary>
+	static void Pass(Game game, double seconds)
+	{
+		game.UpdateTime -= TimeSpan.FromSeconds(seconds);
+		Play.Wait(Play.Frame);
+	}
+
+	static Text ActiveText(string name)
+	{
+		return Engine.AllObjects<Text>(false).FirstOrDefault(t => t.name == name && t.gameObject.activeInHierarchy);
+	}
+
+	/// <summary>The tutorial played to where the tab bar shows (stage 41): plant, let it grow, plant again, harvest; then the sensor line is tapped away.</summary>
+	static Game PlayToTabs()
+	{
+		var game = Play.StartInWorld();
+		var world = game.WorldManager.World;
+		for (int step = 0; step < 6 && game.Coordinator.TutorialId < 41; step++)
+		{
+			var plant = world.EPlantFriendlys.FirstOrDefault(p => p != null && p.IsGrown);
+			if (plant != null)
+				TapAt(plant.GridPosition);
+			else
+				TapAt(world.FindCells(CellType.Fertile)[0]);
+			Play.Wait(1f);
+			Pass(game, 25);
+			Play.Wait(2f);
+		}
+		Play.Tap(new Vector2(540f, 300f));
+		Play.Wait(1f);
+		return game;
+	}
+
+	static UITechItem Tile(UITTech tab, string name)
+	{
+		return tab.GetComponentsInChildren<UITechItem>().First(i => i.Item.name == name);
+	}
+
+	[Fact]
+	public void LiveTickRefillsSeedlingsAndGrowsThePlant()
+	{
+		var game = Play.StartInWorld();
+		var world = game.WorldManager.World;
+		TapAt(world.FindCells(CellType.Fertile)[0]);
+		Play.Wait(0.5f);
+		var plant = world.EPlantFriendlys.Single();
+		Assert.True(game.SeedlingCharges < 1f);
+		Assert.False(plant.IsGrown);
+
+		Pass(game, 25);
+
+		Assert.Equal(game.TechnologyGlobal.State.Seeder.Stock, game.SeedlingCharges);
+		Assert.True(plant.IsGrown);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void NewDayPaysDailyPlanetCores()
+	{
+		var game = PlayToTabs();
+		var store = (UITTechOffers)game.GameUI.World.TAB_Store;
+		store.ToggleSelf();
+		Play.Wait(0.5f);
+		store.InvokeAdBonus();
+		Play.Wait(2f);
+		var daily = game.TechnologyGlobal.GetItem("Daily Cores");
+		Assert.True(game.TechnologyGlobal.Purchase(daily));
+		Assert.Equal(1, game.TechnologyGlobal.State.PlanetCoresPerDay);
+		float cores = game.PlanetCores.Amount;
+
+		Pass(game, TimeSpan.FromDays(1).TotalSeconds);
+		Play.Wait(3f);
+
+		Assert.Equal(cores + 1, game.PlanetCores.Amount);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void BuyingTheHoeInTheToolsTabPaysAMelonAndAddsTheTool()
+	{
+		var game = PlayToTabs();
+		var tools = game.GameUI.World.TAB_Tools;
+		tools.ToggleSelf();
+		Play.Wait(0.5f);
+		float melons = game.SpaceMelons.Amount;
+
+		Tile(tools, "Hoe").Purchase();
+		Play.Wait(0.5f);
+
+		Assert.Equal(melons - 1, game.SpaceMelons.Amount);
+		Assert.Equal(1, game.WorldManager.World.TechnologyState.GetToolStock(0));
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void TooFewMelonsPromptsAndLeadsToTheStore()
+	{
+		var game = PlayToTabs();
+		var world = game.GameUI.World;
+		world.TAB_Tools.ToggleSelf();
+		Play.Wait(0.5f);
+		float melons = game.SpaceMelons.Amount;
+
+		Tile(world.TAB_Tools, "GroBotDuration").Purchase();
+		Play.Wait(0.5f);
+		var box = Play.Active<DLG_ActionBox>();
+		Assert.Equal("Need more Space Melons", box.TXT_Title.text);
+		Assert.Equal(melons, game.SpaceMelons.Amount);
+
+		box.ShowAction();
+		Play.Wait(1f);
+		Assert.True(world.TAB_Store.IsActive);
+		Assert.Null(Play.Active<DLG_ActionBox>());
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void StoreAdsGiveMelonsAndStartTheDoubleBoost()
+	{
+		var game = PlayToTabs();
+		var store = (UITTechOffers)game.GameUI.World.TAB_Store;
+		store.ToggleSelf();
+		Play.Wait(0.5f);
+		float melons = game.SpaceMelons.Amount;
+
+		store.InvokeAdBonus();
+		Play.Wait(2f);
+		Assert.Equal(melons + 100, game.SpaceMelons.Amount);
+
+		Play.Wait(12f);
+		store.InvokeAdDouble();
+		Play.Wait(1f);
+		Assert.True(store.DoubleAbility.IsActive);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void FirstHarvestPromotesAnAchievementThatPaysACore()
+	{
+		var game = Play.StartInWorld();
+		var world = game.WorldManager.World;
+		TapAt(world.FindCells(CellType.Fertile)[0]);
+		Play.Wait(0.5f);
+		var plant = world.EPlantFriendlys.Single();
+		for (int i = 0; i < 4 && game.SpaceMelons.Amount == 0; i++)
+		{
+			Pass(game, 21);
+			Play.Wait(1f);
+			Assert.Equal(0, game.PlanetCores.Amount);
+			if (plant.IsReadyForPick)
+				TapAt(plant.GridPosition);
+			Play.Wait(1f);
+		}
+
+		Assert.Equal(1, game.SpaceMelons.Amount);
+		Assert.Equal("First Harvest 1", ActiveText("TXT_Name").text);
+		Assert.Equal(1, game.PlanetCores.Amount);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void StatsPageListsPlayTimeAchievementsAndGalaxies()
+	{
+		var game = PlayToTabs();
+		var stats = game.GameUI.World.TAB_Statistics;
+
+		stats.ToggleSelf();
+		Play.Wait(0.5f);
+
+		Assert.True(stats.IsActive);
+		Assert.NotNull(ActiveText("TXT_ActiveGameTime"));
+		Assert.Equal(game.Achievements.GetComponentsInChildren<Achievement>().Sum(a => a.Levels.Length), stats.GetComponentsInChildren<UIAchievement>().Length);
+		Assert.Equal(game.Galaxies.Length, stats.GetComponentsInChildren<UIBonusGalaxy>().Length);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	static UIAbilityItem UnlockFreeGrow(Game game)
+	{
+		var tab = game.GameUI.World.TAB_Abilities;
+		tab.ToggleSelf();
+		Play.Wait(0.5f);
+		var item = tab.GetItem(game.Actions.FreeGrow);
+		item.BeginUnlock();
+		Play.Wait(0.5f);
+		return item;
+	}
+
+	[Fact]
+	public void InvokedAbilityRunsItsDurationThenCoolsDownUntilAnAdResetsIt()
+	{
+		var game = PlayToTabs();
+		float cores = game.PlanetCores.Amount;
+		var item = UnlockFreeGrow(game);
+		var ability = item.Item;
+		Assert.True(ability.Unlocked);
+		Assert.Equal(cores - 1, game.PlanetCores.Amount);
+
+		item.Invoke();
+		Play.Wait(0.5f);
+		Assert.True(ability.IsActive);
+		Assert.True(game.HasFreeGrowth);
+
+		Pass(game, ability.Duration + 1);
+		Assert.False(ability.IsActive);
+		Assert.False(game.HasFreeGrowth);
+		Assert.False(ability.IsReady);
+
+		game.GameUI.World.AbilitiesBar.GetItem(ability).WatchAd();
+		Play.Wait(1f);
+		Assert.True(ability.IsReady);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void ActiveAbilitySurvivesSaveAndLoad()
+	{
+		var game = PlayToTabs();
+		UnlockFreeGrow(game).Invoke();
+		Play.Wait(0.5f);
+		Engine.SendPause(true);
+		Play.Wait(Play.Frame);
+
+		game = Play.Restart();
+
+		var ability = game.Actions.FreeGrow;
+		Assert.True(ability.Unlocked);
+		Assert.True(ability.IsActive);
+		Assert.True(game.HasFreeGrowth);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void DebugSpace()
+	{
+		var game = Play.Start();
+		Play.Active<UICinematic>().BeginGame();
+		Play.Wait(1f);
+		Play.Active<UIWorld>().BlastOff();
+		for (int i = 0; i < 20; i++) { Play.Tap(new Vector2(540f, 300f)); Play.Wait(0.5f); }
+		Console.WriteLine("DBG tut " + game.Coordinator.TutorialId);
+	}
+}
