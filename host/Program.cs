@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
-static class Program
+public static class Program
 {
 	const float Step = 1f / 30f;
 
@@ -43,10 +43,18 @@ static class Program
 
 	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+	/// <summary>Runs frames paced to the wall clock, as a phone would: the game also measures time with DateTime.UtcNow.</summary>
 	static void Frames(float seconds)
 	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		int frames = 0;
 		for (float t = 0; t < seconds - 1e-4f; t += Step)
+		{
 			Engine.Step(Step);
+			int ahead = (int)(++frames * Step * 1000 - clock.ElapsedMilliseconds);
+			if (ahead > 0)
+				System.Threading.Thread.Sleep(ahead);
+		}
 	}
 
 	static bool Run(string[] a)
@@ -88,11 +96,17 @@ static class Program
 		return true;
 	}
 
-	/// <summary>The screen point of hex cell X,Y of the world shown.</summary>
-	static Vector2 CellPoint(int x, int y)
+	/// <summary>The screen point of hex cell X,Y of the world shown, at the wrapped copy nearest the camera (as World.Arrange places it).</summary>
+	public static Vector2 CellPoint(int x, int y)
 	{
-		var world = new PointH(x, y).ToVector2().Y(0f);
-		return Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(world);
+		var world = Game.Instance.WorldManager.World;
+		var camera = Scene.Instance.CameraManager.MainCamera;
+		Vector2 focal = camera.ViewportPointToRay(new Vector3(0.5f, 0.6f, 0f)).ProjectTo(Vector3.up).XZ();
+		float width = world.Width * PointH.HexHSize, height = world.Height * PointH.HexVSize;
+		Vector2 cell = new PointH(x, y).ToVector2();
+		cell.x += Mathf.Round((focal.x - cell.x) / (width + 0.01f)) * width;
+		cell.y += Mathf.Round((focal.y - cell.y) / (height + 0.01f)) * height;
+		return camera.WorldToScreenPoint(cell.Y(0f));
 	}
 
 	/// <summary>What a scene button wired to Type.Method does: call it on the active object of that type.</summary>

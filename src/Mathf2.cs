@@ -2,11 +2,11 @@ using UnityEngine;
 
 public static class Mathf2
 {
-	/// <summary>Where value lies between from and to, clamped to 0..1</summary>
+	/// <summary>Where value lies between from and to, clamped to 0..1; an empty range steps at from</summary>
 	public static float Unlerp(float from, float to, float value)
 	{
 		if (from == to)
-			return 0f;
+			return value < from ? 0f : 1f;
 
 		return Mathf.Clamp01((value - from) / (to - from));
 	}

@@ -901,7 +901,7 @@ public class World : Map
 
 		// Make sure type is base, and mark state uninitialised to create ent
 		RequireCellType_Wrap(gpos, 'P', EntityLoadState.Uninit);
-		PlantFriendly plantDest = GetCellEntity(gpos, false) as PlantFriendly;
+		PlantFriendly plantDest = GetCellEntity(gpos) as PlantFriendly;
 		if (plantDest == null)
 			return null;
 

@@ -32,17 +32,22 @@ public class JobsEconomyTests
 	{
 		var game = Play.StartInWorld();
 		var world = game.WorldManager.World;
-		for (int step = 0; step < 6 && game.Coordinator.TutorialId < 41; step++)
+		for (int step = 0; step < 8 && game.Coordinator.TutorialId < 41; step++)
 		{
-			var plant = world.EPlantFriendlys.FirstOrDefault(p => p != null && p.IsGrown);
+			var plant = world.EPlantFriendlys.FirstOrDefault(p => p.IsReadyForPick);
 			if (plant != null)
 				TapAt(plant.GridPosition);
-			else
-				TapAt(world.FindCells(CellType.Fertile)[0]);
+			Play.Wait(1f);
+			if (game.SeedlingCharges >= 1f)
+			{
+				TapAt(world.FindCells(CellType.Fertile).Where(c => world.GetCell(c).Revealed)
+					.OrderByDescending(c => world.EPlantFriendlys.Select(p => PointH.Distance(p.GridPosition, c)).DefaultIfEmpty(99).Min()).First());
+			}
 			Play.Wait(1f);
 			Pass(game, 25);
 			Play.Wait(2f);
 		}
+		Assert.True(game.Coordinator.UI.PANEL_Tabs.gameObject.activeInHierarchy);
 		Play.Tap(new Vector2(540f, 300f));
 		Play.Wait(1f);
 		return game;
@@ -68,6 +73,27 @@ public class JobsEconomyTests
 
 		Assert.Equal(game.TechnologyGlobal.State.Seeder.Stock, game.SeedlingCharges);
 		Assert.True(plant.IsGrown);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	[Fact]
+	public void ResumeAfterTimeAwayCatchesUpGrowthAndSeedlings()
+	{
+		var game = Play.StartInWorld();
+		var world = game.WorldManager.World;
+		TapAt(world.FindCells(CellType.Fertile)[0]);
+		Play.Wait(0.5f);
+		var plant = world.EPlantFriendlys.Single();
+		Engine.SendPause(true);
+		Play.Wait(Play.Frame);
+
+		game.UpdateTime -= TimeSpan.FromMinutes(10);
+		Engine.SendPause(false);
+		Play.Wait(Play.Frame);
+
+		Assert.True(plant.IsGrown);
+		Assert.Equal(game.TechnologyGlobal.State.Seeder.Stock, game.SeedlingCharges);
+		Assert.True(game.TimeSinceUpdate < TimeSpan.FromSeconds(5));
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -186,6 +212,9 @@ public class JobsEconomyTests
 
 		Assert.True(stats.IsActive);
 		Assert.NotNull(ActiveText("TXT_ActiveGameTime"));
+		double plants = game.Stats.GetStat(GameStats.StatTypes.PlantCount, GameStats.StatScopes.Total);
+		Assert.True(plants > 0);
+		Assert.Contains("Plants " + UIGame.StringifyValue(plants, false), ActiveText("TXT_Totals").text);
 		Assert.Equal(game.Achievements.GetComponentsInChildren<Achievement>().Sum(a => a.Levels.Length), stats.GetComponentsInChildren<UIAchievement>().Length);
 		Assert.Equal(game.Galaxies.Length, stats.GetComponentsInChildren<UIBonusGalaxy>().Length);
 		Assert.Empty(Engine.Exceptions);
@@ -244,16 +273,5 @@ public class JobsEconomyTests
 		Assert.True(ability.IsActive);
 		Assert.True(game.HasFreeGrowth);
 		Assert.Empty(Engine.Exceptions);
-	}
-
-	[Fact]
-	public void DebugSpace()
-	{
-		var game = Play.Start();
-		Play.Active<UICinematic>().BeginGame();
-		Play.Wait(1f);
-		Play.Active<UIWorld>().BlastOff();
-		for (int i = 0; i < 20; i++) { Play.Tap(new Vector2(540f, 300f)); Play.Wait(0.5f); }
-		Console.WriteLine("DBG tut " + game.Coordinator.TutorialId);
 	}
 }

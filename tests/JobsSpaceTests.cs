@@ -12,8 +12,7 @@ public class JobsSpaceTests
 		Play.Wait(1f);
 		if (openFirstPortal)
 			OpenPortal(game.GetGalaxy(0).Planets[0]);
-		Play.Active<UIWorld>().BlastOff();
-		Play.Wait(1f);
+		TapUI(game.GameUI.World.BTN_BlastOff);
 		TapThroughSpeech();
 		return game;
 	}
@@ -38,6 +37,16 @@ public class JobsSpaceTests
 	static Vector2 Point(Component entity)
 	{
 		return Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(entity.transform.position);
+	}
+
+	/// <summary>A touch on the middle of a UI object, as on a scene button.</summary>
+	static void TapUI(Component ui)
+	{
+		var corners = new Vector3[4];
+		((RectTransform)ui.transform).GetWorldCorners(corners);
+		Camera camera = Scene.Instance.Canvas.worldCamera;
+		Play.Tap((camera.WorldToScreenPoint(corners[0]) + camera.WorldToScreenPoint(corners[2])) / 2f);
+		Play.Wait(0.5f);
 	}
 
 	static void TapTwice(Component entity)
@@ -69,8 +78,7 @@ public class JobsSpaceTests
 		Play.Active<UICinematic>().BeginGame();
 		Play.Wait(1f);
 
-		Play.Active<UIWorld>().BlastOff();
-		Play.Wait(1f);
+		TapUI(ui.World.BTN_BlastOff);
 		Assert.True(ui.Planet.IsActive);
 		Assert.Equal(ZoomMode.ZoomOut, ui.ZoomMode);
 		Assert.Same(game.GetGalaxy(0).Planets[0], ui.Planet.SelectedItem);
@@ -99,6 +107,9 @@ public class JobsSpaceTests
 
 		Assert.True(game.GetGalaxy(0).PlanetCores[0].IsTaken());
 		Assert.Equal(1f, game.PlanetCores.Amount);
+		// Once the core has flown to the HUD it shows there.
+		Play.Wait(2f);
+		Assert.Equal(1.0, game.PlanetCores.GetDisplayAmount());
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -128,8 +139,7 @@ public class JobsSpaceTests
 		Assert.True(galaxy0.Fargate.IsUnlocked);
 		Assert.True(game.GetGalaxy(1).GetIsUnlocked());
 
-		Play.Active<UIWorld>().BlastOff();
-		Play.Wait(1f);
+		TapUI(game.GameUI.World.BTN_BlastOff);
 		TapThroughSpeech();
 		TapTwice(galaxy0.Fargate);
 		Assert.True(ui.Galaxy.IsActive);
@@ -198,11 +208,11 @@ public class JobsSpaceTests
 		Play.Tap(Point(game.GetGalaxy(0).Merchant));
 		Play.Wait(1f);
 		TapThroughSpeech();
-		lab.NavigateToSelf();
-		Play.Wait(0.5f);
+		TapUI(lab.Button);
+		Assert.True(lab.IsActive);
 
-		lab.Upgrade(0);
-		Play.Wait(1f);
+		TapUI(lab.UpgradeButtons[0]);
+		Play.Wait(0.5f);
 
 		Assert.Equal(1, game.TechnologyGlobal.Laboratory.Level);
 		Assert.Equal(0f, game.PlanetCores.Amount);
@@ -217,16 +227,14 @@ public class JobsSpaceTests
 		Play.Tap(Point(game.GetGalaxy(0).Merchant));
 		Play.Wait(1f);
 		TapThroughSpeech();
-		lab.NavigateToSelf();
-		Play.Wait(0.5f);
-
-		lab.Upgrade(0);
-		Play.Wait(1f);
+		TapUI(lab.Button);
+		TapUI(lab.UpgradeButtons[0]);
 
 		Assert.Equal(0, game.TechnologyGlobal.Laboratory.Level);
+		Assert.True(game.DialogBoxes.DLG_GenericAction.IsActive);
 	}
 
-	/// <summary>All four far gates opened, then the galaxy centre tapped and the prestige dialog accepted.</summary>
+	/// <summary>All four far gates opened, then the prestige button tapped and the prestige dialog accepted.</summary>
 	static Game Prestiged()
 	{
 		var game = InSpace();
@@ -238,8 +246,7 @@ public class JobsSpaceTests
 		game.GameUI.Planet.ToUniverse();
 		Play.Wait(1f);
 		TapThroughSpeech();
-		Play.Tap(Point(game.GalaxyManager.GalaxyCentre));
-		Play.Wait(0.5f);
+		TapUI(game.GameUI.Galaxy.BTN_Prestige);
 		Assert.True(game.DialogBoxes.DLG_Prestige.IsActive);
 		((DLG_Prestige)game.DialogBoxes.DLG_Prestige).AcceptPrestige();
 		Play.Wait(4f);

@@ -2,37 +2,9 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class JobsWorldEntitiesTests
 {
-	readonly ITestOutputHelper o;
-	public JobsWorldEntitiesTests(ITestOutputHelper o) { this.o = o; }
-
-	void Dump(string tag)
-	{
-		var game = Game.Instance;
-		var c = game.Coordinator;
-		o.WriteLine("== " + tag + " t=" + Time.time + " tut=" + c.TutorialId + " melons=" + game.Resources[0].Amount + " seeds=" + game.SeedlingCharges);
-		foreach (var t in Engine.AllObjects<UnityEngine.UI.Text>(false).Where(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)))
-			o.WriteLine("  " + t.name + ": " + t.text);
-		var w = game.WorldManager.World;
-		if (w != null)
-		{
-			o.WriteLine("  world " + w.Planet.Name);
-			foreach (var e in w.Entities)
-				o.WriteLine("  ent " + e.GetType().Name + " " + e.GridPosition + (e is Plant ? " g=" + ((Plant)e).GrowthProgress : ""));
-			for (int y = w.Height - 1; y >= 0; y--)
-			{
-				string row = "  ";
-				for (int x = 0; x < w.Width; x++) { var cell = w.GetCell(new PointH(x, y)); row += (char)cell + (cell.Revealed ? " " : "?"); }
-				o.WriteLine(row);
-			}
-		}
-		foreach (var x in Engine.Exceptions) o.WriteLine("EXC " + x);
-		Engine.Exceptions.Clear();
-	}
-
 	static World World => Game.Instance.WorldManager.World;
 
 	static Plant PlantAt(int x, int y)
@@ -40,9 +12,27 @@ public class JobsWorldEntitiesTests
 		return World.GetCellEntity_Wrap(new PointH(x, y), true) as Plant;
 	}
 
+	/// <summary>Taps through a conversation that holds the world's touches.</summary>
+	static void Settle()
+	{
+		for (int i = 0; i < 50 && Coordinator.HasActiveConversation; i++) Talk(1);
+	}
+
+	/// <summary>Taps the speech bubble shown, as a player reading on does.</summary>
 	static void Talk(int taps)
 	{
-		for (int i = 0; i < taps; i++) { Play.Tap(new Vector2(540f, 300f)); Play.Wait(0.2f); }
+		for (int i = 0; i < taps; i++)
+		{
+			var bubble = Engine.AllObjects<DDialogTemplate>(false).FirstOrDefault(d => d.gameObject.activeInHierarchy);
+			if (bubble != null)
+			{
+				var corners = new Vector3[4];
+				((RectTransform)bubble.transform).GetWorldCorners(corners);
+				var camera = bubble.GetComponentInParent<Canvas>().worldCamera;
+				Play.Tap((Vector2)(camera.WorldToScreenPoint(corners[0]) + camera.WorldToScreenPoint(corners[2])) / 2f);
+			}
+			Play.Wait(0.2f);
+		}
 	}
 
 	/// <summary>Plants at x,y with a seedling from taps on the mother plant, and taps the plant until grown.</summary>
@@ -51,11 +41,11 @@ public class JobsWorldEntitiesTests
 		for (int i = 0; i < 30 && Game.Instance.SeedlingCharges < 1f; i++) Play.TapCell(4, 3);
 		Play.TapCell(x, y);
 		Play.Wait(0.2f);
-		for (int i = 0; i < 200 && PlantAt(x, y) != null && !PlantAt(x, y).IsGrown; i++) Play.TapCell(x, y);
+		// Taps the melon where it is drawn: the world wraps, and after a reload the camera may show another copy of the cell.
+		for (int i = 0; i < 200 && PlantAt(x, y) != null && !PlantAt(x, y).IsGrown; i++) Play.Tap(Screen(PlantAt(x, y).transform.position));
 	}
 
 	static string saved;
-	static System.Action<string> Dbg;
 
 	/// <summary>
 	/// A game saved after the first world's tutorial up to the rubble: three melons grown, the hoe
@@ -79,10 +69,10 @@ public class JobsWorldEntitiesTests
 			Play.Tap(new Vector2(540f, 1077f));
 			Play.Wait(0.5f);
 			Play.Tap(new Vector2(108f, 77f));
-			PlantGrow(6, 3);
+			PlantGrow(6, 5);
 			for (int i = 0; i < 300 && World.EntityCount<EPlant>() > 1; i++) Play.Wait(0.1f);
-			for (int i = 0; i < 100 && Game.Instance.Coordinator.TutorialId < 80; i++) Talk(1);
-			Dbg?.Invoke("before save");
+			for (int i = 0; i < 300 && Game.Instance.Coordinator.TutorialId < 80; i++) Talk(1);
+			Assert.Equal(80, Game.Instance.Coordinator.TutorialId);
 			Engine.SendPause(true);
 			Play.Wait(0.1f);
 			saved = Path.Combine(Path.GetTempPath(), "game-tests", "w2-first-world");
@@ -94,6 +84,7 @@ public class JobsWorldEntitiesTests
 		Copy(saved, Play.DataPath);
 		var game = Play.Restart();
 		Play.Wait(1f);
+		Settle();
 		return game;
 	}
 
@@ -117,23 +108,17 @@ public class JobsWorldEntitiesTests
 	}
 
 	[Fact]
-	public void Debug()
-	{
-		Dbg = Dump;
-		var game = ContinueFirstWorld();
-		Dump("restored");
-	}
-
-	[Fact]
 	public void HoeTurnsDirtToGrass()
 	{
 		ContinueFirstWorld();
+		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
+		for (int i = 0; i < 100 && Game.Instance.Coordinator.TutorialId < 90; i++) Talk(1);
 
-		Play.TapCell(7, 3);
-		Assert.IsType<ETerraform>(World.GetCellEntity(new PointH(7, 3), true));
-		for (int i = 0; i < 100 && CellAt(7, 3) == CellType.Dirt; i++) Play.TapCell(7, 3);
+		Play.TapCell(7, 5);
+		Assert.IsType<ETerraform>(World.GetCellEntity(new PointH(7, 5), true));
+		for (int i = 0; i < 100 && CellAt(7, 5) == CellType.Dirt; i++) Play.TapCell(7, 5);
 
-		Assert.Equal(CellType.GrassPlantable, CellAt(7, 3));
+		Assert.Equal(CellType.GrassPlantable, CellAt(7, 5));
 		Assert.Equal(0, World.EntityCount<ETerraform>());
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -147,8 +132,7 @@ public class JobsWorldEntitiesTests
 		Play.Wait(0.5f);
 
 		Assert.Equal(CellType.Stone, CellAt(3, 1));
-		Assert.Equal("Pick Required", Game.Instance.DialogBoxes.DLG_GenericMessageImg.TXT_Title.text);
-		Assert.True(Game.Instance.DialogBoxes.DLG_GenericMessageImg.IsActive);
+		Assert.Contains(Engine.AllObjects<DLG_MessageBox>(false), d => d.IsActive && d.TXT_Title.text == "Pick Required");
 	}
 
 	[Fact]
@@ -165,18 +149,13 @@ public class JobsWorldEntitiesTests
 	}
 
 	[Fact]
-	public void GrownMelonKillsThornRootsAndTheirThorns()
+	public void BeatenAlienMelonLeavesAMelonThatStaysAfterReload()
 	{
 		ContinueFirstWorld();
-		Assert.Equal(0, World.EntityCount<EPlant>(new PointH(7, 4), 0));
 
-		PlantGrow(6, 2);
-		for (int i = 0; i < 100 && World.EntityCount<EThornRoots>() > 0; i++) Play.Wait(0.1f);
-		Play.Wait(1f);
-
-		Assert.Equal(0, World.EntityCount<EThornRoots>());
-		Assert.Equal(0, World.EntityCount<EThorns>());
-		Assert.Empty(Engine.Exceptions);
+		Assert.Equal(1, World.EntityCount<EPlant>());
+		Assert.Equal(CellType.Plant, CellAt(7, 4));
+		Assert.IsType<PlantFriendly>(PlantAt(7, 4));
 	}
 
 	[Fact]
@@ -186,7 +165,9 @@ public class JobsWorldEntitiesTests
 		PlantMother mother = World.GetMotherPlant();
 
 		PlantGrow(3, 5);
-		for (int i = 0; i < 400 && mother.FleaBots.Count == 0; i++) Play.Wait(0.1f);
+		// Fleas hatch on the world clock, which follows the wall clock.
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		while (mother.FleaBots.Count == 0 && clock.Elapsed.TotalSeconds < 15) Play.Wait(0.1f);
 		Assert.NotEmpty(mother.FleaBots);
 		Play.Tap(Screen(mother.FleaBots[0].transform.position));
 		Play.Wait(0.2f);
@@ -195,6 +176,7 @@ public class JobsWorldEntitiesTests
 		PlantGrow(2, 5);
 		for (int i = 0; i < 100 && World.EntityCount<EFleaBotEgg>() > 0; i++) Play.Wait(0.1f);
 		Assert.Equal(0, World.EntityCount<EFleaBotEgg>());
+		Assert.NotEqual('f', CellAt(2, 6));
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -202,10 +184,8 @@ public class JobsWorldEntitiesTests
 	public void MelonBesideBonusCollectsIt()
 	{
 		var game = ContinueFirstWorld();
-		Play.TapCell(7, 3);
-		for (int i = 0; i < 100 && CellAt(7, 3) == CellType.Dirt; i++) Play.TapCell(7, 3);
 
-		PlantGrow(7, 3);
+		PlantGrow(8, 4);
 		Play.Wait(0.5f);
 
 		Assert.Equal(0, World.EntityCount<ECollectable>());
@@ -220,7 +200,7 @@ public class JobsWorldEntitiesTests
 	{
 		var game = ContinueFirstWorld();
 
-		PlantGrow(6, 2);
+		PlantGrow(6, 3);
 		Play.Wait(3f);
 
 		Assert.Equal(0, World.EntityCount<EAcorn>());
@@ -238,7 +218,10 @@ public class JobsWorldEntitiesTests
 		PlantGrow(9, 5);
 		Talk(10);
 		Play.TapCell(8, 5);
-		Play.Active<DLG_PlanetLaunch>().Launch();
+		var launch = Play.Active<DLG_PlanetLaunch>();
+		Assert.StartsWith("Planet 0 (", launch.DynamicText.Items[0].text);
+		Assert.EndsWith(") to Planet 1", launch.DynamicText.Items[0].text);
+		launch.Launch();
 		Play.Wait(3f);
 
 		Assert.Equal(1, game.CurrentPlanetId);
@@ -254,12 +237,10 @@ public class JobsWorldEntitiesTests
 		World world = World;
 		for (int y = 0; y < world.Height; y++)
 			for (int x = 0; x < world.Width; x++)
-				if (CellType.IsAvailable((char)world.GetCell(new PointH(x, y))) && world.GetCellEntity(new PointH(x, y), true) == null)
+				if (CellType.IsAvailable((char)world.GetCell(new PointH(x, y))))
 					world.SetCellType(new PointH(x, y), CellType.Plant, EntityLoadState.Initialised);
 
-		Engine.SendPause(true);
-		Engine.SendPause(false);
-		Play.Wait(1f);
+		Play.Wait(0.5f);
 
 		Assert.True(world.Planet.Stats.Covered);
 		Assert.True(game.Sequence_PlanetComplete.isActiveAndEnabled);

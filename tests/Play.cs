@@ -63,9 +63,10 @@ public static class Play
 		PointerInput.Tap(CellPoint(x, y));
 	}
 
+	/// <summary>The cell's screen point, as the host's `tap cell` finds it.</summary>
 	public static Vector2 CellPoint(int x, int y)
 	{
-		return Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(new PointH(x, y).ToVector2().Y(0f));
+		return Program.CellPoint(x, y);
 	}
 
 	/// <summary>The active object of type T, as a button wired in the scene would reach it.</summary>

@@ -119,13 +119,13 @@ public static partial class MainScene
 			Cell(t, CellType.Collectable, "Collectable", -1, collectablePrefab),
 			Cell(t, 'A', "Collected", -1, null),
 			Cell(t, 'N', "Acorn", -1, acornPrefab, CellType.GrassPlantable, 1f, 0),
-			Cell(t, CellType.Enemy, "AlienMelon", -1, enemyPrefab),
-			Cell(t, CellType.EColour, "ColourMelon", -1, enemyPrefab),
-			Cell(t, CellType.EGray, "GrayMelon", -1, enemyPrefab),
+			Cell(t, CellType.Enemy, "AlienMelon", -1, enemyPrefab, CellType.Plant),
+			Cell(t, CellType.EColour, "ColourMelon", -1, enemyPrefab, CellType.Plant),
+			Cell(t, CellType.EGray, "GrayMelon", -1, enemyPrefab, CellType.Plant),
 			Cell(t, CellType.ETile, "RootTile", -1, rootsPrefab),
 			Cell(t, CellType.EnemyZ, "Thorns", -1, thornsPrefab, CellType.Dirt, 5f, 2),
 			Cell(t, CellType.EnemyR, "ThornRoots", -1, rootsPrefab),
-			Cell(t, 'f', "FleaBotEgg", -1, eggPrefab),
+			Cell(t, 'f', "FleaBotEgg", -1, eggPrefab, CellType.GrassPlantable),
 			Cell(t, 'w', "Withered", -1, null, CellType.GrassPlantable, 3f, 0),
 		};
 		return types;

@@ -117,6 +117,7 @@ public static partial class MainScene
 		page.AbilitiesBar = Ui<UIAbilities>("AbilitiesBar", page.Panel_Content, 0.8f, 0.3f, 1f, 0.7f);
 		page.AbilitiesBar.AbilityPrefab = AbilityItem(page.AbilitiesBar.transform);
 		page.BTN_BlastOff = Btn("BTN_BlastOff", page.Panel_Content, 0.8f, 0.85f, 1f, 0.95f);
+		page.BTN_BlastOff.onClick.AddListener(page.BlastOff);
 		page.PlanetPivot = (RectTransform)Ui("PlanetPivot", page.Panel_Content, 0f, 0.9f, 0.1f, 1f).transform;
 		page.SLD_PoopMeter = Ui<Slider>("SLD_PoopMeter", page.Panel_Content, 0f, 0.8f, 0.3f, 0.85f);
 		Text resources = Ui<Text>("TXT_Resources", page.Panel_Content, 0.1f, 0.95f, 0.8f, 1f);
@@ -248,12 +249,21 @@ public static partial class MainScene
 		GUITabManager tabs = Tabs("PlanetTabs", t, 0f, 0f, 1f, 0.5f);
 		UIPlanetUpgrades shop = Ui<UIPlanetUpgrades>("TAB_PlanetUpgrades", tabs.transform, false);
 		shop.AutoRefreshListMask = 4;
+		// The panel's backing takes the taps on it, so they don't reach the planet view and close the shop.
+		shop.gameObject.AddComponent<Image>();
 		shop.ItemPrefab = TechItemPrefab(shop);
-		GUITabManager shopTabs = Tabs("ShopTabs", shop.transform, 0f, 0f, 1f, 1f);
-		shop.TAB_Upgrades = Ui<UITab>("TAB_Upgrades", shopTabs.transform, false);
-		shop.TAB_Laboratory = Ui<UITLaboratory>("TAB_Laboratory", shopTabs.transform, false);
+		RectTransform shopBar = (RectTransform)Ui("PANEL_ShopTabs", shop.transform, 0f, 0f, 1f, 0.1f).transform;
+		GUITabManager shopTabs = Tabs("ShopTabs", shop.transform, 0f, 0.1f, 1f, 1f);
+		shop.TAB_Upgrades = Tab<UITab>("TAB_Upgrades", shopTabs, shopBar, 0);
+		shop.TAB_Laboratory = Tab<UITLaboratory>("TAB_Laboratory", shopTabs, shopBar, 1);
 		shop.TAB_Laboratory.ParentPage = shop;
 		shop.TAB_Laboratory.UpgradeButtons = new[] { Btn("BTN_Research0", shop.TAB_Laboratory.transform, 0f, 0f, 0.33f, 0.2f), Btn("BTN_Research1", shop.TAB_Laboratory.transform, 0.33f, 0f, 0.66f, 0.2f), Btn("BTN_Research2", shop.TAB_Laboratory.transform, 0.66f, 0f, 1f, 0.2f) };
+		for (int i = 0; i < 3; i++)
+		{
+			int mode = i;
+			shop.TAB_Laboratory.UpgradeButtons[i].onClick.AddListener(() => shop.TAB_Laboratory.Upgrade(mode));
+		}
+		Btn("BTN_LevelUp", shop.TAB_Laboratory.transform, 0f, 0.2f, 0.33f, 0.3f).onClick.AddListener(shop.TAB_Laboratory.LevelUp);
 		shop.TAB_Laboratory.TXT_Buttons = new Text[3];
 		shopTabs.Tabs = new UITab[] { shop.TAB_Upgrades, shop.TAB_Laboratory };
 		page.TAB_PlanetUpgrades = shop;
@@ -274,6 +284,9 @@ public static partial class MainScene
 		page.Panel_Content = (RectTransform)Ui("Panel_Content", t).transform;
 		Go<SolarActions>("SolarActions", t);
 
+		page.BTN_Prestige = Btn("BTN_Prestige", page.Panel_Content, 0.75f, 0.65f, 0.95f, 0.75f);
+		page.BTN_Prestige.onClick.AddListener(page.Prestige);
+
 		GUITabManager tabs = Tabs("GalaxyTabs", t, 0f, 0f, 1f, 0.5f);
 		page.TAB_GalaxyInfo = Ui<UIPlanetInfo>("TAB_GalaxyInfo", tabs.transform, false);
 		page.TAB_Greenhouse = Ui<UIGreenhouseInfo>("TAB_Greenhouse", tabs.transform, false);
@@ -286,7 +299,6 @@ public static partial class MainScene
 	static DialogBoxManager BuildDialogs(Transform parent)
 	{
 		DialogBoxManager dialogs = Ui<DialogBoxManager>("Dialogs", parent);
-		dialogs.BackAction = GUIManager.BackActions.Entry;
 		// No entry page: hiding a dialog (going back) closes it.
 		dialogs.BackAction = GUIManager.BackActions.Entry;
 		Transform t = dialogs.transform;
@@ -299,6 +311,9 @@ public static partial class MainScene
 		boxes.DLG_GenericConfirmImg = Dialog<DLG_Confirm>("DLG_GenericConfirmImg", t);
 		boxes.DLG_Prestige = Dialog<DLG_Prestige>("DLG_Prestige", t);
 		boxes.DLG_PlantLaunch = Dialog<DLG_PlanetLaunch>("DLG_PlanetLaunch", t);
+		Text route = Ui<Text>("TXT_Route", boxes.DLG_PlantLaunch.transform, 0f, 0.5f, 1f, 0.8f);
+		route.text = "{{FromPlanetName}} ({{FromPlanetPercent}}) to {{PlanetName}}";
+		boxes.DLG_PlantLaunch.DynamicText = new DynamicTextSet { Items = new[] { route } };
 		game.DialogBoxes = boxes;
 		dlgCloudConflict = Ui<DLG_CloudConflict>("DLG_CloudConflict", t, 0.1f, 0.3f, 0.9f, 0.7f, false);
 		Text local = Ui<Text>("TXT_Local", dlgCloudConflict.transform, 0f, 0.5f, 0.5f, 1f);
