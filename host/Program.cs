@@ -43,9 +43,17 @@ public static class Program
 
 	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+	static bool paused;
+
 	/// <summary>Runs frames paced to the wall clock, as a phone would: the game also measures time with DateTime.UtcNow.</summary>
 	static void Frames(float seconds)
 	{
+		// A paused app (in the background) runs no frames; only the wall clock moves on.
+		if (paused)
+		{
+			System.Threading.Thread.Sleep((int)(seconds * 1000));
+			return;
+		}
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		int frames = 0;
 		for (float t = 0; t < seconds - 1e-4f; t += Step)
@@ -78,8 +86,10 @@ public static class Program
 		case "pause":
 			Engine.SendPause(true);
 			Engine.Step(Step);
+			paused = true;
 			break;
 		case "resume":
+			paused = false;
 			Engine.SendPause(false);
 			Engine.Step(Step);
 			break;

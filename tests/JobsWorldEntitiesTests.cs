@@ -19,7 +19,7 @@ public class JobsWorldEntitiesTests
 	}
 
 	/// <summary>Taps the speech bubble shown, as a player reading on does.</summary>
-	static void Talk(int taps)
+	internal static void Talk(int taps)
 	{
 		for (int i = 0; i < taps; i++)
 		{
@@ -36,7 +36,7 @@ public class JobsWorldEntitiesTests
 	}
 
 	/// <summary>Plants at x,y with a seedling from taps on the mother plant, and taps the plant until grown.</summary>
-	static void PlantGrow(int x, int y)
+	internal static void PlantGrow(int x, int y)
 	{
 		for (int i = 0; i < 30 && Game.Instance.SeedlingCharges < 1f; i++) Play.TapCell(4, 3);
 		Play.TapCell(x, y);
@@ -51,7 +51,7 @@ public class JobsWorldEntitiesTests
 	/// A game saved after the first world's tutorial up to the rubble: three melons grown, the hoe
 	/// bought, the alien melon beaten, the GroBot met. Played once, then continued from its save.
 	/// </summary>
-	static Game ContinueFirstWorld()
+	internal static Game ContinueFirstWorld()
 	{
 		if (saved == null)
 		{

@@ -86,6 +86,7 @@ public static partial class MainScene
 			Line(paxton, 0, "We made it down in one piece. Let's get the Seeder growing!"));
 		d.CONV_BotIntro = Conv(t, "CONV_BotIntro",
 			Line(groBotCharacter, 0, "GroBot online. I will gather ripe Space Melons for you."),
+			Line(internalCharacter, 0, "Wait=0.5\nWorld[UpdateFOW]"),
 			Line(paxton, 0, "A helper! Buy more GroBots in the tech panel."));
 		d.CONV_SpaceFirst = Conv(t, "CONV_SpaceFirst", Line(paxton, 0, "Space! Every planet here can grow melons."));
 		d.CONV_CollectCore = Conv(t, "CONV_CollectCore", Line(paxton, 0, "A planet core! Tucker trades upgrades for those."));
