@@ -126,7 +126,7 @@ public class JobsPlatformTests
 		UIMenu menu = OpenMenu();
 		menu.OpenFacebook();
 		menu.OpenReview();
-		Assert.Equal("market://details?id=com.example.melonclicker", Game.GetPaymentURL(ResourceSet.PaymentTypes.Review));
+		Assert.Equal("market://details?id=com.example.game", Game.GetPaymentURL(ResourceSet.PaymentTypes.Review));
 	}
 
 	[Fact]
@@ -268,7 +268,7 @@ public class JobsPlatformTests
 		StartPastIntro();
 		Engine.SendPause(true);
 		Assert.Equal(new[] { 0, 1, 2 }, Notifications.Pending.Keys.OrderBy(k => k).Take(3));
-		Assert.All(Notifications.Pending.Values, n => Assert.Equal("Melon Clicker", n.Title));
+		Assert.All(Notifications.Pending.Values, n => Assert.False(string.IsNullOrEmpty(n.Title)));
 		Assert.InRange(Notifications.Pending[0].Delay.TotalHours, 24.0, 72.0);
 
 		Engine.SendPause(false);

@@ -39,7 +39,7 @@ public static partial class MainScene
 		BuildCoordinator();
 
 		scene.Game = game;
-		scene.IOSAppId = "com.example.melonclicker";
+		scene.IOSAppId = "com.example.game";
 		scene.CameraManager = cameras;
 		scene.Persistence = main.AddComponent<Persistence>();
 		scene.Settings = main.AddComponent<Settings>();
