@@ -218,6 +218,8 @@ public class Game : MonoBehaviour {
 
         Stats.NotifyPrestiege();
         Coordinator.Prestige();
+        // Permanent passive income grows by the active income from before the reset.
+        this.passiveSeedlingsPerSecond += EstimateIncomePerSecond(false);
         // Technology changes are held until every galaxy has been reset.
         using (var h = new Technology.HoldChanges(TechnologyGlobal)) {
             for (int gi = 0; gi < Galaxies.Length; ++gi) {
@@ -226,9 +228,6 @@ public class Game : MonoBehaviour {
             }
         }
 
-        // Permanent passive income grows by the pre-reset active income, computed after galaxies
-        // are reset, so the estimate covers only worlds still loaded then.
-        this.passiveSeedlingsPerSecond += EstimateIncomePerSecond(false);
         Galaxies[0].NotifyUnlocked(true);
         SetActiveGalaxy(0);
         SetActivePlanet(0);

@@ -28,12 +28,13 @@ public class JobsTutorialLaterTests
 	public void GroBotPicksARipeMelon()
 	{
 		var game = JobsWorldEntitiesTests.ContinueFirstWorld();
-		var bot = Assert.Single(World.GetMotherPlant().PickerBots);
+		Assert.Single(World.GetMotherPlant().PickerBots);
+		float melons = game.SpaceMelons.Amount;
 
 		// The melons of the route are ripe; no tap is made from here on.
-		for (int i = 0; i < 150 && game.SpaceMelons.Amount == 0; i++) Play.Wait(0.1f);
+		for (int i = 0; i < 150 && game.SpaceMelons.Amount == melons; i++) Play.Wait(0.1f);
 
-		Assert.True(game.SpaceMelons.Amount > 0);
+		Assert.True(game.SpaceMelons.Amount > melons);
 		Assert.Contains(World.EPlantFriendlys, p => p.GetState() == Plant.States.Growing);
 		Assert.Empty(Engine.Exceptions);
 	}
@@ -160,6 +161,22 @@ public class JobsTutorialLaterTests
 		Play.Wait(1f);
 		Assert.False(dialog.IsActive);
 		Assert.True(game.SpaceMelons.Amount >= melons + 10);
+		Assert.Empty(Engine.Exceptions);
+	}
+
+	/// <summary>Job 30: a new loop keeps the income the last one earned as passive income.</summary>
+	[Fact]
+	public void PrestigeKeepsTheLoopsIncomeAsPassiveIncome()
+	{
+		var game = PastTheTutorial();
+		float income = game.EstimateIncomePerSecond(false);
+		Assert.True(income > 0f);
+
+		((DLG_Prestige)game.DialogBoxes.DLG_Prestige).AcceptPrestige();
+		Play.Wait(4f);
+
+		Assert.Equal(1, game.Stats.PrestigeCount);
+		Assert.InRange(game.EstimateIncomePerSecond(true) - game.EstimateIncomePerSecond(false), income * 0.99f, income * 1.01f);
 		Assert.Empty(Engine.Exceptions);
 	}
 }
