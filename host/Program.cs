@@ -1,6 +1,7 @@
 // The start: does Unity's and the phone's part. Builds scene 0 through the stand-in SceneManager, runs frames at a
 // fixed step and reads typed commands (README lists them) from standard input or from the file named as argument.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -8,6 +9,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Program
 {
@@ -77,7 +79,11 @@ public static class Program
 			PointerInput.Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), 10);
 			break;
 		case "press":
-			Press(a[1], a.Length > 2 ? string.Join(" ", a.Skip(2)) : null);
+			Press(string.Join(" ", a.Skip(1)));
+			Engine.Step(Step);
+			break;
+		case "back":
+			Input.SimulateKeyDown(KeyCode.Escape);
 			Engine.Step(Step);
 			break;
 		case "wait":
@@ -119,47 +125,49 @@ public static class Program
 		return camera.WorldToScreenPoint(cell.Y(0f));
 	}
 
-	/// <summary>What a scene button wired to Type.Method does: call it on the active object of that type.</summary>
-	static void Press(string target, string arg)
+	/// <summary>The active controls, as a player sees them on the screen.</summary>
+	static IEnumerable<Selectable> Controls()
 	{
-		int dot = target.LastIndexOf('.');
-		var type = typeof(Game).Assembly.GetType(target.Substring(0, dot), true);
-		var methods = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
-			.Where(m => m.Name == target.Substring(dot + 1) && m.GetParameters().Count(q => !q.IsOptional) <= (arg == null ? 0 : 1)
-				&& m.GetParameters().Length >= (arg == null ? 0 : 1))
-			.OrderBy(m => m.GetParameters().Length > 0 && !Convertible(m.GetParameters()[0].ParameterType) ? 1 : 0).ToArray();
-		if (methods.Length == 0)
-			throw new MissingMethodException(target);
-		var method = methods[0];
-		object self = null;
-		if (!method.IsStatic)
+		return Engine.AllObjects<Selectable>(false).Where(c => c.IsActive() && c.interactable);
+	}
+
+	/// <summary>
+	/// A tap on the active Button named NAME (its onClick), or NAME = VALUE set on the active Toggle or Slider of that
+	/// name (its listeners run). Type.Method calls a designer's [ContextMenu] method, as the editor does.
+	/// </summary>
+	public static bool Press(string command)
+	{
+		int eq = command.IndexOf(" = ");
+		string name = eq >= 0 ? command.Substring(0, eq) : command;
+		Selectable control = Controls().FirstOrDefault(c => c.name == name && (c is Button) == (eq < 0));
+		if (control is Button)
+			((Button)control).OnPointerClick(new PointerEventData(EventSystem.current));
+		else if (control is Toggle)
+			((Toggle)control).isOn = bool.Parse(command.Substring(eq + 3));
+		else if (control is Slider)
+			((Slider)control).value = F(command.Substring(eq + 3));
+		else if (!DesignerAction(command))
 		{
-			self = Engine.AllObjects(type).Cast<Component>().FirstOrDefault(c => c.gameObject.activeInHierarchy);
-			if (self == null)
-				throw new InvalidOperationException("no active " + type.Name);
+			Console.WriteLine("! no active control is named " + name);
+			return false;
 		}
-		var parameters = method.GetParameters();
-		object[] args = parameters.Select((q, i) => i == 0 && arg != null ? Convert(arg, q.ParameterType) : q.DefaultValue).ToArray();
-		var result = method.Invoke(self, args);
-		if (method.ReturnType != typeof(void))
-			Console.WriteLine("= " + result);
+		return true;
 	}
 
-	static bool Convertible(Type type)
+	static bool DesignerAction(string command)
 	{
-		return type.IsEnum || type.IsPrimitive || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type);
+		int dot = command.LastIndexOf('.');
+		Type type = dot > 0 ? typeof(Game).Assembly.GetType(command.Substring(0, dot)) : null;
+		MethodInfo method = type == null ? null : type.GetMethod(command.Substring(dot + 1), BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+		if (method == null || !method.IsDefined(typeof(ContextMenu)) || !typeof(Component).IsAssignableFrom(type))
+			return false;
+		// The designer picks the object in the editor, or adds the component to a new one.
+		Component self = Engine.AllObjects(type, false).Cast<Component>().FirstOrDefault() ?? new GameObject(type.Name).AddComponent(type);
+		method.Invoke(self, null);
+		return true;
 	}
 
-	static object Convert(string arg, Type type)
-	{
-		if (type.IsEnum)
-			return Enum.Parse(type, arg);
-		if (typeof(UnityEngine.Object).IsAssignableFrom(type))
-			return Engine.AllObjects(type).Cast<UnityEngine.Object>().FirstOrDefault(o => o.name == arg);
-		return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
-	}
-
-	/// <summary>The screen stand-in: active pages and dialogs, then the text of every active Text/TMP component.</summary>
+	/// <summary>The screen stand-in: active pages and dialogs, the text of every active Text/TMP component, the active controls.</summary>
 	static void Show()
 	{
 		foreach (var page in Engine.AllObjects(typeof(MonoBehaviour)).Cast<MonoBehaviour>()
@@ -171,5 +179,6 @@ public static class Program
 			if (!string.IsNullOrEmpty(text))
 				Console.WriteLine("  " + c.name + ": " + text.Replace("\n", " | "));
 		}
+		Console.WriteLine("controls: " + string.Join(", ", Controls().Select(c => c.name).Distinct()));
 	}
 }

@@ -6,9 +6,8 @@ public partial class Coordinator
 {
     /// <summary>
     /// Runs a line spoken by the internal character. Each text line is one command in the form
-    /// Upgrade's impulse commands use: "Target[Method]=value" sends Method (with the value text,
-    /// when given) to the Game, the current World, this Coordinator or the conversation's Context
-    /// component; "Wait=seconds" holds the conversation.
+    /// Upgrade's impulse commands use: "World[Method]=value" sends Method (with the value text,
+    /// when given) to the current World; "Wait=seconds" holds the conversation.
     /// </summary>
     private IEnumerator Execute(string command, _ConversationInstance context)
     {
@@ -35,17 +34,8 @@ public partial class Coordinator
                     using (Waiter waiter = new Waiter(float.Parse(value)))
                         while (waiter.IsWaiting()) yield return Wait;
                     continue;
-                case "Game":
-                    target = Game;
-                    break;
                 case "World":
                     target = Game.WorldManager.World;
-                    break;
-                case "Coordinator":
-                    target = this;
-                    break;
-                case "Context":
-                    target = context.Context as Component;
                     break;
             }
             if (target == null)

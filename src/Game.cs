@@ -673,7 +673,7 @@ public class Game : MonoBehaviour {
                 return "market://details?id=" + Scene.Instance.AppId;
             case ResourceSet.PaymentTypes.MoreGames:
                 return "M_https://play.google.com/store/apps/dev?id=YOUR_DEVELOPER_ID";
-            case ResourceSet.PaymentTypes.AlveLin:
+            case ResourceSet.PaymentTypes.SharkJump:
                 return "http://studio.example/";
             default:
                 return null;

@@ -255,6 +255,15 @@ public class GameActions : MonoBehaviour
 			this.Input.IsActive = true;
 		}
 
+		// A press held on a plant, longer than a tap and without a drag, opens the plant's menu.
+		if (this.Input.Mode == InputModes.Harvest && !this.Input.IsActive && this.Input.TimeSinceBegin > 0.25f && !Coordinator.HasActiveConversation)
+		{
+			this.BeginInteraction(InputModes.PlantContext, this.Input.Entity);
+			this.Input.IsActive = true;
+			this.PlantContext.Initialise((PlantFriendly)this.Input.Entity);
+			this.PlantContext.Show();
+		}
+
 		switch (this.Input.Mode)
 		{
 		case InputModes.Plant:

@@ -57,7 +57,6 @@ public struct ResourceSet
 		Review = 4,
 		MoreGames = 5,
 		SharkJump = 6,
-		AlveLin = 7,
 	}
 
 	/// <summary>

@@ -1,15 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// The intro: the ship flies in over CrashTime seconds and crashes, which lets the tutorial play
-/// the cinematic conversation; once that is done the begin button is offered (HasDialog).
+/// The intro: the ship crashes after CrashTime seconds, which lets the tutorial play the cinematic
+/// conversation; once that is done the begin button is offered (HasDialog).
 /// </summary>
 public class Sequence_IntroCinematic : MonoBehaviour
 {
 	public Camera Camera;
-	public Transform Ship;
-	public Vector3 ShipFrom = new Vector3(-20f, 15f, 30f);
-	public Vector3 ShipTo = Vector3.zero;
 	public float CrashTime = 4f;
 
 	private float beginTime;
@@ -40,14 +37,10 @@ public class Sequence_IntroCinematic : MonoBehaviour
 		if (t0 <= CrashTime - 1f && t1 > CrashTime - 1f)
 			audio.CinematicWooshNear.PlayOrNull();
 
-		if (Ship != null)
-			Ship.localPosition = Vector3.Lerp(ShipFrom, ShipTo, Easing.PowerIn(0f, 1f, 2f, Mathf.InverseLerp(0f, CrashTime, t1)));
-
 		if (!crashed && t1 >= CrashTime)
 		{
 			crashed = true;
 			audio.CinematicCrash.PlayOrNull();
-			Scene.Instance.CameraManager.Shake(0.5f, 1f);
 		}
 	}
 }

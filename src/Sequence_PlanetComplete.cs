@@ -32,10 +32,7 @@ public class Sequence_PlanetComplete : MonoBehaviour
 		if (t0 <= Sound2 && t1 > Sound2)
 			audio.PlanetComplete1.PlayOrNull();
 		if (t0 <= Sound3 && t1 > Sound3)
-		{
 			audio.PlanetComplete2.PlayOrNull();
-			Scene.Instance.CameraManager.Shake(0.2f, 0.5f);
-		}
 
 		if (RevealOverlay.TimeUntilEnd <= 0)
 			gameObject.SetActive(false);

@@ -25,7 +25,6 @@ public class Sequence_SpaceOdyssey : MonoBehaviour
 		RevealOverlay.TXT_Stats.text = prestige ? "Loop " + (game.Stats.PrestigeCount + 1) : string.Empty;
 		Scene.Instance.AudioManager.LaunchToGalaxies.PlayOrNull();
 		Scene.Instance.AudioManager.BeginSilence(Duration, 0.5f, 1f);
-		Scene.Instance.CameraManager.Shake(0.3f, Duration);
 		gameObject.SetActive(true);
 	}
 

@@ -79,12 +79,13 @@ public class UIWorld : UIGamePage
 
 	public override void NotifyContentActive(bool enable)
 	{
-		// The world view is shown only while the page content is; entering a planet's world marks
-		// it visited.
+		// The world view is shown only while the page content is; entering a planet's world tells
+		// the Coordinator of the visit, then marks it visited.
 		this.WorldManager.gameObject.SetActive(enable);
 
 		if (enable && this.Game.Planet != null)
 		{
+			this.Game.Coordinator.NotifyPlanetVisit(this.Game.Planet);
 			this.Game.Planet.Stats.MarkVisited();
 		}
 

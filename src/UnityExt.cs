@@ -12,11 +12,11 @@ public static class UnityExt
   }
 
   /// <summary>
-  /// The copy stays inactive until its owner sets it up and activates it.
+  /// As Object.Instantiate( original, parent ): the copy is as active as the source.
   /// </summary>
   public static T Instantiate<T>( this T component, Transform parent ) where T : Component
   {
-    return Instantiate( component, parent, false );
+    return Instantiate( component, parent, component.gameObject.activeSelf );
   }
 
   public static T Instantiate<T>( this T component, Transform parent, bool enable, bool inheritLayer = false ) where T : Component

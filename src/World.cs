@@ -1017,7 +1017,7 @@ public class World : Map
 				Mathf.Clamp(Mathf.CeilToInt(5f + 50f * amount * mod), 0, 50), 1f);
 		}
 
-		Game.Stats.NotifyGrowth(growAmt);
+		Game.Stats.NotifyGrowth(growAmt, true);
 	}
 
 	public int ComputeDistanceTo(PointH pos, char type, int maxDist = 5)

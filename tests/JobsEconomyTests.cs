@@ -53,11 +53,6 @@ public class JobsEconomyTests
 		return game;
 	}
 
-	static UITechItem Tile(UITTech tab, string name)
-	{
-		return tab.GetComponentsInChildren<UITechItem>().First(i => i.Item.name == name);
-	}
-
 	[Fact]
 	public void LiveTickRefillsSeedlingsAndGrowsThePlant()
 	{
@@ -101,10 +96,9 @@ public class JobsEconomyTests
 	public void NewDayPaysDailyPlanetCores()
 	{
 		var game = PlayToTabs();
-		var store = (UITTechOffers)game.GameUI.World.TAB_Store;
-		store.ToggleSelf();
+		Play.Press("BTN_Store");
 		Play.Wait(0.5f);
-		store.InvokeAdBonus();
+		Play.Press("BTN_AdBonus");
 		Play.Wait(2f);
 		var daily = game.TechnologyGlobal.GetItem("Daily Cores");
 		Assert.True(game.TechnologyGlobal.Purchase(daily));
@@ -122,12 +116,11 @@ public class JobsEconomyTests
 	public void BuyingTheHoeInTheToolsTabPaysAMelonAndAddsTheTool()
 	{
 		var game = PlayToTabs();
-		var tools = game.GameUI.World.TAB_Tools;
-		tools.ToggleSelf();
+		Play.Press("BTN_Tools");
 		Play.Wait(0.5f);
 		float melons = game.SpaceMelons.Amount;
 
-		Tile(tools, "Hoe").Purchase();
+		Play.Press("Hoe");
 		Play.Wait(0.5f);
 
 		Assert.Equal(melons - 1, game.SpaceMelons.Amount);
@@ -140,17 +133,17 @@ public class JobsEconomyTests
 	{
 		var game = PlayToTabs();
 		var world = game.GameUI.World;
-		world.TAB_Tools.ToggleSelf();
+		Play.Press("BTN_Tools");
 		Play.Wait(0.5f);
 		float melons = game.SpaceMelons.Amount;
 
-		Tile(world.TAB_Tools, "GroBotDuration").Purchase();
+		Play.Press("GroBotDuration");
 		Play.Wait(0.5f);
 		var box = Play.Active<DLG_ActionBox>();
 		Assert.Equal("Need more Space Melons", box.TXT_Title.text);
 		Assert.Equal(melons, game.SpaceMelons.Amount);
 
-		box.ShowAction();
+		Play.Press("BTN_Action");
 		Play.Wait(1f);
 		Assert.True(world.TAB_Store.IsActive);
 		Assert.Null(Play.Active<DLG_ActionBox>());
@@ -162,16 +155,16 @@ public class JobsEconomyTests
 	{
 		var game = PlayToTabs();
 		var store = (UITTechOffers)game.GameUI.World.TAB_Store;
-		store.ToggleSelf();
+		Play.Press("BTN_Store");
 		Play.Wait(0.5f);
 		float melons = game.SpaceMelons.Amount;
 
-		store.InvokeAdBonus();
+		Play.Press("BTN_AdBonus");
 		Play.Wait(2f);
 		Assert.Equal(melons + 100, game.SpaceMelons.Amount);
 
 		Play.Wait(12f);
-		store.InvokeAdDouble();
+		Play.Press("BTN_AdDouble");
 		Play.Wait(1f);
 		Assert.True(store.DoubleAbility.IsActive);
 		Assert.Empty(Engine.Exceptions);
@@ -207,7 +200,7 @@ public class JobsEconomyTests
 		var game = PlayToTabs();
 		var stats = game.GameUI.World.TAB_Statistics;
 
-		stats.ToggleSelf();
+		Play.Press("BTN_Statistics");
 		Play.Wait(0.5f);
 
 		Assert.True(stats.IsActive);
@@ -220,28 +213,30 @@ public class JobsEconomyTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	static UIAbilityItem UnlockFreeGrow(Game game)
+	/// <summary>The abilities tab opened and FreeGrow unlocked with its button, paid with melons from the store's ad.</summary>
+	static Ability UnlockFreeGrow(Game game)
 	{
-		var tab = game.GameUI.World.TAB_Abilities;
-		tab.ToggleSelf();
+		Play.Press("BTN_Store");
 		Play.Wait(0.5f);
-		var item = tab.GetItem(game.Actions.FreeGrow);
-		item.BeginUnlock();
+		Play.Press("BTN_AdBonus");
+		Play.Wait(2f);
+		Play.Press("BTN_Abilities");
 		Play.Wait(0.5f);
-		return item;
+		Play.Press("BTN_Unlock");
+		Play.Wait(0.5f);
+		return game.Actions.FreeGrow;
 	}
 
 	[Fact]
 	public void InvokedAbilityRunsItsDurationThenCoolsDownUntilAnAdResetsIt()
 	{
 		var game = PlayToTabs();
-		float cores = game.PlanetCores.Amount;
-		var item = UnlockFreeGrow(game);
-		var ability = item.Item;
+		float melons = game.SpaceMelons.Amount + 100f;
+		var ability = UnlockFreeGrow(game);
 		Assert.True(ability.Unlocked);
-		Assert.Equal(cores - 1, game.PlanetCores.Amount);
+		Assert.Equal(melons - 20, game.SpaceMelons.Amount);
 
-		item.Invoke();
+		Play.Press("BTN_Invoke");
 		Play.Wait(0.5f);
 		Assert.True(ability.IsActive);
 		Assert.True(game.HasFreeGrowth);
@@ -251,7 +246,7 @@ public class JobsEconomyTests
 		Assert.False(game.HasFreeGrowth);
 		Assert.False(ability.IsReady);
 
-		game.GameUI.World.AbilitiesBar.GetItem(ability).WatchAd();
+		Play.Press("BTN_WatchAd");
 		Play.Wait(1f);
 		Assert.True(ability.IsReady);
 		Assert.Empty(Engine.Exceptions);
@@ -261,7 +256,8 @@ public class JobsEconomyTests
 	public void ActiveAbilitySurvivesSaveAndLoad()
 	{
 		var game = PlayToTabs();
-		UnlockFreeGrow(game).Invoke();
+		UnlockFreeGrow(game);
+		Play.Press("BTN_Invoke");
 		Play.Wait(0.5f);
 		Engine.SendPause(true);
 		Play.Wait(Play.Frame);

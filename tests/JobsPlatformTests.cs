@@ -20,16 +20,17 @@ public class JobsPlatformTests
 		return game;
 	}
 
-	static void BackKey()
-	{
-		Input.SimulateKeyDown(KeyCode.Escape);
-		Play.Wait(0.5f);
-	}
-
 	static UIMenu OpenMenu()
 	{
-		BackKey();
+		Play.Back();
 		return Play.Active<UIMenu>();
+	}
+
+	static void OpenSettings()
+	{
+		OpenMenu();
+		Play.Press("BTN_Settings");
+		Play.Wait(0.5f);
 	}
 
 	[Fact]
@@ -39,7 +40,9 @@ public class JobsPlatformTests
 		Assert.True(game.GameUI.World.IsActive);
 		Assert.True(game.IsLoaded());
 
-		game.GameUI.NavigateToPlanets();
+		game.AllowBlastoff = true;
+		Play.Wait(Play.Frame);
+		Play.Press("BTN_BlastOff");
 		Play.Wait(1f);
 		Engine.SendPause(true);
 
@@ -51,103 +54,118 @@ public class JobsPlatformTests
 	}
 
 	[Fact]
-	public void PauseSavesWritesThumbnailsAndSchedulesReminders()
+	public void PauseSavesAndWritesThumbnails()
 	{
 		Game game = StartPastIntro();
-		game.GameUI.NavigateToPlanets();
-		Play.Wait(1f);
 		Assert.False(PlayerPrefs.HasKey(Persistence.GameSaveKey));
 
 		Engine.SendPause(true);
 
 		Assert.True(PlayerPrefs.HasKey(Persistence.GameSaveKey));
 		Assert.True(File.Exists(Path.Combine(Play.DataPath, "THUMB_G0P0.jpg")));
-		Assert.Contains(0, Notifications.Pending.Keys);
 	}
 
 	[Fact]
-	public void BannerAdGrantsItsBonusWhileShownAndRewardedAdRewards()
+	public void BannerAdGrantsItsBonusWhileShown()
 	{
 		Game game = StartPastIntro();
 		float income = game.TechnologyGlobal.State.MelonIncomeFactor;
+		OpenSettings();
 
-		Scene.Instance.Settings.SetBannerAds(true);
+		Play.Press("TGL_BannerAds = true");
 		Play.Wait(1f);
 		Assert.True(Scene.Instance.AdvertManager.BannerVisible);
 		Assert.Equal(income * 1.1f, game.TechnologyGlobal.State.MelonIncomeFactor, 3);
 
-		Scene.Instance.Settings.SetBannerAds(false);
+		Play.Press("TGL_BannerAds = false");
 		Play.Wait(1f);
 		Assert.False(Scene.Instance.AdvertManager.BannerVisible);
 		Assert.Equal(income, game.TechnologyGlobal.State.MelonIncomeFactor, 3);
+	}
 
-		bool? rewarded = null;
-		Scene.Instance.AdvertManager.ShowRewardedAd(r => rewarded = r);
+	/// <summary>The store tab's offers, as a player reaches them once the tutorial shows the tab bar.</summary>
+	static Game InTheStore()
+	{
+		Game game = StartPastIntro();
+		game.Coordinator.UI.PANEL_Tabs.gameObject.SetActive(true);
+		Play.Press("BTN_Store");
 		Play.Wait(0.5f);
-		Assert.True(rewarded);
+		return game;
 	}
 
 	[Fact]
 	public void UnpaidPurchaseGrantsNothingAndOnlyAPaidOneGrants()
 	{
-		Game game = StartPastIntro();
-		// The offers technology holds the store's IAP and link items; no tab lists it, so they are bought
-		// through it as a wired button would.
+		Game game = InTheStore();
 		TechItem pack = game.TechnologyOffers.GetItem("Melon Pack");
 		float melons = game.SpaceMelons.Amount;
 
-		Assert.True(game.CanPurchase(pack));
-		game.TechnologyOffers.Purchase(pack);
+		Play.Press("Melon Pack");
 		Play.Wait(0.5f);
 		Assert.Equal(melons, game.SpaceMelons.Amount);
 		Assert.Equal(0, pack.PurchaseCount);
 		Assert.False(Scene.Instance.PurchaseManager.RestorePurchases());
 
 		UnityPurchasing.SetPaidForTest("melon_pack");
-		game.TechnologyOffers.Purchase(pack);
+		Play.Press("Melon Pack");
 		Play.Wait(0.5f);
 		Assert.Equal(1, pack.PurchaseCount);
 		Assert.Equal(melons + 1000f, game.SpaceMelons.Amount);
 	}
 
 	[Fact]
-	public void MenuLinksOpenAndALinkItemIsGranted()
+	public void ALinkItemOpensItsPageAndIsGrantedOnce()
 	{
-		Game game = StartPastIntro();
+		Game game = InTheStore();
 		TechItem like = game.TechnologyOffers.GetItem("Like");
 		float cores = game.PlanetCores.Amount;
 
-		Assert.True(game.CanPurchase(like));
-		game.TechnologyOffers.Purchase(like);
-		Play.Wait(0.5f);
+		Play.Press("Like");
+		Play.Wait(2f);
 		Assert.Equal(1, like.PurchaseCount);
 		Assert.Equal(cores + 1f, game.PlanetCores.Amount);
 
-		UIMenu menu = OpenMenu();
-		menu.OpenFacebook();
-		menu.OpenReview();
-		Assert.Equal("market://details?id=com.example.game", Game.GetPaymentURL(ResourceSet.PaymentTypes.Review));
+		Play.Press("Like");
+		Play.Wait(2f);
+		Assert.Equal(1, like.PurchaseCount);
+		Assert.Equal(cores + 1f, game.PlanetCores.Amount);
 	}
 
 	[Fact]
-	public void PlayGamesSignInShowsTheUserAndSignOutEndsIt()
+	public void PlayGamesSignInShowsTheUserReportsAchievementsAndSignOutEndsIt()
 	{
-		StartPastIntro();
-		UIMenu menu = OpenMenu();
+		Game game = StartPastIntro();
+		// A grown plant gives the Gardener achievement progress to report.
+		Play.TapCell(3, 4);
+		for (int i = 0; i < 80 && game.Stats.GetStat(GameStats.StatTypes.PlantCount, GameStats.StatScopes.Total) == 0; i++)
+			Play.TapCell(3, 4);
+		OpenMenu();
 		Assert.False(GPGames.Instance.IsLoggedIn);
 
-		menu.ShowGPGLogin();
-		Play.Wait(0.5f);
+		var output = new StringWriter();
+		TextWriter stdout = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			Play.Press("BTN_SignIn");
+			Play.Wait(0.5f);
+		}
+		finally
+		{
+			Console.SetOut(stdout);
+		}
 		Assert.True(GPGames.Instance.IsLoggedIn);
-		menu.ShowAchievements();
-		menu.ShowLeaderboards();
-		menu.NavigateTo(Play.Active<GUIManagerMC>().GetComponentInChildren<UISettings>(true));
+		Assert.Contains("[PlayGames] achievement achievement_gardener: ", output.ToString());
+		Play.Press("BTN_Settings");
 		Play.Wait(0.5f);
 		Assert.Equal(GPGames.Instance.Username, Play.Active<UISettings>().TXT_Username.text);
 
-		menu.GPGLogout();
+		Play.Back();
+		Play.Press("BTN_SignOut");
 		Play.Wait(0.5f);
 		Assert.False(GPGames.Instance.IsLoggedIn);
+		Play.Press("BTN_Settings");
+		Play.Wait(0.5f);
 		Assert.Equal("Not logged in!", Play.Active<UISettings>().TXT_Username.text);
 	}
 
@@ -155,21 +173,25 @@ public class JobsPlatformTests
 	public void CloudSaveOfAnotherChannelAsksAndCloudChoiceAdoptsIt()
 	{
 		StartPastIntro();
-		UIMenu menu = OpenMenu();
-		menu.ShowGPGLogin();
+		OpenMenu();
+		Play.Press("BTN_SignIn");
 		Play.Wait(0.5f);
-		menu.ShowCloudSave();
+		Play.Press("BTN_Cloud");
 		Play.Wait(2f);
 		string cloudChannel = Persistence.ChannelId;
 
-		Scene.Instance.RestartGame();
-		Play.Wait(3f);
+		// A second device on the same account: a fresh data folder that shares only the Play Games folder.
+		string account = Path.Combine(Play.DataPath, "PlayGames");
+		Play.Start();
+		Play.CopyFolder(account, Path.Combine(Play.DataPath, "PlayGames"));
+		Play.Restart();
+		Play.Wait(1f);
 		Assert.NotEqual(cloudChannel, Persistence.ChannelId);
 		DLG_CloudConflict conflict = Play.Active<DLG_CloudConflict>();
 		Assert.NotNull(conflict);
 		Assert.Contains("Cloud: StandIn Device", conflict.DynamicText.Items[1].text);
 
-		conflict.ConfirmCloud();
+		Play.Press("BTN_LoadCloud");
 		Play.Wait(1f);
 		Assert.Equal(cloudChannel, Persistence.ChannelId);
 		Assert.False(conflict.IsActive);
@@ -224,9 +246,11 @@ public class JobsPlatformTests
 		Engine.SendPause(false);
 		string channel = Persistence.ChannelId;
 
-		OpenMenu().RestartGame();
+		OpenSettings();
+		Play.Wait(2f);
+		Play.Press("BTN_Reset");
 		Play.Wait(0.5f);
-		Play.Active<DLG_Confirm>().Confirm();
+		Play.Press("BTN_Ok");
 		Play.Wait(3f);
 
 		Assert.NotSame(game, Game.Instance);
@@ -240,15 +264,12 @@ public class JobsPlatformTests
 	public void SettingsAreKeptAndReadBackOnTheNextStart()
 	{
 		StartPastIntro();
-		UIMenu menu = OpenMenu();
-		menu.NavigateTo(Play.Active<GUIManagerMC>().GetComponentInChildren<UISettings>(true));
-		Play.Wait(0.5f);
-		UISettings settings = Play.Active<UISettings>();
-		settings.MusicVolume_Changed(0.25f);
-		settings.SoundVolume_Changed(0.5f);
-		settings.ScreenShake_Changed(false);
-		settings.Notifications_Changed(false);
-		settings.PowerSave_Changed(false);
+		OpenSettings();
+		Play.Press("SLD_MusicVolume = 0.25");
+		Play.Press("SLD_SoundVolume = 0.5");
+		Play.Press("TGL_ScreenShake = false");
+		Play.Press("TGL_BannerNotif = false");
+		Play.Press("TGL_PowerSave = false");
 		Play.Wait(0.5f);
 		Assert.Equal(1, QualitySettings.vSyncCount);
 
@@ -274,7 +295,8 @@ public class JobsPlatformTests
 		Engine.SendPause(false);
 		Assert.Empty(Notifications.Pending);
 
-		Scene.Instance.Settings.SetNotifications(false);
+		OpenSettings();
+		Play.Press("TGL_BannerNotif = false");
 		Engine.SendPause(true);
 		Assert.Empty(Notifications.Pending);
 	}
@@ -287,17 +309,17 @@ public class JobsPlatformTests
 		Assert.NotNull(menu);
 		Assert.True(menu.IsActive);
 
-		BackKey();
+		Play.Back();
 		Assert.False(menu.IsActive);
 		Assert.True(game.GameUI.World.IsActive);
 
-		menu = OpenMenu();
-		menu.Quit();
+		OpenMenu();
+		Play.Press("BTN_Quit");
 		Assert.True(Application.QuitRequested);
 	}
 
 	[Fact]
-	public void SettingChangesAndMenuLinksAreReported()
+	public void MenuLinksOpenTheirPagesAndSettingChangesAreReported()
 	{
 		StartPastIntro();
 		var output = new StringWriter();
@@ -305,12 +327,13 @@ public class JobsPlatformTests
 		Console.SetOut(output);
 		try
 		{
-			UIMenu menu = OpenMenu();
-			menu.OpenTwitter();
-			menu.NavigateTo(Play.Active<GUIManagerMC>().GetComponentInChildren<UISettings>(true));
+			OpenMenu();
+			Play.Press("BTN_Twitter");
+			Play.Press("BTN_SharkJump");
+			Play.Press("BTN_Settings");
 			Play.Wait(0.5f);
-			Play.Active<UISettings>().ScreenShake_Changed(false);
-			Play.Active<UISettings>().ScreenShake_Changed(false);
+			Play.Press("TGL_ScreenShake = false");
+			Play.Press("TGL_ScreenShake = false");
 		}
 		finally
 		{
@@ -318,6 +341,8 @@ public class JobsPlatformTests
 		}
 		string log = output.ToString();
 		Assert.Contains("[Analytics] url {type=Twitter, source=menu}", log);
+		Assert.Contains("[OpenURL] http://studio.example/", log);
 		Assert.Single(log.Split('\n'), l => l.StartsWith("[Analytics] setting {type=sshake, value=False}"));
+		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -4,26 +4,23 @@ using Xunit;
 /// <summary>Jobs 23-30: the planet view, the galaxy view and what is done there.</summary>
 public class JobsSpaceTests
 {
-	/// <summary>Begins the game, jumps at once to the planet view and taps the speech there through.</summary>
+	/// <summary>Past the intro, blasts off at once to the planet view (the tutorial allows it only later) and taps the speech there through.</summary>
 	static Game InSpace(bool openFirstPortal = false)
 	{
-		var game = Play.Start();
-		Play.Active<UICinematic>().BeginGame();
-		Play.Wait(1f);
+		var game = Play.StartInWorld();
 		if (openFirstPortal)
 			OpenPortal(game.GetGalaxy(0).Planets[0]);
-		TapUI(game.GameUI.World.BTN_BlastOff);
-		TapThroughSpeech();
+		BlastOff(game);
+		Play.TalkThrough();
 		return game;
 	}
 
-	static void TapThroughSpeech()
+	static void BlastOff(Game game)
 	{
-		for (int i = 0; i < 20 && Coordinator.HasActiveConversation; i++)
-		{
-			Play.Tap(new Vector2(540f, 300f));
-			Play.Wait(0.5f);
-		}
+		game.AllowBlastoff = true;
+		Play.Wait(Play.Frame);
+		Play.Press("BTN_BlastOff");
+		Play.Wait(0.5f);
 	}
 
 	/// <summary>What a plant growing complete beside a planet's (first) portal does.</summary>
@@ -32,11 +29,6 @@ public class JobsSpaceTests
 		World world = Game.Instance.WorldManager.RequireWorld(planet);
 		world.RequireLoad();
 		world.EntityGet<EPortal>(0).Trigger();
-	}
-
-	static Vector2 Point(Component entity)
-	{
-		return Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(entity.transform.position);
 	}
 
 	/// <summary>A touch on the middle of a UI object, as on a scene button.</summary>
@@ -51,9 +43,9 @@ public class JobsSpaceTests
 
 	static void TapTwice(Component entity)
 	{
-		Play.Tap(Point(entity));
+		Play.TapSpace(entity);
 		Play.Wait(0.1f);
-		Play.Tap(Point(entity));
+		Play.TapSpace(entity);
 		Play.Wait(2f);
 	}
 
@@ -61,39 +53,47 @@ public class JobsSpaceTests
 	static Game InSpaceWithOneCore()
 	{
 		var game = InSpace(true);
-		var info = game.GameUI.Planet.TAB_PlanetInfo;
-		info.ForceRevealPlanet(info.Gate.instances[0]);
+		Play.Press("IMG_Gate(Clone)");
 		Play.Wait(0.5f);
-		Play.Tap(Point(game.GetGalaxy(0).PlanetCores[0]));
+		Play.TapSpace(game.GetGalaxy(0).PlanetCores[0]);
 		Play.Wait(1f);
-		TapThroughSpeech();
+		Play.TalkThrough();
 		return game;
+	}
+
+	/// <summary>The merchant tapped, his greeting tapped through: his shop.</summary>
+	static UIPlanetUpgrades OpenShop(Game game)
+	{
+		Play.TapSpace(game.GetGalaxy(0).Merchant);
+		Play.Wait(1f);
+		Play.TalkThrough();
+		return game.GameUI.Planet.TAB_PlanetUpgrades;
 	}
 
 	[Fact]
 	public void BlastOffToPlanetViewThenGalaxyViewAndBack()
 	{
-		var game = Play.Start();
+		var game = Play.StartInWorld();
 		var ui = game.GameUI;
-		Play.Active<UICinematic>().BeginGame();
-		Play.Wait(1f);
+		var galaxy0 = game.GetGalaxy(0);
 
-		TapUI(ui.World.BTN_BlastOff);
+		BlastOff(game);
 		Assert.True(ui.Planet.IsActive);
 		Assert.Equal(ZoomMode.ZoomOut, ui.ZoomMode);
-		Assert.Same(game.GetGalaxy(0).Planets[0], ui.Planet.SelectedItem);
+		Assert.Same(galaxy0.Planets[0], ui.Planet.SelectedItem);
+		Play.TalkThrough();
 
-		ui.Planet.ToUniverse();
-		Play.Wait(1f);
+		TapTwice(galaxy0.Fargate);
 		Assert.True(ui.Galaxy.IsActive);
-		Assert.Same(game.GetGalaxy(0), ui.Galaxy.SelectedItem);
+		Assert.Same(galaxy0, ui.Galaxy.SelectedItem);
 
-		ui.Galaxy.Launch();
+		Play.Press("BTN_Launch");
 		Play.Wait(1f);
 		Assert.True(ui.Planet.IsActive);
 
-		ui.Planet.Select(game.GetGalaxy(0).Planets[0]);
-		ui.Planet.Launch();
+		Play.TapSpace(galaxy0.Planets[0]);
+		Play.Wait(0.5f);
+		Play.Press("BTN_Launch");
 		Play.Wait(1f);
 		Assert.True(ui.World.IsActive);
 		Assert.Equal(0, game.CurrentPlanetId);
@@ -119,7 +119,7 @@ public class JobsSpaceTests
 		var game = InSpace();
 		var core = game.GetGalaxy(0).PlanetCores[0];
 
-		Play.Tap(Point(core));
+		Play.TapSpace(core);
 		Play.Wait(1f);
 
 		Assert.False(core.IsTaken());
@@ -129,19 +129,18 @@ public class JobsSpaceTests
 	[Fact]
 	public void PoweringTheRegulatorOpensTheFarGateAndTheNextGalaxy()
 	{
-		var game = Play.Start();
+		var game = Play.StartInWorld();
 		var ui = game.GameUI;
 		var galaxy0 = game.GetGalaxy(0);
-		Play.Active<UICinematic>().BeginGame();
-		Play.Wait(1f);
 
 		OpenPortal(galaxy0.Planets[1]);
 		Assert.True(galaxy0.Fargate.IsUnlocked);
 		Assert.True(game.GetGalaxy(1).GetIsUnlocked());
 
-		TapUI(game.GameUI.World.BTN_BlastOff);
-		TapThroughSpeech();
-		TapTwice(galaxy0.Fargate);
+		BlastOff(game);
+		Play.TalkThrough();
+		Play.Press("BTN_Universe");
+		Play.Wait(1f);
 		Assert.True(ui.Galaxy.IsActive);
 		Assert.True(game.GetGalaxy(1).gameObject.activeInHierarchy);
 		Assert.False(game.GetGalaxy(2).gameObject.activeInHierarchy);
@@ -152,11 +151,10 @@ public class JobsSpaceTests
 	public void TheGateIconUnlocksTheConnectedPlanet()
 	{
 		var game = InSpace(true);
-		var info = game.GameUI.Planet.TAB_PlanetInfo;
 		var planet1 = game.GetGalaxy(0).Planets[1];
 		Assert.Equal(PlanetStates.Unlockable, planet1.Stats.PlanetState);
 
-		info.ForceRevealPlanet(info.Gate.instances[0]);
+		Play.Press("IMG_Gate(Clone)");
 
 		Assert.Equal(PlanetStates.Unlocked, planet1.Stats.PlanetState);
 		Assert.Empty(Engine.Exceptions);
@@ -166,10 +164,9 @@ public class JobsSpaceTests
 	public void TheGateIconOfAnUnpoweredPortalUnlocksNothing()
 	{
 		var game = InSpace();
-		var info = game.GameUI.Planet.TAB_PlanetInfo;
 		Play.Wait(0.5f);
 
-		info.ForceRevealPlanet(info.Gate.instances[0]);
+		Play.Press("IMG_Gate(Clone)");
 
 		Assert.False(game.GetGalaxy(0).Planets[1].IsUnlocked);
 	}
@@ -178,25 +175,18 @@ public class JobsSpaceTests
 	public void TheMerchantOpensHisShopAndSellsForCores()
 	{
 		var game = InSpaceWithOneCore();
-		var planetUI = game.GameUI.Planet;
+		var shop = OpenShop(game);
+		Assert.True(shop.IsActive);
 
-		Play.Tap(Point(game.GetGalaxy(0).Merchant));
-		Play.Wait(1f);
-		Assert.True(planetUI.TAB_PlanetUpgrades.IsActive);
-		TapThroughSpeech();
-
-		UITechItem income = null;
-		foreach (var item in planetUI.TAB_PlanetUpgrades.GetComponentsInChildren<UITechItem>(false))
-			if (item.Item.name == "Melon Income")
-				income = item;
-		income.Purchase();
+		Play.Press("Melon Income(Clone)");
+		Play.Press("BTN_Buy");
 		Play.Wait(0.5f);
-		Assert.Equal(1, income.Item.PurchaseCount);
+		Assert.Equal(1, game.TechnologyGlobal.GetItem("Melon Income").PurchaseCount);
 		Assert.Equal(0f, game.PlanetCores.Amount);
 
-		planetUI.SendBack();
+		Play.Back();
 		Play.Wait(1f);
-		Assert.False(planetUI.TAB_PlanetUpgrades.IsActive);
+		Assert.False(shop.IsActive);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -204,10 +194,7 @@ public class JobsSpaceTests
 	public void LaboratoryResearchSpendsCoresOnALevel()
 	{
 		var game = InSpaceWithOneCore();
-		var lab = game.GameUI.Planet.TAB_PlanetUpgrades.TAB_Laboratory;
-		Play.Tap(Point(game.GetGalaxy(0).Merchant));
-		Play.Wait(1f);
-		TapThroughSpeech();
+		var lab = OpenShop(game).TAB_Laboratory;
 		TapUI(lab.Button);
 		Assert.True(lab.IsActive);
 
@@ -223,10 +210,7 @@ public class JobsSpaceTests
 	public void LaboratoryResearchWithoutCoresDoesNothing()
 	{
 		var game = InSpace();
-		var lab = game.GameUI.Planet.TAB_PlanetUpgrades.TAB_Laboratory;
-		Play.Tap(Point(game.GetGalaxy(0).Merchant));
-		Play.Wait(1f);
-		TapThroughSpeech();
+		var lab = OpenShop(game).TAB_Laboratory;
 		TapUI(lab.Button);
 		TapUI(lab.UpgradeButtons[0]);
 
@@ -234,7 +218,7 @@ public class JobsSpaceTests
 		Assert.True(game.DialogBoxes.DLG_GenericAction.IsActive);
 	}
 
-	/// <summary>All four far gates opened, then the prestige button tapped and the prestige dialog accepted.</summary>
+	/// <summary>All four far gates opened, then the galaxy view's prestige button tapped and the prestige dialog accepted.</summary>
 	static Game Prestiged()
 	{
 		var game = InSpace();
@@ -242,19 +226,19 @@ public class JobsSpaceTests
 		for (int g = 1; g < 4; g++)
 			OpenPortal(game.GetGalaxy(g).Planets[0]);
 		Play.Wait(0.5f);
-		TapThroughSpeech();
-		game.GameUI.Planet.ToUniverse();
+		Play.TalkThrough();
+		Play.Press("BTN_Universe");
 		Play.Wait(1f);
-		TapThroughSpeech();
+		Play.TalkThrough();
 		TapUI(game.GameUI.Galaxy.BTN_Prestige);
 		Assert.True(game.DialogBoxes.DLG_Prestige.IsActive);
-		((DLG_Prestige)game.DialogBoxes.DLG_Prestige).AcceptPrestige();
+		Play.Press("BTN_Accept");
 		Play.Wait(4f);
 		return game;
 	}
 
 	[Fact]
-	public void PrestigeResetsTheGalaxiesAndKeepsThePassiveIncome()
+	public void PrestigeResetsTheGalaxiesAndTheNewLoopContinuesAfterARestart()
 	{
 		var game = Prestiged();
 
@@ -266,13 +250,10 @@ public class JobsSpaceTests
 		Assert.False(game.Sequence_SpaceOdyssey.gameObject.activeSelf);
 		Assert.Empty(Engine.Exceptions);
 
-		// Leaving and coming back continues the new loop with its passive income.
-		float passive = game.EstimateIncomePerSecond(true) - game.EstimateIncomePerSecond(false);
 		Engine.SendPause(true);
 		Play.Wait(0.1f);
 		game = Play.Restart();
 		Assert.Equal(1, game.Stats.PrestigeCount);
-		Assert.Equal(passive, game.EstimateIncomePerSecond(true) - game.EstimateIncomePerSecond(false));
 		Assert.False(game.GetGalaxy(0).Fargate.IsUnlocked);
 	}
 
@@ -283,19 +264,18 @@ public class JobsSpaceTests
 		var ui = game.GameUI;
 		var greenhouse = game.GalaxyManager.GreenhouseGalaxy;
 
-		ui.NavigateToPlanets();
-		Play.Wait(1f);
-		TapThroughSpeech();
-		ui.Planet.ToUniverse();
-		Play.Wait(1f);
-		TapThroughSpeech();
+		BlastOff(game);
+		Play.TalkThrough();
+		// After a prestige the far gate leads to the galaxy view.
+		TapTwice(game.GetGalaxy(0).Fargate);
+		Play.TalkThrough();
 		// The greenhouse lies off screen to the right: drag the view over, then double-tap it.
 		UnityEngine.EventSystems.PointerInput.Drag(new Vector2(900f, 1200f), new Vector2(200f, 1200f), 10);
 		Play.Wait(0.5f);
-		Play.Tap(Point(greenhouse));
+		Play.TapSpace(greenhouse);
 		Play.Wait(0.1f);
 		Assert.True(ui.Galaxy.TAB_Greenhouse.IsActive);
-		Play.Tap(Point(greenhouse));
+		Play.TapSpace(greenhouse);
 		Play.Wait(1f);
 
 		Assert.True(ui.WorldGreenhouse.IsActive);

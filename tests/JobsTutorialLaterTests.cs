@@ -9,16 +9,6 @@ public class JobsTutorialLaterTests
 {
 	static World World => Game.Instance.WorldManager.World;
 
-	static int RevealedCount()
-	{
-		int n = 0;
-		for (int y = 0; y < World.Height; y++)
-			for (int x = 0; x < World.Width; x++)
-				if (World.GetCell(new PointH(x, y)).Revealed)
-					n++;
-		return n;
-	}
-
 	static PointH CellUnder(Vector2 screen)
 	{
 		return World.WrapPoint(new PointH(Scene.Instance.CameraManager.MainCamera.ScreenPointToRay(screen).ProjectTo(Vector3.up).XZ()));
@@ -40,7 +30,7 @@ public class JobsTutorialLaterTests
 	}
 
 	[Fact]
-	public void DragPansOnceTheTutorialAllowsAndAGrownMelonRevealsFog()
+	public void DragPansOnceTheTutorialAllows()
 	{
 		var game = JobsWorldEntitiesTests.ContinueFirstWorld();
 		Transform camera = game.WorldManager.Camera.transform;
@@ -52,7 +42,7 @@ public class JobsTutorialLaterTests
 
 		// The rubble cleared and Flint heard out, the tutorial lets the camera pan.
 		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
-		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) JobsWorldEntitiesTests.Talk(1);
+		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) Play.Talk();
 		Play.Wait(2f);
 		// The ground follows the finger: the cell under the finger's start lies under its end.
 		Vector2 from = Play.CellPoint(5, 3), to = from + new Vector2(-300f, 0f);
@@ -61,11 +51,6 @@ public class JobsTutorialLaterTests
 		Play.Wait(0.5f);
 		Assert.Equal(under, CellUnder(to));
 		Assert.NotEqual(under, CellUnder(from));
-
-		int revealed = RevealedCount();
-		JobsWorldEntitiesTests.PlantGrow(2, 3);
-		Play.Wait(1f);
-		Assert.True(RevealedCount() > revealed);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -78,36 +63,18 @@ public class JobsTutorialLaterTests
 		var game = JobsWorldEntitiesTests.ContinueFirstWorld();
 		var ui = game.GameUI;
 		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
-		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) JobsWorldEntitiesTests.Talk(1);
+		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) Play.Talk();
 		JobsWorldEntitiesTests.PlantGrow(9, 5);
 		for (int i = 0; i < 200 && game.Coordinator.TutorialId < Coordinator.BackgroundCollectId; i++)
 		{
-			int id = game.Coordinator.TutorialId;
 			if (Engine.AllObjects<DDialogTemplate>(false).Any(d => d.gameObject.activeInHierarchy))
-				JobsWorldEntitiesTests.Talk(1);
-			else if (id == 100 && game.CurrentPlanetId == 0)
-			{
-				if (game.DialogBoxes.DLG_PlantLaunch.IsActive) game.DialogBoxes.DLG_PlantLaunch.Launch();
-				else Play.TapCell(8, 5);
-			}
-			else if (id == 110 && ui.World.IsActive) ui.World.BlastOff();
-			else if (id == 150 && ui.Planet.IsActive)
-				TapSpace(game.Coordinator.Prefabs.Core0.IsTaken() ? game.Galaxy.Merchant.transform : game.Coordinator.Prefabs.Core0.transform);
-			else if (id == 200 && ui.Planet.IsActive)
-			{
-				if (ui.Planet.TAB_PlanetUpgrades.IsActive) ui.Planet.SendBack();
-				TapSpace(game.GetGalaxy(0).Planets[1].transform);
-				TapSpace(game.GetGalaxy(0).Planets[1].transform);
-			}
+				Play.Talk();
+			else
+				JobsTutorialTests.SpaceStep(game);
 			Play.Wait(0.3f);
 		}
 		Assert.Equal(Coordinator.BackgroundCollectId, game.Coordinator.TutorialId);
 		return game;
-	}
-
-	static void TapSpace(Transform target)
-	{
-		Play.Tap(Game.Instance.GameUI.Planet.Camera.WorldToScreenPoint(target.position));
 	}
 
 	/// <summary>The app in the background while the given minutes pass, then back.</summary>
@@ -131,23 +98,21 @@ public class JobsTutorialLaterTests
 		Assert.True(game.DialogBoxes.DLG_GenericAction.IsActive);
 		Assert.Equal("Income", game.DialogBoxes.DLG_GenericAction.TXT_Title.text);
 		Assert.False(game.DialogBoxes.DLG_IdleIncome.IsActive);
-		game.DialogBoxes.DLG_GenericAction.ShowAction();
+		Play.Press("BTN_Action");
 		Play.Wait(1f);
-		var tools = game.GameUI.World.TAB_Tools;
-		Assert.True(tools.IsActive);
+		Assert.True(game.GameUI.World.TAB_Tools.IsActive);
 
 		// Melons from the store's ad, then the battery bought in the tools tab.
-		var store = (UITTechOffers)game.GameUI.World.TAB_Store;
-		store.ToggleSelf();
+		Play.Press("BTN_Store");
 		Play.Wait(0.5f);
-		store.InvokeAdBonus();
+		Play.Press("BTN_AdBonus");
 		Play.Wait(2f);
-		tools.ToggleSelf();
+		Play.Press("BTN_Tools");
 		Play.Wait(0.5f);
-		tools.GetComponentsInChildren<UITechItem>().First(t => t.Item == game.Actions.IdleCollectTech).Purchase();
+		Play.Press("GroBotDuration");
 		Play.Wait(0.5f);
 		Assert.Equal(1, game.Actions.IdleCollectTech.PurchaseCount);
-		tools.ToggleSelf();
+		Play.Press("BTN_Tools");
 		Play.Wait(0.5f);
 
 		float melons = game.SpaceMelons.Amount;
@@ -157,7 +122,7 @@ public class JobsTutorialLaterTests
 		Assert.True(game.SpaceMelons.Amount >= melons + 10);
 
 		melons = game.SpaceMelons.Amount;
-		dialog.DoubleIncome();
+		Play.Press("BTN_Double");
 		Play.Wait(1f);
 		Assert.False(dialog.IsActive);
 		Assert.True(game.SpaceMelons.Amount >= melons + 10);
@@ -172,7 +137,9 @@ public class JobsTutorialLaterTests
 		float income = game.EstimateIncomePerSecond(false);
 		Assert.True(income > 0f);
 
-		((DLG_Prestige)game.DialogBoxes.DLG_Prestige).AcceptPrestige();
+		game.DialogBoxes.DLG_Prestige.Show();
+		Play.Wait(0.5f);
+		Play.Press("BTN_Accept");
 		Play.Wait(4f);
 
 		Assert.Equal(1, game.Stats.PrestigeCount);

@@ -8,7 +8,6 @@ public class JobsTutorialTests
 	static Game G => Game.Instance;
 	static World W => G.WorldManager.World;
 	static Coordinator C => G.Coordinator;
-	static readonly Vector2 ToolsTab = new Vector2(108f, 77f);
 
 	static Text SpeechText()
 	{
@@ -50,9 +49,30 @@ public class JobsTutorialTests
 		return PointH.Invalid;
 	}
 
-	static void TapSpace(Transform target)
+	/// <summary>
+	/// The tutorial's lessons past the first world, as a player plays them: the launch from the powered portal, blast
+	/// off, the core, the merchant, planet 1. False when none is due.
+	/// </summary>
+	internal static bool SpaceStep(Game game)
 	{
-		Play.Tap(G.GameUI.Planet.Camera.WorldToScreenPoint(target.position));
+		int id = game.Coordinator.TutorialId;
+		UIGame ui = game.GameUI;
+		if (id == 100 && game.CurrentPlanetId == 0)
+		{
+			if (game.DialogBoxes.DLG_PlantLaunch.IsActive) Play.Press("BTN_Launch");
+			else Play.TapCell(8, 5);
+		}
+		else if (id == 110 && ui.World.IsActive) Play.Press("BTN_BlastOff");
+		else if (id == 150 && ui.Planet.IsActive) Play.TapSpace(game.Coordinator.Prefabs.Core0.IsTaken() ? (Component)game.Galaxy.Merchant : game.Coordinator.Prefabs.Core0);
+		else if (id == 200 && ui.Planet.IsActive)
+		{
+			if (ui.Planet.TAB_PlanetUpgrades.IsActive) Play.Back();
+			// Two taps on planet 1: select, then launch.
+			Play.TapSpace(game.GetGalaxy(0).Planets[1]);
+			Play.TapSpace(game.GetGalaxy(0).Planets[1]);
+		}
+		else return false;
+		return true;
 	}
 
 	/// <summary>One move of a player who does what the speech (or the stage, when nobody speaks) asks.</summary>
@@ -62,17 +82,18 @@ public class JobsTutorialTests
 		string s = speech != null ? speech.text : "";
 		int id = C.TutorialId;
 		bool tabLesson = new[] { "Open the", "While we", "Hmm, the h", "Another s", "Nice, now", "Now we can" }.Any(s.StartsWith);
-		if (!tabLesson && C.UI.TAB_Tools.IsActive) Play.Tap(ToolsTab);
+		if (!tabLesson && C.UI.TAB_Tools.IsActive) Play.Press("BTN_Tools");
 		else if (s.StartsWith("Let's use")) Plant(new PointH(3, 2));
 		else if (s.StartsWith("Nice! The") || s.StartsWith("Keep tap") || s.StartsWith("Your first")) Grow(new PointH(3, 2), true);
 		else if (s.StartsWith("It costs") || s.StartsWith("Let's try ano")) Plant(new PointH(5, 4));
-		else if (s.StartsWith("Open the") || s.StartsWith("While we")) { Melons(s.StartsWith("Open") ? 3 : 2); Play.Tap(ToolsTab); }
-		else if (s.StartsWith("Hmm, the h")) Play.Tap(new Vector2(540f, 1100f));
-		else if (s.StartsWith("Another s")) Play.Tap(new Vector2(540f, 950f));
-		else if (s.StartsWith("Nice, now") || s.StartsWith("Now we can")) Play.Tap(ToolsTab);
+		else if (s.StartsWith("Open the") || s.StartsWith("While we")) { Melons(s.StartsWith("Open") ? 3 : 2); Play.Press("BTN_Tools"); }
+		else if (s.StartsWith("Hmm, the h")) Play.Press("Hoe");
+		else if (s.StartsWith("Another s")) Play.Press("Seeder");
+		else if (s.StartsWith("Nice, now") || s.StartsWith("Now we can")) Play.Press("BTN_Tools");
+		else if (s.StartsWith("Tap the dirt")) { Play.TapCell(6, 4); hoed = true; }
 		else if (s.StartsWith("Let's try and") || s.StartsWith("Hmm, our")) Plant(Beside(Enemy, CellType.GrassPlantable));
 		else if (s.StartsWith("I think I s")) for (int k = 0; k < 10; k++) Play.TapCell(7, 5);
-		else if (s.Length > 0) Play.Tap(new Vector2(540f, speech.transform.parent.name == "DLG_Inline" ? 1700f : 300f));
+		else if (s.Length > 0) Play.Talk();
 		else if (id == 40) Grow(new PointH(5, 4));
 		else if (id >= 60 && id <= 69 && Enemy != null) foreach (var plant in W.EPlantFriendlys.Where(p => PointH.Distance(p.GridPosition, Enemy.GridPosition) == 1).ToArray()) Grow(plant.GridPosition);
 		else if (id == 90 && G.CurrentPlanetId == 0)
@@ -81,27 +102,16 @@ public class JobsTutorialTests
 			var grown = Beside(portal, CellType.Plant);
 			if (grown != PointH.Invalid) Grow(grown); else Plant(Beside(portal, CellType.GrassPlantable));
 		}
-		else if (id == 100 && G.CurrentPlanetId == 0)
-		{
-			if (G.DialogBoxes.DLG_PlantLaunch.IsActive) G.DialogBoxes.DLG_PlantLaunch.Launch();
-			else Play.TapCell(8, 5);
-		}
-		else if (id == 110 && G.GameUI.World.IsActive) G.GameUI.World.BlastOff();
-		else if (id == 150 && G.GameUI.Planet.IsActive) TapSpace(C.Prefabs.Core0.IsTaken() ? G.Galaxy.Merchant.transform : C.Prefabs.Core0.transform);
-		else if (id == 200 && G.GameUI.Planet.IsActive)
-		{
-			if (G.GameUI.Planet.TAB_PlanetUpgrades.IsActive) G.GameUI.Planet.SendBack();
-			// Two taps on planet 1: select, then launch.
-			TapSpace(G.GetGalaxy(0).Planets[1].transform);
-			TapSpace(G.GetGalaxy(0).Planets[1].transform);
-		}
+		else SpaceStep(G);
 		Play.Wait(0.3f);
 	}
 
+	static bool hoed;
+
 	/// <summary>
 	/// Job 46: a new player taps through the intro cinematic, presses Begin and plays every lesson as the speech
-	/// asks (plant, grow, harvest, hoe and seeder, the alien melon, GroBot, rubble, portal, blast-off, the core,
-	/// the merchant) until the visit of planet 1 ends the tutorial and unlocks every action.
+	/// asks (plant, grow, harvest, hoe and seeder, the dirt hoed, the alien melon, GroBot, rubble, portal, blast-off,
+	/// the core, the merchant) until the visit of planet 1 ends the tutorial and unlocks every action.
 	/// </summary>
 	[Fact]
 	public void TutorialRunsFromTheCinematicToItsLastStage()
@@ -110,9 +120,11 @@ public class JobsTutorialTests
 		Assert.Equal(20, C.TutorialId);
 		Assert.False(G.AllowCameraPan);
 
+		hoed = false;
 		for (int i = 0; i < 300 && C.TutorialId < Coordinator.BackgroundCollectId; i++)
 			Step();
 
+		Assert.True(hoed);
 		Assert.Equal(Coordinator.BackgroundCollectId, C.TutorialId);
 		Assert.Equal(1, G.CurrentPlanetId);
 		Assert.True(G.AllowCameraPan && G.AllowSeeding && G.AllowTerraform && G.AllowBlastoff);
@@ -140,14 +152,17 @@ public class JobsTutorialTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	/// <summary>Job 49: the dev info page, opened by navigation, shows the build marker and one letter per galaxy and planet.</summary>
+	/// <summary>Job 49: the dev info page, opened from the settings, shows the build marker and one letter per galaxy and planet.</summary>
 	[Fact]
 	public void DevInfoPageShowsGalaxyAndPlanetStates()
 	{
-		Play.Start();
-		UIDevInfo page = Engine.AllObjects<UIDevInfo>(true).First();
-		Play.Active<UIGame>().NavigateTo(page);
+		Play.StartInWorld();
+		Play.Back();
+		Play.Press("BTN_Settings");
 		Play.Wait(0.5f);
+		Play.Press("BTN_DevInfo");
+		Play.Wait(0.5f);
+		UIDevInfo page = Play.Active<UIDevInfo>();
 
 		Assert.True(page.IsActive);
 		Assert.StartsWith("A ", page.TXT_SystemInfo.text);

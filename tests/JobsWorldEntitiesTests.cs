@@ -12,29 +12,6 @@ public class JobsWorldEntitiesTests
 		return World.GetCellEntity_Wrap(new PointH(x, y), true) as Plant;
 	}
 
-	/// <summary>Taps through a conversation that holds the world's touches.</summary>
-	static void Settle()
-	{
-		for (int i = 0; i < 50 && Coordinator.HasActiveConversation; i++) Talk(1);
-	}
-
-	/// <summary>Taps the speech bubble shown, as a player reading on does.</summary>
-	internal static void Talk(int taps)
-	{
-		for (int i = 0; i < taps; i++)
-		{
-			var bubble = Engine.AllObjects<DDialogTemplate>(false).FirstOrDefault(d => d.gameObject.activeInHierarchy);
-			if (bubble != null)
-			{
-				var corners = new Vector3[4];
-				((RectTransform)bubble.transform).GetWorldCorners(corners);
-				var camera = bubble.GetComponentInParent<Canvas>().worldCamera;
-				Play.Tap((Vector2)(camera.WorldToScreenPoint(corners[0]) + camera.WorldToScreenPoint(corners[2])) / 2f);
-			}
-			Play.Wait(0.2f);
-		}
-	}
-
 	/// <summary>Plants at x,y with a seedling from taps on the mother plant, and taps the plant until grown.</summary>
 	internal static void PlantGrow(int x, int y)
 	{
@@ -49,7 +26,7 @@ public class JobsWorldEntitiesTests
 
 	/// <summary>
 	/// A game saved after the first world's tutorial up to the rubble: three melons grown, the hoe
-	/// bought, the alien melon beaten, the GroBot met. Played once, then continued from its save.
+	/// bought and used, the alien melon beaten, the GroBot met. Played once, then continued from its save.
 	/// </summary>
 	internal static Game ContinueFirstWorld()
 	{
@@ -61,40 +38,35 @@ public class JobsWorldEntitiesTests
 			Play.TapCell(3, 4);
 			PlantGrow(5, 4);
 			Play.Wait(2f);
-			// The tutorial's alien melon appears at 7,4; two grown melons beside it beat it, the
-			// hoe bought from the tools tab in between.
+			// The tutorial's alien melon appears at 7,4, the dirt at 6,4 between it and the melon at 5,4.
+			// The hoe bought from the tools tab turns that dirt to grass; two grown melons beside the
+			// alien melon beat it.
+			Play.Press("BTN_Tools");
+			Play.Wait(0.5f);
+			Play.Press("Hoe");
+			Play.Wait(0.5f);
+			Play.Press("BTN_Tools");
+			Play.Wait(1f);
+			Play.TapCell(6, 4);
+			for (int i = 0; i < 100 && CellAt(6, 4) == CellType.Dirt; i++) Play.Wait(0.2f);
 			PlantGrow(6, 4);
-			Play.Tap(new Vector2(108f, 77f));
-			Play.Wait(0.5f);
-			Play.Tap(new Vector2(540f, 1077f));
-			Play.Wait(0.5f);
-			Play.Tap(new Vector2(108f, 77f));
 			PlantGrow(6, 5);
 			for (int i = 0; i < 300 && World.EntityCount<EPlant>() > 1; i++) Play.Wait(0.1f);
-			for (int i = 0; i < 300 && Game.Instance.Coordinator.TutorialId < 80; i++) Talk(1);
+			for (int i = 0; i < 300 && Game.Instance.Coordinator.TutorialId < 80; i++) Play.Talk();
 			Assert.Equal(80, Game.Instance.Coordinator.TutorialId);
 			Engine.SendPause(true);
 			Play.Wait(0.1f);
 			saved = Path.Combine(Path.GetTempPath(), "game-tests", "w2-first-world");
 			if (Directory.Exists(saved))
 				Directory.Delete(saved, true);
-			Copy(Play.DataPath, saved);
+			Play.CopyFolder(Play.DataPath, saved);
 		}
 		Directory.Delete(Play.DataPath, true);
-		Copy(saved, Play.DataPath);
+		Play.CopyFolder(saved, Play.DataPath);
 		var game = Play.Restart();
 		Play.Wait(1f);
-		Settle();
+		Play.TalkThrough();
 		return game;
-	}
-
-	static void Copy(string from, string to)
-	{
-		Directory.CreateDirectory(to);
-		foreach (var f in Directory.GetFiles(from))
-			File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-		foreach (var d in Directory.GetDirectories(from))
-			Copy(d, Path.Combine(to, Path.GetFileName(d)));
 	}
 
 	static Vector2 Screen(Vector3 world)
@@ -112,7 +84,7 @@ public class JobsWorldEntitiesTests
 	{
 		ContinueFirstWorld();
 		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
-		for (int i = 0; i < 100 && Game.Instance.Coordinator.TutorialId < 90; i++) Talk(1);
+		for (int i = 0; i < 100 && Game.Instance.Coordinator.TutorialId < 90; i++) Play.Talk();
 
 		Play.TapCell(7, 5);
 		Assert.IsType<ETerraform>(World.GetCellEntity(new PointH(7, 5), true));
@@ -159,19 +131,28 @@ public class JobsWorldEntitiesTests
 	}
 
 	[Fact]
-	public void FleaEggHatchesFleasATapKillsAndAMelonEnds()
+	public void FleaEggHatchesFleasATapOnTheirMelonKillsAndAMelonEnds()
 	{
 		ContinueFirstWorld();
 		PlantMother mother = World.GetMotherPlant();
 
 		PlantGrow(3, 5);
-		// Fleas hatch on the world clock, which follows the wall clock.
+		// Fleas hatch on the world clock, which follows the wall clock, and jump onto melons.
 		var clock = System.Diagnostics.Stopwatch.StartNew();
 		while (mother.FleaBots.Count == 0 && clock.Elapsed.TotalSeconds < 15) Play.Wait(0.1f);
 		Assert.NotEmpty(mother.FleaBots);
-		Play.Tap(Screen(mother.FleaBots[0].transform.position));
-		Play.Wait(0.2f);
-		Assert.Empty(mother.FleaBots);
+		Assert.True(mother.IsHostile);
+		Play.Wait(2f);
+		for (int i = 0; i < 10 && mother.FleaBots.Count > 0; i++)
+		{
+			int fleas = mother.FleaBots.Count;
+			PointH melon = World.WrapPoint(new PointH(mother.FleaBots[0].transform.position.XZ()));
+			Assert.IsType<PlantFriendly>(World.GetCellEntity(melon, true));
+			Play.TapCell(melon.PackedX, melon.PackedY);
+			Play.Wait(0.2f);
+			Assert.True(mother.FleaBots.Count < fleas);
+		}
+		Assert.False(mother.IsHostile);
 
 		PlantGrow(2, 5);
 		for (int i = 0; i < 100 && World.EntityCount<EFleaBotEgg>() > 0; i++) Play.Wait(0.1f);
@@ -213,15 +194,15 @@ public class JobsWorldEntitiesTests
 	{
 		var game = ContinueFirstWorld();
 		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
-		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) Talk(1);
+		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) Play.Talk();
 
 		PlantGrow(9, 5);
-		Talk(10);
+		Play.Talk(10);
 		Play.TapCell(8, 5);
 		var launch = Play.Active<DLG_PlanetLaunch>();
 		Assert.StartsWith("Planet 0 (", launch.DynamicText.Items[0].text);
 		Assert.EndsWith(") to Planet 1", launch.DynamicText.Items[0].text);
-		launch.Launch();
+		Play.Press("BTN_Launch");
 		Play.Wait(3f);
 
 		Assert.Equal(1, game.CurrentPlanetId);

@@ -1,5 +1,5 @@
-using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class JobsWorldPlayTests
@@ -18,8 +18,10 @@ public class JobsWorldPlayTests
 		float grown = plant.GrowthProgress;
 		Play.TapCell(3, 4);
 		Assert.True(plant.GrowthProgress > grown + 0.01f);
-		for (int i = 0; i < 80 && !plant.IsGrown; i++)
+		int taps = 1;
+		for (; taps < 80 && !plant.IsGrown; taps++)
 			Play.TapCell(3, 4);
+		Assert.Equal(taps, game.Stats.GetStat(GameStats.StatTypes.TapCount, GameStats.StatScopes.Total));
 		for (int i = 0; i < 100 && !plant.IsReadyForPick; i++)
 			Play.Wait(0.1f);
 
@@ -49,16 +51,20 @@ public class JobsWorldPlayTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	/// <summary>Job 20: the poop meter pays out only when full, then empties.</summary>
+	/// <summary>Job 20: a tap on the poop meter pays out only when it is full, then empties it.</summary>
 	[Fact]
 	public void PoopMeterPaysOutOnlyWhenFull()
 	{
 		var game = Play.StartInWorld();
-		Assert.False(game.InvokePoop());
+		game.PoopMeter.Deliver(game.PoopMax / 2f, 0f, 0f);
+		Play.Press("SLD_PoopMeter");
+		Play.Wait(1.5f);
+		Assert.Equal(game.PoopMax / 2f, game.PoopMeter.Amount);
+		Assert.Equal(0f, game.SpaceMelons.Amount);
 
 		// What twenty terraforms deliver (Game.NotifyTerraformBegin).
-		game.PoopMeter.Deliver(game.PoopMax, 0f, 0f);
-		Assert.True(game.InvokePoop());
+		game.PoopMeter.Deliver(game.PoopMax / 2f, 0f, 0f);
+		Play.Press("SLD_PoopMeter");
 		Play.Wait(1.5f);
 
 		Assert.Equal(0f, game.PoopMeter.Amount);
@@ -66,25 +72,32 @@ public class JobsWorldPlayTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	/// <summary>Job 11: the plant menu refuses a vine the player can't pay for, and sells one for 10 melons.</summary>
+	/// <summary>Job 11: a press held on a plant opens its menu; the menu refuses a vine the player can't pay for, and sells one for 10 melons.</summary>
 	[Fact]
-	public void HarvestVineCostsTenMelons()
+	public void HeldPlantOpensItsMenuWhichSellsAVineForTenMelons()
 	{
 		var game = Play.StartInWorld();
 		Play.TapCell(3, 4);
 		var plant = (PlantFriendly)game.WorldManager.World.GetCellEntity_Wrap(new PointH(3, 4), false);
-		// Nothing in the scripts opens the menu; open it on the plant as its opener would.
-		var menu = Engine.AllObjects<DLG_PlantContextMenu>(true).First();
-		menu.Initialise(plant);
-		menu.Show();
+		Vector2 at = Play.CellPoint(3, 4);
+		PointerInput.Drag(at, at, 10);
 		Play.Wait(0.5f);
+		var menu = Play.Active<DLG_PlantContextMenu>();
+		Assert.Same(plant, menu.Plant);
+		// The hold is no growth tap.
+		Assert.Equal(0, game.Stats.GetStat(GameStats.StatTypes.TapCount, GameStats.StatScopes.Total));
 
-		menu.EnableHarvestVine();
+		Play.Press("EnableVines");
 		Assert.False(plant.HasVines);
 		Assert.Equal("Insufficient resources", game.DialogBoxes.DLG_GenericMessage.TXT_Title.text);
+		Play.Press("BTN_Ok");
+		Play.Wait(0.5f);
 
 		game.DeliverResource(new ResourceSet(0, 10f));
-		menu.EnableHarvestVine();
+		at = Play.CellPoint(3, 4);
+		PointerInput.Drag(at, at, 10);
+		Play.Wait(0.5f);
+		Play.Press("EnableVines");
 		Assert.True(plant.HasVines);
 		Assert.Equal(0f, game.SpaceMelons.Amount);
 		Assert.Empty(Engine.Exceptions);

@@ -1,10 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using Xunit;
 
-/// <summary>Starts the game as the host does (scene 0, the splash loading the main scene) in a fresh persistent-data folder.</summary>
+/// <summary>Starts the game as the host does (scene 0, the splash loading the main scene) in a fresh persistent-data folder, and plays it as the host's commands do.</summary>
 public static class Play
 {
 	public const float Frame = 1f / 30f;
@@ -42,7 +44,7 @@ public static class Play
 			Tap(new Vector2(540f, 300f));
 			Wait(0.5f);
 		}
-		intro.BeginGame();
+		Press("BTN_Begin");
 		Wait(1f);
 		return game;
 	}
@@ -69,7 +71,60 @@ public static class Play
 		return Program.CellPoint(x, y);
 	}
 
-	/// <summary>The active object of type T, as a button wired in the scene would reach it.</summary>
+	/// <summary>A touch on a space object (planet, core, merchant, gate) of the planet or galaxy view.</summary>
+	public static void TapSpace(Component target)
+	{
+		Tap(Scene.Instance.CameraManager.MainCamera.WorldToScreenPoint(target.transform.position));
+	}
+
+	/// <summary>The host's `press NAME` (or `press NAME = VALUE`): the active control of that name, as a tap on it.</summary>
+	public static void Press(string control)
+	{
+		Assert.True(Program.Press(control), "no active control " + control);
+		Wait(Frame);
+	}
+
+	/// <summary>The phone's back key, as the host's `back`.</summary>
+	public static void Back()
+	{
+		Input.SimulateKeyDown(KeyCode.Escape);
+		Wait(0.5f);
+	}
+
+	/// <summary>Taps the speech bubble shown, as a player reading on does.</summary>
+	public static void Talk(int taps = 1)
+	{
+		for (int i = 0; i < taps; i++)
+		{
+			var bubble = Engine.AllObjects<DDialogTemplate>(false).FirstOrDefault(d => d.gameObject.activeInHierarchy);
+			if (bubble != null)
+			{
+				var corners = new Vector3[4];
+				((RectTransform)bubble.transform).GetWorldCorners(corners);
+				var camera = bubble.GetComponentInParent<Canvas>().worldCamera;
+				Tap((Vector2)(camera.WorldToScreenPoint(corners[0]) + camera.WorldToScreenPoint(corners[2])) / 2f);
+			}
+			Wait(0.2f);
+		}
+	}
+
+	/// <summary>Taps through the conversation that holds the screen's touches.</summary>
+	public static void TalkThrough()
+	{
+		for (int i = 0; i < 50 && Coordinator.HasActiveConversation; i++)
+			Talk();
+	}
+
+	public static void CopyFolder(string from, string to)
+	{
+		Directory.CreateDirectory(to);
+		foreach (var f in Directory.GetFiles(from))
+			File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+		foreach (var d in Directory.GetDirectories(from))
+			CopyFolder(d, Path.Combine(to, Path.GetFileName(d)));
+	}
+
+	/// <summary>The active object of type T.</summary>
 	public static T Active<T>() where T : Component
 	{
 		foreach (var c in Engine.AllObjects<T>(false))

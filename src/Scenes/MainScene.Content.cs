@@ -55,12 +55,13 @@ public static partial class MainScene
 		worldManager.WorldPrefab = worldPrefab;
 	}
 
+	/// <summary>The cells' entities are inactive templates: the world activates each copy once it has set it up.</summary>
 	static void BuildEntityPrefabs()
 	{
 		melonPrefab = Go<MelonAnim>("MelonAnim", prefabs);
 		melonPrefab.Animator = melonPrefab.gameObject.AddComponent<Animator>();
 
-		PlantFriendly plant = Go<PlantFriendly>("Plant", prefabs);
+		PlantFriendly plant = Go<PlantFriendly>("Plant", prefabs, false);
 		plant.AttackVinePrefab = Go<AttackVine>("AttackVine", prefabs);
 		plantPrefab = plant;
 
@@ -68,31 +69,31 @@ public static partial class MainScene
 		string[] toolNames = { "Hoe", "Pick", "Torch" };
 		for (int i = 0; i < tools.Length; i++)
 		{
-			tools[i] = Go<ETerraform>(toolNames[i], prefabs);
+			tools[i] = Go<ETerraform>(toolNames[i], prefabs, false);
 			tools[i].Id = i;
 		}
 
-		portalPrefab = Go<EPortal>("Portal", prefabs);
+		portalPrefab = Go<EPortal>("Portal", prefabs, false);
 		portalPrefab.Animator = portalPrefab.gameObject.AddComponent<Animator>();
 		portalPrefab.FargateAnimatorHelper = portalPrefab.gameObject.AddComponent<FargateAnim>();
 
-		PlantMother mother = Go<PlantMother>("Mother", prefabs);
+		PlantMother mother = Go<PlantMother>("Mother", prefabs, false);
 		mother.Animator = mother.gameObject.AddComponent<Animator>();
 		mother.PickerBotPrefab = Go<GroBot>("GroBot", prefabs);
 		motherPrefab = mother;
 
-		rubblePrefab = Go<ERubble>("Rubble", prefabs);
+		rubblePrefab = Go<ERubble>("Rubble", prefabs, false);
 
-		collectablePrefab = Go<ECollectable>("Collectable", prefabs);
+		collectablePrefab = Go<ECollectable>("Collectable", prefabs, false);
 		Go("Visuals", collectablePrefab.transform);
 
-		acornPrefab = Go<EAcorn>("Acorn", prefabs);
-		enemyPrefab = Go<EPlant>("AlienMelon", prefabs);
-		thornsPrefab = Go<EThorns>("Thorns", prefabs);
-		rootsPrefab = Go<EThornRoots>("ThornRoots", prefabs);
-		eggPrefab = Go<EFleaBotEgg>("FleaBotEgg", prefabs);
+		acornPrefab = Go<EAcorn>("Acorn", prefabs, false);
+		enemyPrefab = Go<EPlant>("AlienMelon", prefabs, false);
+		thornsPrefab = Go<EThorns>("Thorns", prefabs, false);
+		rootsPrefab = Go<EThornRoots>("ThornRoots", prefabs, false);
+		eggPrefab = Go<EFleaBotEgg>("FleaBotEgg", prefabs, false);
 		eggPrefab.FleaBotPrefab = Go<FleaBot>("FleaBot", prefabs);
-		plantCostPrefab = Go<EPlantCost>("PlantCost", prefabs);
+		plantCostPrefab = Go<EPlantCost>("PlantCost", prefabs, false);
 	}
 
 
@@ -207,7 +208,7 @@ public static partial class MainScene
 		PGreenhouse house = NewPlanet<PGreenhouse>(greenhouse.PlanetsParent, "Greenhouse", 'a', "Greenhouse.txt", 0);
 		house.Connections = new Planet.PlanetConnection[0];
 		World hard = Go<World>("GreenhouseWorld", worldManager.transform, false);
-		PlantGH plantGH = Go<PlantGH>("PlantGH", prefabs);
+		PlantGH plantGH = Go<PlantGH>("PlantGH", prefabs, false);
 		plantGH.SLD_Grow = Ui<UnityEngine.UI.Slider>("SLD_Grow", plantGH.transform);
 		plantGH.SLD_Grow.fillRect = (RectTransform)Ui("Fill", plantGH.SLD_Grow.transform).transform;
 		hard.CellTypes = NewCellTypes("GreenhouseCellTypes", worldManager.transform, plantGH, plantCostPrefab);
@@ -276,7 +277,10 @@ public static partial class MainScene
 		TechnologyGame offers = Go<TechnologyGame>("TechOffers");
 		offers.Game = game;
 		game.TechnologyOffers = offers;
+		// The store tab buys through the global technology, which hands the offers on to this one.
+		global.Inherit = offers;
 		worldManager.WorldTechPrefab = NewWorldTech("WorldTech", worldManager.transform, false);
+		Tech(worldManager.WorldTechPrefab.transform, "Auto Harvest", 'v', 1, 0, 50, Upg("Auto Harvest", "Ability[6]=true", "World[EnableAutoHarvest]"), 2);
 
 		BuildGalaxies();
 
@@ -294,8 +298,8 @@ public static partial class MainScene
 		Tech(g, "Daily Cores", 'P', 3, 1, 2, Upg("Daily Cores", "PCPerDay+=1"), 4);
 		Tech(g, "Offer Tap", 'O', 0, 0, 50, Upg("Offer Tap", "TapFactor*=2"), 16);
 		Tech(g, "Offer Idle", 'Q', 0, 0, 50, Upg("Offer Idle", "IdleGrowFactor*=2"), 16);
-		TechItem freeGrowPower = Tech(g, "FreeGrowPower", 'f', 3, 1, 1, null, 32);
-		TechItem freeGrowDuration = Tech(g, "FreeGrowDuration", 'F', 3, 1, 1, null, 32);
+		TechItem freeGrowPower = Tech(g, "FreeGrowPower", 'f', 3, 0, 20, null, 32);
+		TechItem freeGrowDuration = Tech(g, "FreeGrowDuration", 'F', 3, 0, 20, null, 32);
 
 		Transform o = offers.transform;
 		TechItem pack = Tech(o, "Melon Pack", 'm', 0, -1, 1, Upg("Melon Pack", "", "Resource1+=1000"), 1);
@@ -355,6 +359,7 @@ public static partial class MainScene
 	static void NewAchievement(Transform parent, string name, GameStats.StatTypes stat, Upgrade reward, params double[] levels)
 	{
 		Achievement achievement = Go<Achievement>(name, parent);
+		achievement.AndroidId = "achievement_" + name.ToLowerInvariant().Replace(' ', '_');
 		achievement.Default = new Achievement.LevelData { Name = name, Stat = stat, Scope = GameStats.StatScopes.Total, Upgrade = reward };
 		achievement.Levels = new Achievement.LevelData[levels.Length];
 		for (int i = 0; i < levels.Length; i++)

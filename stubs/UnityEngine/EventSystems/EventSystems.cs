@@ -105,6 +105,7 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
 
 	public class UnityEvent
 	{
@@ -117,6 +118,19 @@ namespace UnityEngine.Events
 		{
 			foreach (var call in listeners.ToArray())
 				call();
+		}
+	}
+
+	public class UnityEvent<T0>
+	{
+		List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+		public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (var call in listeners.ToArray())
+				call(arg0);
 		}
 	}
 }

@@ -124,16 +124,40 @@ namespace UnityEngine.UI
 		public float maxValue { get; set; } = 1;
 		public RectTransform fillRect { get; set; }
 
+		public UnityEvent<float> onValueChanged { get; set; } = new UnityEvent<float>();
+
+		// As Unity's: a changed value is sent to the listeners.
 		public virtual float value
 		{
 			get => sliderValue;
-			set => sliderValue = Mathf.Clamp(value, minValue, maxValue);
+			set
+			{
+				float v = Mathf.Clamp(value, minValue, maxValue);
+				if (v == sliderValue)
+					return;
+				sliderValue = v;
+				onValueChanged.Invoke(v);
+			}
 		}
 	}
 
 	public class Toggle : Selectable
 	{
-		public bool isOn { get; set; }
+		bool on;
+
+		public UnityEvent<bool> onValueChanged { get; set; } = new UnityEvent<bool>();
+
+		public bool isOn
+		{
+			get => on;
+			set
+			{
+				if (value == on)
+					return;
+				on = value;
+				onValueChanged.Invoke(value);
+			}
+		}
 	}
 
 	[RequireComponent(typeof(RectTransform))]
