@@ -111,6 +111,13 @@ namespace GoogleMobileAds.Api
 
 		public static RewardBasedVideoAd Instance => instance;
 
+		// Run once per session (after Engine.Reset, before its first scene): no video is left loaded.
+		[RuntimeInitializeOnLoadMethod]
+		static void ResetAll()
+		{
+			instance.loaded = false;
+		}
+
 		public void LoadAd(AdRequest request, string adUnitId)
 		{
 			Debug.Log("[Ads] rewarded video " + adUnitId + " loading");

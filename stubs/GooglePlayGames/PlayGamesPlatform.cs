@@ -94,6 +94,10 @@ namespace GooglePlayGames
 
 		public void SignOut()
 		{
+			if (!File.Exists(SignInFile))
+			{
+				return;
+			}
 			Debug.Log("[PlayGames] signed out");
 			File.Delete(SignInFile);
 			signedInFile = null;

@@ -69,7 +69,7 @@ namespace UnityEngine
 				Step(dt);
 		}
 
-		/// <summary>Drops every object at once (no messages), clears scenes, time, input, PlayerPrefs cache and the persistent-data setting.</summary>
+		/// <summary>Drops every object at once (no messages), clears scenes, time, input, PlayerPrefs cache, the persistent-data setting and test-paid products.</summary>
 		public static void Reset()
 		{
 			foreach (var go in gameObjects)
@@ -95,18 +95,14 @@ namespace UnityEngine
 			Screen.ResetAll();
 			Application.ResetAll();
 			PlayerPrefs.ResetAll();
-			Random.InitState(0);
+			Purchasing.UnityPurchasing.paid.Clear();
+			Random.InitFromClock();
 			Transform.Changed();
 		}
 
 		public static void SendPause(bool paused)
 		{
 			Broadcast("OnApplicationPause", paused);
-		}
-
-		public static void SendFocus(bool focus)
-		{
-			Broadcast("OnApplicationFocus", focus);
 		}
 
 		public static void SendQuit()
@@ -498,16 +494,6 @@ namespace UnityEngine
 			invokes.Add(new InvokeItem { target = target, method = method, time = Time.time + delay });
 		}
 
-		internal static void CancelInvoke(MonoBehaviour target, string method)
-		{
-			invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
-		}
-
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Exists(i => i.target == (object)target && (method == null || i.method == method));
-		}
-
 		// ---- coroutines ----
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
@@ -641,7 +627,6 @@ namespace UnityEngine
 		public static int frameCount { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 
 		public static float timeSinceLevelLoad
 		{
@@ -729,7 +714,5 @@ namespace UnityEngine
 		{
 			get { return isDone ? 1f : 0.9f; }
 		}
-
-		public bool allowSceneActivation { get; set; } = true;
 	}
 }

@@ -100,12 +100,6 @@ namespace UnityEngine
 			set => alphas = Sorted(value, k => k.time);
 		}
 
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-		{
-			this.colorKeys = colorKeys;
-			this.alphaKeys = alphaKeys;
-		}
-
 		static T[] Sorted<T>(T[] keys, Func<T, float> time)
 		{
 			T[] s = (T[])keys.Clone();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rect, Bounds, Ray, Plane, Keyframe and AnimationCurve (Hermite evaluation).
+// Stand-in for UnityEngine.Rect, Bounds, Ray, Keyframe and AnimationCurve (Hermite evaluation).
 using System;
 
 namespace UnityEngine
@@ -56,33 +56,7 @@ namespace UnityEngine
 		public Vector3 origin { get; set; }
 		public Vector3 direction { get => m_direction; set => m_direction = value.normalized; }
 
-		public Vector3 GetPoint(float distance) => origin + m_direction * distance;
 		public override string ToString() => $"Origin: {origin}, Dir: {m_direction}";
-	}
-
-	public struct Plane
-	{
-		public Vector3 normal;
-		public float distance;
-
-		public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
-		public Plane(Vector3 inNormal, float d) { normal = inNormal.normalized; distance = d; }
-
-		public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(normal, p) + distance;
-
-		// As Unity: false when parallel or behind the origin; enter is then 0 or the negative distance.
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, normal);
-			float ndot = -Vector3.Dot(ray.origin, normal) - distance;
-			if (Mathf.Approximately(vdot, 0))
-			{
-				enter = 0;
-				return false;
-			}
-			enter = ndot / vdot;
-			return enter > 0;
-		}
 	}
 
 	public struct Keyframe

@@ -214,11 +214,6 @@ namespace UnityEngine
 			Values.Remove(key);
 		}
 
-		public static void DeleteAll()
-		{
-			Values.Clear();
-		}
-
 		internal static void ResetAll()
 		{
 			values = null;
@@ -261,11 +256,6 @@ namespace UnityEngine
 		{
 			Console.Error.WriteLine("[Exception] " + exception);
 		}
-
-		public static void LogFormat(string format, params object[] args)
-		{
-			Log(string.Format(format, args));
-		}
 	}
 
 	public static class Screen
@@ -307,7 +297,6 @@ namespace UnityEngine
 	{
 		static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		static readonly bool[] mouseDown = new bool[3];
-		static readonly bool[] mouseUp = new bool[3];
 
 		public static Vector3 mousePosition { get; set; }
 		public static int touchCount { get; set; }
@@ -320,16 +309,6 @@ namespace UnityEngine
 		public static bool GetMouseButtonDown(int button)
 		{
 			return mouseDown[button];
-		}
-
-		public static bool GetMouseButton(int button)
-		{
-			return mouseDown[button];
-		}
-
-		public static bool GetMouseButtonUp(int button)
-		{
-			return mouseUp[button];
 		}
 
 		public static void SimulateKeyDown(KeyCode key)
@@ -345,7 +324,6 @@ namespace UnityEngine
 
 		public static void SimulateMouseUp(int button, Vector2 position)
 		{
-			mouseUp[button] = true;
 			mousePosition = new Vector3(position.x, position.y, 0f);
 		}
 
@@ -353,14 +331,14 @@ namespace UnityEngine
 		{
 			keysDown.Clear();
 			for (int i = 0; i < 3; i++)
-				mouseDown[i] = mouseUp[i] = false;
+				mouseDown[i] = false;
 		}
 
 		internal static void ResetAll()
 		{
 			keysDown.Clear();
 			for (int i = 0; i < 3; i++)
-				mouseDown[i] = mouseUp[i] = false;
+				mouseDown[i] = false;
 			mousePosition = Vector3.zero;
 			touchCount = 0;
 		}

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: a seedable xorshift128 generator (fixed default seed so runs repeat).
+// Stand-in for UnityEngine.Random: a seedable xorshift128 generator, seeded from the clock at each launch (Engine.Reset) as Unity's; InitState sets a seed.
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,9 @@ namespace UnityEngine
 	{
 		static uint s0, s1, s2, s3;
 
-		static Random() { InitState(0); }
+		static Random() { InitFromClock(); }
+
+		internal static void InitFromClock() { InitState((int)DateTime.UtcNow.Ticks); }
 
 		public static void InitState(int seed)
 		{

@@ -384,9 +384,7 @@ namespace UnityEngine
 
 	public sealed class GL
 	{
-		public const int TRIANGLES = 4;
 		public const int QUADS = 7;
-		public const int LINES = 1;
 
 		public static void Begin(int mode) { }
 		public static void End() { }

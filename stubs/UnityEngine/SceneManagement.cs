@@ -52,15 +52,6 @@ namespace UnityEngine.SceneManagement
 			return data != null;
 		}
 
-		public GameObject[] GetRootGameObjects()
-		{
-			var list = new List<GameObject>();
-			foreach (var go in Engine.gameObjects)
-				if (!go.destroyed && go.tr.parentTr == null && go.sceneData == data)
-					list.Add(go);
-			return list.ToArray();
-		}
-
 		public bool Equals(Scene other)
 		{
 			return data == other.data;
@@ -102,11 +93,6 @@ namespace UnityEngine.SceneManagement
 			get { return loaded.Count; }
 		}
 
-		public static Scene GetActiveScene()
-		{
-			return new Scene(loaded.Count > 0 ? loaded[0] : null);
-		}
-
 		public static Scene GetSceneByBuildIndex(int buildIndex)
 		{
 			foreach (var s in loaded)
@@ -115,13 +101,10 @@ namespace UnityEngine.SceneManagement
 			return new Scene(null);
 		}
 
-		/// <summary>Outside a frame the scene is replaced at once; inside a frame, at the end of that frame.</summary>
+		/// <summary>The scene is replaced at the end of the frame (outside a frame, of the next one Engine.Step runs).</summary>
 		public static void LoadScene(int sceneBuildIndex)
 		{
-			if (Engine.InFrame)
-				deferredLoad = sceneBuildIndex;
-			else
-				LoadSingle(sceneBuildIndex);
+			deferredLoad = sceneBuildIndex;
 		}
 
 		public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)

@@ -218,22 +218,9 @@ namespace UnityEngine
 			Changed();
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
 		public void SetAsLastSibling()
 		{
 			SetSiblingIndex(int.MaxValue);
-		}
-
-		public bool IsChildOf(Transform p)
-		{
-			for (Transform t = this; t != null; t = t.parentTr)
-				if (t == p)
-					return true;
-			return false;
 		}
 
 		public Transform root
@@ -274,24 +261,9 @@ namespace UnityEngine
 			return rotation * d;
 		}
 
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return localToWorldMatrix.MultiplyVector(v);
-		}
-
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			return worldToLocalMatrix.MultiplyPoint3x4(p);
-		}
-
-		public Vector3 InverseTransformDirection(Vector3 d)
-		{
-			return Quaternion.Inverse(rotation) * d;
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			return worldToLocalMatrix.MultiplyVector(v);
 		}
 	}
 
@@ -508,16 +480,6 @@ namespace UnityEngine
 			fourCornersArray[1] = m.MultiplyPoint3x4(new Vector3(r.xMin, r.yMax, 0f));
 			fourCornersArray[2] = m.MultiplyPoint3x4(new Vector3(r.xMax, r.yMax, 0f));
 			fourCornersArray[3] = m.MultiplyPoint3x4(new Vector3(r.xMax, r.yMin, 0f));
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Rect pr = ParentRect;
-			if (axis == Axis.Horizontal)
-				sDelta = new Vector2(size - pr.width * (aMax.x - aMin.x), sDelta.y);
-			else
-				sDelta = new Vector2(sDelta.x, size - pr.height * (aMax.y - aMin.y));
-			Changed();
 		}
 	}
 }

@@ -219,7 +219,7 @@ namespace UnityEngine.Purchasing
 
 	public abstract class UnityPurchasing
 	{
-		static readonly List<string> paid = new List<string>();
+		internal static readonly List<string> paid = new List<string>();
 
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{

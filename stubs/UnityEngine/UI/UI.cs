@@ -150,10 +150,6 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public abstract class LayoutGroup : UIBehaviour
 	{
-		public virtual void CalculateLayoutInputHorizontal()
-		{
-		}
-
 		public abstract void CalculateLayoutInputVertical();
 		public abstract void SetLayoutHorizontal();
 		public abstract void SetLayoutVertical();
