@@ -246,6 +246,8 @@ public class JobsEconomyTests
 		Assert.False(game.HasFreeGrowth);
 		Assert.False(ability.IsReady);
 
+		// The ad button shows once the next rewarded video has loaded (the manager waits 10 s between loads).
+		Play.Wait(12f);
 		Play.Press("BTN_WatchAd");
 		Play.Wait(1f);
 		Assert.True(ability.IsReady);

@@ -57,6 +57,11 @@ public class JobsPlatformTests
 	public void PauseSavesAndWritesThumbnails()
 	{
 		Game game = StartPastIntro();
+		// The planet view renders the thumbnails (the tutorial allows blast off only later).
+		game.AllowBlastoff = true;
+		Play.Wait(Play.Frame);
+		Play.Press("BTN_BlastOff");
+		Play.Wait(1f);
 		Assert.False(PlayerPrefs.HasKey(Persistence.GameSaveKey));
 
 		Engine.SendPause(true);

@@ -70,12 +70,22 @@ public class JobsSpaceTests
 		return game.GameUI.Planet.TAB_PlanetUpgrades;
 	}
 
+	/// <summary>The shop's laboratory tab, opened with a tap on its tab button.</summary>
+	static UITLaboratory OpenLab(Game game)
+	{
+		var lab = OpenShop(game).TAB_Laboratory;
+		TapUI(lab.Button);
+		return lab;
+	}
+
 	[Fact]
 	public void BlastOffToPlanetViewThenGalaxyViewAndBack()
 	{
 		var game = Play.StartInWorld();
 		var ui = game.GameUI;
 		var galaxy0 = game.GetGalaxy(0);
+		// The galaxy view opens once the far gate is.
+		OpenPortal(galaxy0.Planets[1]);
 
 		BlastOff(game);
 		Assert.True(ui.Planet.IsActive);
@@ -83,7 +93,8 @@ public class JobsSpaceTests
 		Assert.Same(galaxy0.Planets[0], ui.Planet.SelectedItem);
 		Play.TalkThrough();
 
-		TapTwice(galaxy0.Fargate);
+		Play.Press("BTN_Universe");
+		Play.Wait(1f);
 		Assert.True(ui.Galaxy.IsActive);
 		Assert.Same(galaxy0, ui.Galaxy.SelectedItem);
 
@@ -139,8 +150,7 @@ public class JobsSpaceTests
 
 		BlastOff(game);
 		Play.TalkThrough();
-		Play.Press("BTN_Universe");
-		Play.Wait(1f);
+		TapTwice(galaxy0.Fargate);
 		Assert.True(ui.Galaxy.IsActive);
 		Assert.True(game.GetGalaxy(1).gameObject.activeInHierarchy);
 		Assert.False(game.GetGalaxy(2).gameObject.activeInHierarchy);
@@ -194,8 +204,7 @@ public class JobsSpaceTests
 	public void LaboratoryResearchSpendsCoresOnALevel()
 	{
 		var game = InSpaceWithOneCore();
-		var lab = OpenShop(game).TAB_Laboratory;
-		TapUI(lab.Button);
+		var lab = OpenLab(game);
 		Assert.True(lab.IsActive);
 
 		TapUI(lab.UpgradeButtons[0]);
@@ -210,8 +219,7 @@ public class JobsSpaceTests
 	public void LaboratoryResearchWithoutCoresDoesNothing()
 	{
 		var game = InSpace();
-		var lab = OpenShop(game).TAB_Laboratory;
-		TapUI(lab.Button);
+		var lab = OpenLab(game);
 		TapUI(lab.UpgradeButtons[0]);
 
 		Assert.Equal(0, game.TechnologyGlobal.Laboratory.Level);
@@ -221,11 +229,11 @@ public class JobsSpaceTests
 	/// <summary>All four far gates opened, then the galaxy view's prestige button tapped and the prestige dialog accepted.</summary>
 	static Game Prestiged()
 	{
-		var game = InSpace();
+		var game = Play.StartInWorld();
 		OpenPortal(game.GetGalaxy(0).Planets[1]);
 		for (int g = 1; g < 4; g++)
 			OpenPortal(game.GetGalaxy(g).Planets[0]);
-		Play.Wait(0.5f);
+		BlastOff(game);
 		Play.TalkThrough();
 		Play.Press("BTN_Universe");
 		Play.Wait(1f);
@@ -264,10 +272,12 @@ public class JobsSpaceTests
 		var ui = game.GameUI;
 		var greenhouse = game.GalaxyManager.GreenhouseGalaxy;
 
+		// The new loop's regulator powered again: the galaxy view is open again.
+		OpenPortal(game.GetGalaxy(0).Planets[1]);
 		BlastOff(game);
 		Play.TalkThrough();
-		// After a prestige the far gate leads to the galaxy view.
-		TapTwice(game.GetGalaxy(0).Fargate);
+		Play.Press("BTN_Universe");
+		Play.Wait(1f);
 		Play.TalkThrough();
 		// The greenhouse lies off screen to the right: drag the view over, then double-tap it.
 		UnityEngine.EventSystems.PointerInput.Drag(new Vector2(900f, 1200f), new Vector2(200f, 1200f), 10);

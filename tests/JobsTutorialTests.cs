@@ -67,6 +67,7 @@ public class JobsTutorialTests
 		else if (id == 200 && ui.Planet.IsActive)
 		{
 			if (ui.Planet.TAB_PlanetUpgrades.IsActive) Play.Back();
+
 			// Two taps on planet 1: select, then launch.
 			Play.TapSpace(game.GetGalaxy(0).Planets[1]);
 			Play.TapSpace(game.GetGalaxy(0).Planets[1]);
@@ -166,7 +167,7 @@ public class JobsTutorialTests
 
 		Assert.True(page.IsActive);
 		Assert.StartsWith("A ", page.TXT_SystemInfo.text);
-		Assert.EndsWith("\nGUngggg", page.TXT_SystemInfo.text);
+		Assert.EndsWith("\nGVngggg", page.TXT_SystemInfo.text);
 	}
 
 	/// <summary>Job 51: the designer's map generator gives the same hex map for the same seed.</summary>

@@ -48,7 +48,8 @@ public static partial class MainScene
 		gameUI.Planet = BuildPlanetPage(pages.transform);
 		gameUI.Galaxy = BuildGalaxyPage(pages.transform);
 		pages.Entry = gameUI.World;
-		pages.SubManagers = new GUISubManager[] { gameUI.World.Tabs, gameUI.WorldGreenhouse.Tabs, gameUI.Planet.TAB_PlanetInfo.Manager, gameUI.Galaxy.TAB_GalaxyInfo.Manager };
+		// The planet view takes the back key itself: with the merchant's shop open it closes the shop (UIPlanet.SendBack).
+		pages.SubManagers = new GUISubManager[] { gameUI.World.Tabs, gameUI.WorldGreenhouse.Tabs, gameUI.Galaxy.TAB_GalaxyInfo.Manager };
 
 		InteractionStage stage = gameUI.GetComponentInChildren<InteractionStage>();
 		stage.Interactions = new Interaction[]
@@ -484,8 +485,8 @@ public static partial class MainScene
 		speech = Ui<DialogManager>("Speech", parent);
 		dlgInline = SpeechTemplate("DLG_Inline", 0f, 0.8f, 1f, 0.95f);
 		dlgLargeWorld = SpeechTemplate("DLG_LargeWorld", 0f, 0f, 1f, 0.35f);
-		// Clear of the merchant's shop below it.
-		dlgLargeSpace = SpeechTemplate("DLG_LargeSpace", 0f, 0.5f, 1f, 0.8f);
+		// Clear of the merchant's shop below it and of the merchant and the cores.
+		dlgLargeSpace = SpeechTemplate("DLG_LargeSpace", 0f, 0.66f, 1f, 0.8f);
 		speech.Templates = new[] { dlgInline, dlgLargeWorld, dlgLargeSpace };
 	}
 

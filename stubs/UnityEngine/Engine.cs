@@ -24,9 +24,6 @@ namespace UnityEngine
 		/// <summary>Exceptions thrown by game code inside messages, coroutines and Invoke (logged, then the frame goes on, as in Unity).</summary>
 		public static readonly List<Exception> Exceptions = new List<Exception>();
 
-		/// <summary>True while Step runs a frame.</summary>
-		public static bool InFrame { get; private set; }
-
 		class InvokeItem
 		{
 			public MonoBehaviour target;
@@ -38,28 +35,20 @@ namespace UnityEngine
 
 		public static void Step(float dt)
 		{
-			InFrame = true;
-			try
-			{
-				Time.Advance(dt);
-				Transform.Changed();
-				SceneManager.BeginFrame();
-				StartPhase();
-				InvokePhase();
-				UpdatePhase("Update");
-				CoroutinePhase(false);
-				UpdatePhase("LateUpdate");
-				CoroutinePhase(true);
-				DestroyPhase();
-				Time.EndFrame();
-				SceneManager.EndFrame();
-				Compact();
-				Input.EndFrame();
-			}
-			finally
-			{
-				InFrame = false;
-			}
+			Time.Advance(dt);
+			Transform.Changed();
+			SceneManager.BeginFrame();
+			StartPhase();
+			InvokePhase();
+			UpdatePhase("Update");
+			CoroutinePhase(false);
+			UpdatePhase("LateUpdate");
+			CoroutinePhase(true);
+			DestroyPhase();
+			Time.EndFrame();
+			SceneManager.EndFrame();
+			Compact();
+			Input.EndFrame();
 		}
 
 		public static void Run(float seconds, float dt = 1f / 30f)

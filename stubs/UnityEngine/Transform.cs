@@ -273,12 +273,6 @@ namespace UnityEngine
 	// fills its view (screen-space camera), so the camera maps canvas points back to the same pixels.
 	public sealed class RectTransform : Transform
 	{
-		public enum Axis
-		{
-			Horizontal,
-			Vertical
-		}
-
 		internal Vector2 aMin = new Vector2(0.5f, 0.5f);
 		internal Vector2 aMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 aPos;
