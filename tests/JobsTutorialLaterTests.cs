@@ -129,9 +129,12 @@ public class JobsTutorialLaterTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
-	/// <summary>Job 30: a new loop keeps the income the last one earned as passive income.</summary>
+	/// <summary>
+	/// Jobs 30 and 47: a new loop keeps the income the last one earned as passive income; past the tutorial, the first
+	/// visit of a planet in the new loop plays the planet's Visit conversation.
+	/// </summary>
 	[Fact]
-	public void PrestigeKeepsTheLoopsIncomeAsPassiveIncome()
+	public void PrestigeKeepsTheLoopsIncomeAndTheNewLoopsFirstVisitPlaysItsLine()
 	{
 		var game = PastTheTutorial();
 		float income = game.EstimateIncomePerSecond(false);
@@ -144,6 +147,23 @@ public class JobsTutorialLaterTests
 
 		Assert.Equal(1, game.Stats.PrestigeCount);
 		Assert.InRange(game.EstimateIncomePerSecond(true) - game.EstimateIncomePerSecond(false), income * 0.99f, income * 1.01f);
+
+		// What a plant growing complete beside the first portal does; then up to space, planet 1 revealed from its gate
+		// icon, then launched to with two taps on it.
+		game.WorldManager.World.EntityGet<EPortal>(0).Trigger();
+		Play.TalkThrough();
+		Play.Press("BTN_BlastOff");
+		Play.Wait(1f);
+		Play.TalkThrough();
+		Play.Press("IMG_Gate(Clone)");
+		// Planet 1 lies off screen to the right: drag the view over.
+		PointerInput.Drag(new Vector2(900f, 900f), new Vector2(300f, 900f), 10);
+		Play.Wait(0.5f);
+		Play.TapSpace(game.GetGalaxy(0).Planets[1]);
+		Play.TapSpace(game.GetGalaxy(0).Planets[1]);
+		Play.Wait(3f);
+		Assert.Equal(1, game.CurrentPlanetId);
+		Assert.Contains(Engine.AllObjects<UnityEngine.UI.Text>(false), t => t.name == "Speech" && t.text.StartsWith("A new planet"));
 		Assert.Empty(Engine.Exceptions);
 	}
 }

@@ -103,6 +103,41 @@ public class JobsWorldPlayTests
 		Assert.Empty(Engine.Exceptions);
 	}
 
+	/// <summary>Job 10: once the planet's technology has Auto Harvest, a plant with vines picks its own ripe melons.</summary>
+	[Fact]
+	public void VinesPickRipeMelonsOnAPlanetWithAutoHarvest()
+	{
+		var game = Play.StartInWorld();
+		var world = game.WorldManager.World;
+		Play.TapCell(3, 4);
+		var plant = (PlantFriendly)world.GetCellEntity_Wrap(new PointH(3, 4), false);
+		game.DeliverResource(new ResourceSet(0, 60f));
+		// The tutorial shows the tab bar later on.
+		game.Coordinator.UI.PANEL_Tabs.gameObject.SetActive(true);
+		Play.Press("BTN_Upgrades");
+		Play.Wait(0.5f);
+		Play.Press("Auto Harvest(Clone)");
+		Play.Wait(0.5f);
+		Assert.True(world.HasHarvest);
+		Play.Press("BTN_Upgrades");
+		Play.Wait(0.5f);
+		Vector2 at = Play.CellPoint(3, 4);
+		PointerInput.Drag(at, at, 10);
+		Play.Wait(0.5f);
+		Play.Press("EnableVines");
+		Assert.True(plant.HasVines);
+		Assert.Equal(0f, game.SpaceMelons.Amount);
+
+		// No touch from here on: the game's clock runs on until the melon ripens and is picked.
+		for (int i = 0; i < 60 && game.SpaceMelons.Amount == 0f; i++)
+		{
+			game.UpdateTime -= System.TimeSpan.FromSeconds(5);
+			Play.Wait(0.5f);
+		}
+		Assert.True(game.SpaceMelons.Amount > 0f);
+		Assert.Empty(Engine.Exceptions);
+	}
+
 	/// <summary>Job 21: a grown plant reveals the fog around it.</summary>
 	[Fact]
 	public void GrownPlantRevealsTheFog()
