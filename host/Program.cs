@@ -125,10 +125,10 @@ public static class Program
 		return camera.WorldToScreenPoint(cell.Y(0f));
 	}
 
-	/// <summary>The active controls, as a player sees them on the screen.</summary>
+	/// <summary>The active controls a tap can reach (none under a canvas group that lets taps through).</summary>
 	static IEnumerable<Selectable> Controls()
 	{
-		return Engine.AllObjects<Selectable>(false).Where(c => c.IsActive() && c.interactable);
+		return Engine.AllObjects<Selectable>(false).Where(c => c.IsActive() && c.interactable && c.GetComponentsInParent<CanvasGroup>().All(g => !g.enabled || g.blocksRaycasts));
 	}
 
 	/// <summary>

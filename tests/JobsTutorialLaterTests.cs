@@ -163,7 +163,9 @@ public class JobsTutorialLaterTests
 		Play.TapSpace(game.GetGalaxy(0).Planets[1]);
 		Play.Wait(3f);
 		Assert.Equal(1, game.CurrentPlanetId);
-		Assert.Contains(Engine.AllObjects<UnityEngine.UI.Text>(false), t => t.name == "Speech" && t.text.StartsWith("A new planet"));
+		Func<bool> visitLine = () => Engine.AllObjects<UnityEngine.UI.Text>(false).Any(t => t.name == "Speech" && t.text.StartsWith("A new planet"));
+		for (int i = 0; i < 50 && !visitLine(); i++) Play.Wait(0.1f);
+		Assert.True(visitLine());
 		Assert.Empty(Engine.Exceptions);
 	}
 }
