@@ -40,10 +40,8 @@ public class JobsPlatformTests
 		Assert.True(game.GameUI.World.IsActive);
 		Assert.True(game.IsLoaded());
 
-		game.AllowBlastoff = true;
-		Play.Wait(Play.Frame);
-		Play.Press("BTN_BlastOff");
-		Play.Wait(1f);
+		Play.BlastOff(game);
+		Play.Wait(0.5f);
 		Engine.SendPause(true);
 
 		game = Play.Restart();
@@ -57,11 +55,9 @@ public class JobsPlatformTests
 	public void PauseSavesAndWritesThumbnails()
 	{
 		Game game = StartPastIntro();
-		// The planet view renders the thumbnails (the tutorial allows blast off only later).
-		game.AllowBlastoff = true;
-		Play.Wait(Play.Frame);
-		Play.Press("BTN_BlastOff");
-		Play.Wait(1f);
+		// The planet view renders the thumbnails.
+		Play.BlastOff(game);
+		Play.Wait(0.5f);
 		Assert.False(PlayerPrefs.HasKey(Persistence.GameSaveKey));
 
 		Engine.SendPause(true);

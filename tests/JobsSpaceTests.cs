@@ -10,17 +10,9 @@ public class JobsSpaceTests
 		var game = Play.StartInWorld();
 		if (openFirstPortal)
 			OpenPortal(game.GetGalaxy(0).Planets[0]);
-		BlastOff(game);
+		Play.BlastOff(game);
 		Play.TalkThrough();
 		return game;
-	}
-
-	static void BlastOff(Game game)
-	{
-		game.AllowBlastoff = true;
-		Play.Wait(Play.Frame);
-		Play.Press("BTN_BlastOff");
-		Play.Wait(0.5f);
 	}
 
 	/// <summary>What a plant growing complete beside a planet's (first) portal does.</summary>
@@ -87,7 +79,7 @@ public class JobsSpaceTests
 		// The galaxy view opens once the far gate is.
 		OpenPortal(galaxy0.Planets[1]);
 
-		BlastOff(game);
+		Play.BlastOff(game);
 		Assert.True(ui.Planet.IsActive);
 		Assert.Equal(ZoomMode.ZoomOut, ui.ZoomMode);
 		Assert.Same(galaxy0.Planets[0], ui.Planet.SelectedItem);
@@ -148,7 +140,7 @@ public class JobsSpaceTests
 		Assert.True(galaxy0.Fargate.IsUnlocked);
 		Assert.True(game.GetGalaxy(1).GetIsUnlocked());
 
-		BlastOff(game);
+		Play.BlastOff(game);
 		Play.TalkThrough();
 		TapTwice(galaxy0.Fargate);
 		Assert.True(ui.Galaxy.IsActive);
@@ -233,7 +225,7 @@ public class JobsSpaceTests
 		OpenPortal(game.GetGalaxy(0).Planets[1]);
 		for (int g = 1; g < 4; g++)
 			OpenPortal(game.GetGalaxy(g).Planets[0]);
-		BlastOff(game);
+		Play.BlastOff(game);
 		Play.TalkThrough();
 		Play.Press("BTN_Universe");
 		Play.Wait(1f);
@@ -274,7 +266,7 @@ public class JobsSpaceTests
 
 		// The new loop's regulator powered again: the galaxy view is open again.
 		OpenPortal(game.GetGalaxy(0).Planets[1]);
-		BlastOff(game);
+		Play.BlastOff(game);
 		Play.TalkThrough();
 		Play.Press("BTN_Universe");
 		Play.Wait(1f);

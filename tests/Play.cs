@@ -84,6 +84,15 @@ public static class Play
 		Wait(Frame);
 	}
 
+	/// <summary>Blast off to the planet view at once (the tutorial allows it only later).</summary>
+	public static void BlastOff(Game game)
+	{
+		game.AllowBlastoff = true;
+		Wait(Frame);
+		Press("BTN_BlastOff");
+		Wait(0.5f);
+	}
+
 	/// <summary>The phone's back key, as the host's `back`.</summary>
 	public static void Back()
 	{

@@ -111,6 +111,20 @@ public static partial class MainScene
 		return Ui<T>(name, parent, 0.1f, 0.85f - row * 0.1f, 0.9f, 0.9f - row * 0.1f);
 	}
 
+	static Slider Setting(string name, Transform parent, int row, UnityAction<float> changed)
+	{
+		Slider slider = Setting<Slider>(name, parent, row);
+		slider.onValueChanged.AddListener(changed);
+		return slider;
+	}
+
+	static Toggle Setting(string name, Transform parent, int row, UnityAction<bool> changed)
+	{
+		Toggle toggle = Setting<Toggle>(name, parent, row);
+		toggle.onValueChanged.AddListener(changed);
+		return toggle;
+	}
+
 	// The menu and the settings
 
 	static void BuildMenu(UIMenu menu, UISettings settings)
@@ -139,18 +153,12 @@ public static partial class MainScene
 	{
 		settings.Panel = (RectTransform)Ui("Panel", settings.transform).transform;
 		Transform t = settings.Panel;
-		settings.SLD_MusicVolume = Setting<Slider>("SLD_MusicVolume", t, 0);
-		settings.SLD_MusicVolume.onValueChanged.AddListener(settings.MusicVolume_Changed);
-		settings.SLD_SoundVolume = Setting<Slider>("SLD_SoundVolume", t, 1);
-		settings.SLD_SoundVolume.onValueChanged.AddListener(settings.SoundVolume_Changed);
-		settings.TGL_ScreenShake = Setting<Toggle>("TGL_ScreenShake", t, 2);
-		settings.TGL_ScreenShake.onValueChanged.AddListener(settings.ScreenShake_Changed);
-		settings.TGL_BannerNotif = Setting<Toggle>("TGL_BannerNotif", t, 3);
-		settings.TGL_BannerNotif.onValueChanged.AddListener(settings.Notifications_Changed);
-		settings.TGL_BannerAds = Setting<Toggle>("TGL_BannerAds", t, 4);
-		settings.TGL_BannerAds.onValueChanged.AddListener(settings.BannerAds_Changed);
-		settings.TGL_PowerSave = Setting<Toggle>("TGL_PowerSave", t, 5);
-		settings.TGL_PowerSave.onValueChanged.AddListener(settings.PowerSave_Changed);
+		settings.SLD_MusicVolume = Setting("SLD_MusicVolume", t, 0, settings.MusicVolume_Changed);
+		settings.SLD_SoundVolume = Setting("SLD_SoundVolume", t, 1, settings.SoundVolume_Changed);
+		settings.TGL_ScreenShake = Setting("TGL_ScreenShake", t, 2, settings.ScreenShake_Changed);
+		settings.TGL_BannerNotif = Setting("TGL_BannerNotif", t, 3, settings.Notifications_Changed);
+		settings.TGL_BannerAds = Setting("TGL_BannerAds", t, 4, settings.BannerAds_Changed);
+		settings.TGL_PowerSave = Setting("TGL_PowerSave", t, 5, settings.PowerSave_Changed);
 		settings.TXT_Username = Ui<Text>("TXT_Username", t, 0.1f, 0.25f, 0.9f, 0.3f);
 		settings.BTN_Reset = Btn("BTN_Reset", t, 0.1f, 0.1f, 0.45f, 0.15f, menu.RestartGame);
 		Btn("BTN_DevInfo", t, 0.55f, 0.1f, 0.9f, 0.15f, devInfo.NavigateToSelf);
