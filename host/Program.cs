@@ -158,16 +158,16 @@ public static class Program
 	{
 		int dot = command.LastIndexOf('.');
 		Type type = dot > 0 ? typeof(Game).Assembly.GetType(command.Substring(0, dot)) : null;
-		MethodInfo method = type == null ? null : type.GetMethod(command.Substring(dot + 1), BindingFlags.Public | BindingFlags.Instance, Type.EmptyTypes);
+		MethodInfo method = type == null ? null : type.GetMethod(command.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, Type.EmptyTypes);
 		if (method == null || !method.IsDefined(typeof(ContextMenu)) || !typeof(Component).IsAssignableFrom(type))
 			return false;
-		// The designer picks the object in the editor, or adds the component to a new one.
-		Component self = Engine.AllObjects(type, false).Cast<Component>().FirstOrDefault() ?? new GameObject(type.Name).AddComponent(type);
+		// The designer picks the object in the editor (shown or not), or adds the component to a new one.
+		Component self = Engine.AllObjects(type, false).Concat(Engine.AllObjects(type)).Cast<Component>().FirstOrDefault() ?? new GameObject(type.Name).AddComponent(type);
 		method.Invoke(self, null);
 		return true;
 	}
 
-	/// <summary>The screen stand-in: active pages and dialogs, the text of every active Text/TMP component, the active controls.</summary>
+	/// <summary>The screen stand-in: active pages and dialogs, the text of every active Text/TMP component, the active controls (toggles and sliders with their values).</summary>
 	static void Show()
 	{
 		foreach (var page in Engine.AllObjects(typeof(MonoBehaviour)).Cast<MonoBehaviour>()
@@ -179,6 +179,7 @@ public static class Program
 			if (!string.IsNullOrEmpty(text))
 				Console.WriteLine("  " + c.name + ": " + text.Replace("\n", " | "));
 		}
-		Console.WriteLine("controls: " + string.Join(", ", Controls().Select(c => c.name).Distinct()));
+		Console.WriteLine("controls: " + string.Join(", ", Controls().Select(c => c is Toggle ? c.name + "=" + ((Toggle)c).isOn.ToString().ToLowerInvariant()
+			: c is Slider ? c.name + "=" + ((Slider)c).value.ToString(CultureInfo.InvariantCulture) : c.name).Distinct()));
 	}
 }

@@ -438,7 +438,7 @@ public class Game : MonoBehaviour {
             if (Time.time > lastPushTime + 10) {    
                 this.lastPushTime = Time.time;
                 if (GPGames.Instance != null && GPGames.Instance.IsLoggedIn)
-                    GPGames.Instance.SetLeaderboard("YOUR_LEADERBOARD_ID", (long)(EstimateIncomePerSecond(true) * 60));
+                    GPGames.Instance.SetLeaderboard(GPGSIds.leaderboard_high_rollers, (long)(EstimateIncomePerSecond(true) * 60));
             }
         }
         // Banner upgrades are added and removed only when ad banner visibility changes, so each is

@@ -151,7 +151,7 @@ public class GameStats
     public void PushState() {
         if (GPGames.Instance != null) {
             // The leaderboard score is whole seconds; fractions are truncated by the cast.
-            GPGames.Instance.SetLeaderboard("YOUR_LEADERBOARD_ID", (long)FastestPrestige.TotalSeconds);
+            GPGames.Instance.SetLeaderboard(GPGSIds.leaderboard_fastest_looper, (long)FastestPrestige.TotalSeconds);
         }
     }
 

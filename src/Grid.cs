@@ -838,8 +838,9 @@ public partial class Map : MonoBehaviour
 		//Read/write to the local file pointed to by these stream pointers
 		if (serializer.Serialize(ref data))
 		{
-			// Reading hides every cell first; the loop below then applies each saved cell,
-			// including its revealed flag, through SetCell.
+			// Reading hides every cell first; the loop below then applies each saved cell through
+			// SetCell. The format holds no revealed flag: cell types, entities and grown plants
+			// (through their data) reveal their ranges again as the entities load.
 			if(truthWidth * truthHeight > 0)
 			{
 				//We are assuming that the level state is always smaller than the mapbound map

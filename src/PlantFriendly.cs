@@ -425,9 +425,9 @@ public class PlantFriendly : Plant
 	{
 		char edata = base.GetData();
 
-		// The flag is stored inverted, so a clear bit means grown and older data with no flag
-		// loads as grown.
-		if (!hasGrown)
+		// A grown plant always stores a flag: cell data of 0 is not handed to the entity on load,
+		// and SetData is what reveals its range again.
+		if (hasGrown)
 			edata |= _GrownMask;
 		
 		if (hasVines)
@@ -438,9 +438,8 @@ public class PlantFriendly : Plant
 
 	public override void SetData(char edata)
 	{
-		if ((edata & _GrownMask) != 0)
+		if ((edata & _GrownMask) != 0) {
 			edata &= (char) ~_GrownMask;
-		else {
 			hasGrown = true;
 			SetRevealRange(Complete_RevealRange);
 		}

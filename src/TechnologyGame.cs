@@ -85,7 +85,7 @@ public class TechnologyGame : Technology
 	{
 		if(GPGames.Instance != null && GPGames.Instance.IsLoggedIn)
         {
-			GPGames.Instance.SetLeaderboard("LEADERBOARD_ID", Laboratory.Level+1);
+			GPGames.Instance.SetLeaderboard(GPGSIds.leaderboard_pushing_the_boundaries, Laboratory.Level+1);
         }
 	}
 

@@ -269,7 +269,7 @@ public class UIMenu : UIPage
     public void ShowLeaderboards()
     {
         if (GPGames.Instance != null)
-            GPGames.Instance.ShowLeaderboardsUI("LEADERBOARD_ID_PLACEHOLDER");
+            GPGames.Instance.ShowLeaderboardsUI(GPGSIds.leaderboard_high_rollers);
     }
 
     public void ShowCloudSave()

@@ -443,6 +443,9 @@ public class UIPlanet : UIGamePage {
             Select(null, false);
             return true;
         }
+        // Back leaves for the world of a planet: the one the view was opened from when none is selected.
+        if (Game.Planet == null)
+            Select(focusItem, true);
 
         return base.SendBack();
     }

@@ -316,7 +316,7 @@ public class UITLaboratory : UITab
 	{
 		if (GPGames.Instance != null)
 		{
-			GPGames.Instance.ShowLeaderboardsUI("LEADERBOARD_ID_PLACEHOLDER");
+			GPGames.Instance.ShowLeaderboardsUI(GPGSIds.leaderboard_pushing_the_boundaries);
 		}
 	}
 }

@@ -169,7 +169,7 @@ public class UITStats : UITab {
 
     public void ShowLeaderboardPrestige() {
         if (GPGames.Instance != null)
-            GPGames.Instance.ShowLeaderboardsUI("YOUR_PRESTIGE_LEADERBOARD_ID");
+            GPGames.Instance.ShowLeaderboardsUI(GPGSIds.leaderboard_fastest_looper);
     }
 
     [Serializable]

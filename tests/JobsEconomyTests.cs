@@ -119,12 +119,16 @@ public class JobsEconomyTests
 		Play.Press("BTN_Tools");
 		Play.Wait(0.5f);
 		float melons = game.SpaceMelons.Amount;
+		// The tile shows the tool's name, price and level.
+		Text tile = Engine.AllObjects<UITechItem>(false).First(t => t.name == "Hoe").GetComponentInChildren<Text>();
+		Assert.Equal("Hoe  1  Level 0", tile.text);
 
 		Play.Press("Hoe");
 		Play.Wait(0.5f);
 
 		Assert.Equal(melons - 1, game.SpaceMelons.Amount);
 		Assert.Equal(1, game.WorldManager.World.TechnologyState.GetToolStock(0));
+		Assert.Equal("Hoe  2  Level 1", tile.text);
 		Assert.Empty(Engine.Exceptions);
 	}
 

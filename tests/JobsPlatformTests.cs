@@ -36,9 +36,11 @@ public class JobsPlatformTests
 	[Fact]
 	public void NewGameReachesWorldAndSecondStartContinuesOnThePlanetView()
 	{
-		Game game = StartPastIntro();
+		Game game = Play.StartInWorld();
 		Assert.True(game.GameUI.World.IsActive);
 		Assert.True(game.IsLoaded());
+		// A grown melon at 3,4 reveals the flea-bot egg at 2,6.
+		JobsWorldEntitiesTests.PlantGrow(3, 4);
 
 		Play.BlastOff(game);
 		Play.Wait(0.5f);
@@ -49,6 +51,14 @@ public class JobsPlatformTests
 		Assert.True(game.GameUI.Planet.IsActive);
 		Assert.False(game.GameUI.World.IsActive);
 		Assert.Equal(0, game.CurrentGalaxyId);
+
+		// Back in the world, the egg revealed before the save answers a tap.
+		Play.Press("BTN_Launch");
+		Play.Wait(1f);
+		Play.TalkThrough();
+		Play.TapCell(2, 6);
+		Play.Wait(0.5f);
+		Assert.Equal("Fleas!", game.GameUI.World.InfoTracker.TXT_Title.text);
 	}
 
 	[Fact]
@@ -149,7 +159,9 @@ public class JobsPlatformTests
 		try
 		{
 			Play.Press("BTN_SignIn");
-			Play.Wait(0.5f);
+			// Income is reported at most every 10 s; the menu's board shows it.
+			Play.Wait(11f);
+			Play.Press("BTN_Leaderboards");
 		}
 		finally
 		{
@@ -157,6 +169,7 @@ public class JobsPlatformTests
 		}
 		Assert.True(GPGames.Instance.IsLoggedIn);
 		Assert.Contains("[PlayGames] achievement achievement_gardener: ", output.ToString());
+		Assert.Contains("[PlayGames] leaderboard UI " + GPGSIds.leaderboard_high_rollers + ": best ", output.ToString());
 		Play.Press("BTN_Settings");
 		Play.Wait(0.5f);
 		Assert.Equal(GPGames.Instance.Username, Play.Active<UISettings>().TXT_Username.text);

@@ -100,6 +100,17 @@ public class JobsSpaceTests
 		Play.Wait(1f);
 		Assert.True(ui.World.IsActive);
 		Assert.Equal(0, game.CurrentPlanetId);
+
+		// Back from the merchant's shop, then back again: the world of the planet the view was opened from.
+		Play.Press("BTN_BlastOff");
+		Play.Wait(2f);
+		Play.TalkThrough();
+		Assert.True(OpenShop(game).IsActive);
+		Play.Back();
+		Play.Back();
+		Assert.True(ui.World.IsActive);
+		Assert.Same(galaxy0.Planets[0], game.Planet);
+		Assert.Same(game.Planet, game.WorldManager.World.Planet);
 		Assert.Empty(Engine.Exceptions);
 	}
 

@@ -62,6 +62,19 @@ public class JobsTutorialLaterTests
 	{
 		var game = JobsWorldEntitiesTests.ContinueFirstWorld();
 		var ui = game.GameUI;
+		// The flea-bot egg the first melons revealed: a melon beside it ends it, its fleas are tapped away (fleas stop the income).
+		JobsWorldEntitiesTests.PlantGrow(2, 5);
+		PlantMother mother = World.GetMotherPlant();
+		for (int i = 0; i < 100 && (World.EntityCount<EFleaBotEgg>() > 0 || mother.IsHostile); i++)
+		{
+			if (mother.IsHostile)
+			{
+				PointH melon = World.WrapPoint(new PointH(mother.FleaBots[0].transform.position.XZ()));
+				Play.TapCell(melon.PackedX, melon.PackedY);
+			}
+			Play.Wait(0.2f);
+		}
+		Assert.False(mother.IsHostile);
 		for (int i = 0; i < 5; i++) Play.TapCell(7, 5);
 		for (int i = 0; i < 100 && game.Coordinator.TutorialId < 90; i++) Play.Talk();
 		JobsWorldEntitiesTests.PlantGrow(9, 5);

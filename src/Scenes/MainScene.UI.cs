@@ -243,7 +243,10 @@ public static partial class MainScene
 		// The offers placed by hand; the store's technology (global) hands them on to the offers technology.
 		foreach (TechItem offer in game.TechnologyOffers.GetComponentsInChildren<TechItem>())
 			FixedTechItem(store, offer);
-		store.Buttons = new[] { AdButton("BTN_AdBonus", store, 0f, store.InvokeAdBonus), AdButton("BTN_AdDouble", store, 0.5f, store.InvokeAdDouble) };
+		store.Buttons = new[] { AdButton("BTN_AdBonus", store, 0f, store.InvokeAdBonus, "+{{InstantBonus}} melons  {{AdCue}}"), AdButton("BTN_AdDouble", store, 0.5f, store.InvokeAdDouble, "Double income {{DTime}}") };
+		store.RT_DailyCore = (RectTransform)Ui("RT_DailyCore", store.transform, 0f, 0.25f, 1f, 0.3f).transform;
+		Text dailyCores = Label("TXT_DailyCores", store.RT_DailyCore, 0f, 0f, 1f, 1f, "Daily cores {{DailyCores}}, next in {{DailyCoreTimer}}");
+		store.DynamicText = new DynamicTextSet { Items = new[] { store.Buttons[0].Texts[0], store.Buttons[1].Texts[0], dailyCores } };
 		store.ItemPrefab = TechItemPrefab(store, List(store.transform, 0f, 0f, 1f, 0.3f), false);
 		store.DoubleAbility = doubleAbility;
 		page.TAB_Store = store;
@@ -291,6 +294,7 @@ public static partial class MainScene
 		ui.gameObject.AddComponent<Image>();
 		Button button = ui.gameObject.AddComponent<Button>();
 		button.onClick.AddListener(ui.Purchase);
+		TechItemText(ui);
 		return button;
 	}
 
@@ -308,13 +312,30 @@ public static partial class MainScene
 		prefab.Charges.Prefab = Ui<Image>("Charge", prefab.transform, 0f, 0f, 0.1f, 0.2f).transform;
 		prefab.gameObject.AddComponent<Image>();
 		prefab.gameObject.AddComponent<Button>().onClick.AddListener(select ? prefab.Select : prefab.Purchase);
+		TechItemText(prefab);
 		return prefab;
 	}
 
-	static UITTechOffers.ItemButton AdButton(string name, UITTechOffers store, float x, UnityAction onClick)
+	/// <summary>A tile's text (its level's name, price and level) and its help button.</summary>
+	static void TechItemText(UITechItem ui)
+	{
+		ui.DynamicText = new DynamicTextSet { Items = new[] { Label("TXT_Item", ui.transform, 0.1f, 0f, 0.9f, 1f, "{{Title}}  {{CostOrMAX}}  Level {{Level}}") } };
+		Btn("BTN_Help", ui.transform, 0.9f, 0f, 1f, 1f, ui.ShowHelp);
+	}
+
+	/// <summary>A text a view fills in (its {{placeholders}}); taps pass through it.</summary>
+	static Text Label(string name, Transform parent, float x0, float y0, float x1, float y1, string text)
+	{
+		Text label = Ui<Text>(name, parent, x0, y0, x1, y1);
+		label.text = text;
+		label.raycastTarget = false;
+		return label;
+	}
+
+	static UITTechOffers.ItemButton AdButton(string name, UITTechOffers store, float x, UnityAction onClick, string text)
 	{
 		Button button = Btn(name, store.transform, x, 0.3f, x + 0.5f, 0.4f, onClick);
-		return new UITTechOffers.ItemButton { Background = (Image)button.targetGraphic, Texts = new Text[0] };
+		return new UITTechOffers.ItemButton { Background = (Image)button.targetGraphic, Texts = new[] { Label("TXT_" + name.Substring(4), button.transform, 0f, 0f, 1f, 1f, text) } };
 	}
 
 	static UIAbilityItem AbilityItem(Transform parent)
@@ -359,6 +380,8 @@ public static partial class MainScene
 		shop.AllowUnselect = false;
 		shop.ItemPrefab = TechItemPrefab(shop, List(shop.TAB_Upgrades.transform, 0f, 0.2f, 1f, 1f), true);
 		Btn("BTN_Buy", shop.TAB_Upgrades.transform, 0.3f, 0f, 0.7f, 0.2f, shop.BuySelected);
+		Text selected = Label("TXT_Selected", shop.TAB_Upgrades.transform, 0f, 0f, 0.3f, 0.2f, "{{ItemName}}: {{ItemDescription}}  Cost {{ItemCost}}  GroBots {{GrobotStock}}, battery {{GrobotBattery}}");
+		shop.DynamicText = new DynamicTextSet { Items = new[] { selected } };
 		shop.TAB_Laboratory = Tab<UITLaboratory>("TAB_Laboratory", shopTabs, shopBar, 1);
 		shop.TAB_Laboratory.ParentPage = shop;
 		shop.TAB_Laboratory.UpgradeButtons = new[] { Btn("BTN_Research0", shop.TAB_Laboratory.transform, 0f, 0f, 0.33f, 0.2f), Btn("BTN_Research1", shop.TAB_Laboratory.transform, 0.33f, 0f, 0.66f, 0.2f), Btn("BTN_Research2", shop.TAB_Laboratory.transform, 0.66f, 0f, 1f, 0.2f) };
