@@ -141,13 +141,17 @@ public class AdvertManager : MonoBehaviour
         // events run inside Update.
         for (int i = 0; i < 10; i++) //Max 10 per frame
         {
-            if (updateActions.Count == 0)
+            Action action;
+            lock (updateActions)
             {
-                break;
-            }
+                if (updateActions.Count == 0)
+                {
+                    break;
+                }
 
-            var action = updateActions[0];
-            updateActions.RemoveAt(0);
+                action = updateActions[0];
+                updateActions.RemoveAt(0);
+            }
             action();
         }
 
@@ -336,9 +340,12 @@ public class AdvertManager : MonoBehaviour
             return;
         }
 
-        updateActions.Add(() =>
+        lock (updateActions)
         {
-            onResult(rewarded);
-        });
+            updateActions.Add(() =>
+            {
+                onResult(rewarded);
+            });
+        }
     }
 }

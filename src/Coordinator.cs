@@ -216,7 +216,7 @@ public partial class Coordinator : MonoBehaviour
         characters.FlintB = DialogManager.GetCharacterVariant("CHR_Flint", 1);
         characters.Bud = DialogManager.GetCharacterVariant("CHR_Bud", -1);
         characters.GroBot = DialogManager.GetCharacterVariant("CHR_GroBot", -1);
-        characters.TuckerA = DialogManager.GetCharacterVariant("CHR_Tucker", 0);
+        characters.TuckerA = DialogManager.GetCharacterVariant("Tucker", 0);
         characters.TuckerB = DialogManager.GetCharacterVariant("CHR_Tucker", 1);
 
         if(!IsSkip(1))
@@ -1940,7 +1940,7 @@ public partial class Coordinator : MonoBehaviour
 
         if (gdata != null && 
             gdata.ShopFirstClose != null &&
-            !Game.Galaxy.HasStateFlag(2))
+            !Game.Galaxy.HasStateFlag(4))
         {
             BeginConversation(gdata.ShopFirstClose);
         }
@@ -1948,8 +1948,8 @@ public partial class Coordinator : MonoBehaviour
         {
             BeginConversation(Dialog.CONV_ShopExit);
         }
-        // Bit 2 is set after the check, so ShopFirstClose plays only on the first exit.
-        Game.Galaxy.StateMask |= 2;
+        // Bit 4 (bit 2 marks the first open) is set after the check, so ShopFirstClose plays only on the first exit.
+        Game.Galaxy.StateMask |= 4;
     }
 
     public void NotifyCollectCore(SPlanetCore core)
@@ -2025,7 +2025,7 @@ public partial class Coordinator : MonoBehaviour
     {
         Planet planet = collectable != null && collectable.World != null ? collectable.World.Planet : null;
 
-        CONV_Planet planetData = GetPlanetDlgData(planet);
+        CONV_Planet planetData = planet != null ? GetPlanetDlgData(planet) : GetPlanetDlgData();
         BeginConversation(planetData.BonusFind, collectable);
     }
 

@@ -71,7 +71,8 @@ public class EFleaBotEgg : Enemy, INotifyRevealed, ITapInteractable
             var world = this.World;
             var motherPlant = World.GetMotherPlant();
 
-            motherPlant.FleaEggs.Remove(this);
+            if (motherPlant != null)
+                motherPlant.FleaEggs.Remove(this);
 
             world.UnbindEntity(this);
             world.BeginTerraform(GridPosition);
@@ -79,7 +80,7 @@ public class EFleaBotEgg : Enemy, INotifyRevealed, ITapInteractable
             Destroy(this.gameObject);
         }
 
-        if (World.MotherPlant.FleaBots.Count > 0)
+        if (World != null && World.MotherPlant != null && World.MotherPlant.FleaBots.Count > 0)
         {
             Game.ShowInformation("Fleas!", "Tap the remaining fleas to kill them!");
         }

@@ -493,7 +493,7 @@ public class Game : MonoBehaviour {
         // delta, so the simulation never runs backwards.
         if (elapsed.Ticks <= 0)
             elapsed = TimeSpan.FromSeconds(Time.deltaTime);
-        NotifyTimePassed(elapsed, idle);
+        NotifyTimePassed(elapsed, idle, forceIdle);
         if (idle)
             SetActivePlanet(cid);
     }
@@ -1002,7 +1002,7 @@ public class Game : MonoBehaviour {
 
             if (world.IsActive) {
                 CameraManager cm = Scene.Instance.CameraManager;
-                source = cm.UIToMain(GameUI.World.PlanetPivot.transform.position, 10);
+                source = cm.UIToMain(world.PlanetPivot.transform.position, 10);
             }
             else if (Galaxy.Merchant != null) {
                 source = Galaxy.Merchant.transform.position;

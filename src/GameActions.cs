@@ -179,6 +179,7 @@ public class GameActions : MonoBehaviour
 			// After a flea kill the gesture becomes a pan, so a follow-up drag moves the camera
 			// instead of harvesting or planting.
 			this.BeginInteraction(InputModes.CameraPan);
+			this.Input.IsActive = true;
 		}
 		else
 		{

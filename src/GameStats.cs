@@ -82,7 +82,7 @@ public class GameStats
         this.AllGrowth.Increase(amount);
         if (tap) {
             this.TapCount.Increase(1);
-            this.TapGrowth.Increase(1f);
+            this.TapGrowth.Increase(amount);
         }
     }
     public void NotifyPlantComplete()

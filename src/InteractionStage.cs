@@ -330,7 +330,7 @@ public class InteractionStage : UIBehaviour, IPointerDownHandler, IPointerUpHand
 		
 		score += add;
 		minScore += canChange ? penalty : add;
-		maxScore += canChange ? add : bonus;
+		maxScore += canChange ? bonus : add;
 	}
 	
 	private float ScoreInteraction(Interaction interaction, InteractionState state, out float minScore, out float maxScore)

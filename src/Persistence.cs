@@ -371,9 +371,9 @@ public class Persistence : MonoBehaviour {
 		} catch ( Exception _ex ) {
 			Debug.LogError( "Unable to load from cloud! " + _ex );
 			Debug.LogException( _ex );
+			if ( callback != null )
+				callback( default( byte[] ) );
 		}
-		if ( callback != null )
-			callback( default( byte[] ) );
 	}
 	public void TrySaveCloudData( byte[] data, GameMeta meta, bool forceSave, Action<bool> callback ) {
 		var loadid = NotifyLoadBegin( LoadTypes.Save );
@@ -426,7 +426,11 @@ public class Persistence : MonoBehaviour {
 		if ( !PlayerPrefs.HasKey( saveKey ) )
 			return null;
 		string localSave = PlayerPrefs.GetString( saveKey );
-		return Convert.FromBase64String( localSave );
+		try {
+			return Convert.FromBase64String( localSave );
+		} catch ( FormatException ) {
+			return null;
+		}
 	}
 	public void TrySaveLocalData( byte[] data, GameMeta meta ) {
 		string localSave = Convert.ToBase64String( data );

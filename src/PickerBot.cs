@@ -59,7 +59,7 @@ public class PickerBot : MonoBehaviour
 				transform.position -= this.GetJump(Mathf.InverseLerp(skipt, jumpdur, lt));
 
 				transform.position = Vector3.Lerp(transform.position, targetpos,
-					Easing.StatefulPowerInOut(t - skipt, UnityEngine.Time.deltaTime, jumpdur - skipt));
+					Easing.StatefulPowerInOut(t - skipt, (float) dt.TotalSeconds, jumpdur - skipt));
 
 				transform.position += this.GetJump(Mathf.InverseLerp(skipt, jumpdur, t));
 			}

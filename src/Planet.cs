@@ -327,6 +327,7 @@ public class Planet : SolarEntity, ISerializedItemChar, ISerializedItemNotable, 
 
             var bytes = tex.EncodeToJPG();
             File.WriteAllBytes(thumbFName, bytes);
+            Destroy(tex);
 
             RenderTexture.active = null;
             // Clearing the flag stops the same render being written to disk again until a new one
@@ -342,7 +343,11 @@ public class Planet : SolarEntity, ISerializedItemChar, ISerializedItemNotable, 
     {
         // Setup texture
         if (!(Thumbnail.WorldThumbnail is RenderTexture))
+        {
+            if (Thumbnail.WorldThumbnail != null)
+                Destroy(Thumbnail.WorldThumbnail);
             Thumbnail.WorldThumbnail = new RenderTexture(128, 128, 16) { name = "PlanetRen", wrapMode = TextureWrapMode.Clamp };
+        }
         
         var targetTexture = (RenderTexture) Thumbnail.WorldThumbnail;
         

@@ -248,7 +248,8 @@ public class PlantFriendly : Plant
 			// Once all attacks are cleared, the plant restarts its growth from zero instead of
 			// flowering.
 			if (Attacking.Count == 0) {
-				MelonAnim.NotifyPicked();
+				if (MelonAnim != null)
+					MelonAnim.NotifyPicked();
 				SetState(States.Growing);
 				GrowthProgress = 0f;
 			}

@@ -54,11 +54,12 @@ public class RewardProv_Admob : RewardProvider_OnResult
         // Reports failure straight away when no ad is loaded.
         if (!IsReady)
         {
+            this.onResult = onResult;
             NotifySuccess(false);
             return;
         }
 
-        // Stored only when an ad is actually shown, so the close event has a callback to complete.
+        // Stored so the close event has a callback to complete.
         this.onResult = onResult;
         rewardBasedVideo.Show();
     }

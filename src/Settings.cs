@@ -128,12 +128,12 @@ public class Settings : MonoBehaviour
     }
 
     /// <summary>
-    /// Unmuting reapplies the stored volumes rather than the mixer's own.
+    /// Unmuting reapplies the stored volumes (full volume when none is stored) rather than the mixer's own.
     /// </summary>
     public void MuteOverride(bool mute)
     {
-        MasterMixer.SetFloat("musicVol", mute ? -80f : NrmToDB(GetMusicVolume()));
-        MasterMixer.SetFloat("soundVol", mute ? -80f : NrmToDB(GetSoundVolume()));
+        MasterMixer.SetFloat("musicVol", mute ? -80f : NrmToDB(PlayerPrefs.GetFloat(MusicVolumeKey, 1f)));
+        MasterMixer.SetFloat("soundVol", mute ? -80f : NrmToDB(PlayerPrefs.GetFloat(SoundVolumeKey, 1f)));
     }
 
     public bool GetNotifications()

@@ -65,21 +65,18 @@ public class SplashScript : MonoBehaviour
 				// Starting loadSceneAsync is mighty slow, so may as well start an ad load while we're waiting.
 				// Also just give us a few frames to get this animation started.
 			}
-			else
-				frame -= 2;
+			frame -= 2;
 
 			if (frame >= 0 && frame < 1)
 			{
 				AdvertManager.PreloadStep(frame);
 			}
-			else
-				frame -= 1;
+			frame -= 1;
 			if (frame >= 0 && frame < 1)
 			{
 				GPGames.BeginPreload();
 			}
-			else
-				frame -= 1;
+			frame -= 1;
 		}
 		
 		if (RT_LoadBar != null)

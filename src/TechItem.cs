@@ -252,7 +252,7 @@ public class TechItem : MonoBehaviour, ISerializedItemChar, ISerializedItemNotab
 				&& (char.IsNumber(str[i]) || str[i] == '.'); i++) ;
 				try
 				{
-					float val = float.Parse(str.Substring(start, i - start));
+					float val = float.Parse(str.Substring(start, i - start), System.Globalization.CultureInfo.InvariantCulture);
 					start = i;
 					return val;
 				} 

@@ -133,15 +133,15 @@ public class Upgrade : MonoBehaviour {
     /// </summary>
     private static void SplitCommand(string command, out string cmd, out string cmdItm, out string cmdProp, out string op, out string value ) {
         int opIndex = 0;
-        // The op is the first run of consecutive op characters. Everything after that run,
-        // including any later op characters, becomes the value.
+        // The op is the first run of consecutive op characters, up to and including its '='.
+        // Everything after it, including a minus sign or later op characters, becomes the value.
         while (opIndex < command.Length && !IsOp(command[opIndex])) {
             ++opIndex;
         }
 
         int valueIndex = opIndex;
         while (valueIndex < command.Length && IsOp(command[valueIndex])) {
-            ++valueIndex;
+            if (command[valueIndex++] == '=') break;
         }
 
         cmd = command.Substring(0,opIndex);
@@ -174,24 +174,24 @@ public class Upgrade : MonoBehaviour {
             // Assignment ignores the multiplier, so "=" sets the same value whatever scaling is
             // requested.
             case "=":
-                variable = float.Parse(value);
+                variable = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
                 break;
             case "+=":
-                variable += float.Parse(value) * multiplier;
+                variable += float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 break;
             case "-=":
-                variable -= float.Parse(value) * multiplier;
+                variable -= float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 break;
             case "*=":
-                variable *= float.Parse(value) * multiplier;
+                variable *= float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 break;
             case "/=":
-                variable /= float.Parse(value) * multiplier;
+                variable /= float.Parse(value, System.Globalization.CultureInfo.InvariantCulture) * multiplier;
                 break;
             case ">=":
                 // This only raises the variable, to at least the given value, and ignores the
                 // multiplier.
-                variable = Mathf.Max(variable,float.Parse(value));
+                variable = Mathf.Max(variable,float.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
                 break;
             default:
                 throw new NotImplementedException();
@@ -233,7 +233,7 @@ public class Upgrade : MonoBehaviour {
     }
 
     static bool IsOp(char c) {
-        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/';
+        return c == '+' || c == '=' || c == '-' || c == '*' || c == '/' || c == '>';
     }
 
     public void Activate(Game game, Technology technology, IUpgradeIntercept intercept) {

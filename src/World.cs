@@ -920,8 +920,8 @@ public class World : Map
 
 		plantDest.gameObject.SetActive(true);
 
-		// ComputeCompletePercentage returns a fraction, so this compares against 100, not 1.
-		if (ComputeCompletePercentage() >= 100f)
+		// ComputeCompletePercentage returns a fraction, so this compares against 1.
+		if (ComputeCompletePercentage() >= 1f)
 			Game.NotifyPlanetComplete(Planet);
 
 		return plantDest;
@@ -1018,6 +1018,7 @@ public class World : Map
 		}
 
 		Game.Stats.NotifyGrowth(growAmt, true);
+		_plants.Clear();
 	}
 
 	public int ComputeDistanceTo(PointH pos, char type, int maxDist = 5)
@@ -1139,9 +1140,9 @@ public class World : Map
 			shape.radius = radius;
 		}
 
-		// A fixed burst of 5 is emitted no matter what count is passed. The shape radius is
-		// swapped only for the emit and then restored, because the particle system is shared.
-		part.Emit(5);
+		// The shape radius is swapped only for the emit and then restored, because the particle
+		// system is shared.
+		part.Emit(count);
 
 		if (radius != 1f)
 		{

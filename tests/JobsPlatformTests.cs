@@ -83,8 +83,18 @@ public class JobsPlatformTests
 		float income = game.TechnologyGlobal.State.MelonIncomeFactor;
 		OpenSettings();
 
-		Play.Press("TGL_BannerAds = true");
-		Play.Wait(1f);
+		var culture = System.Globalization.CultureInfo.CurrentCulture;
+		// A phone whose language writes decimals with a comma reads the bonus "*=1.1" the same.
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			Play.Press("TGL_BannerAds = true");
+			Play.Wait(1f);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
 		Assert.True(Scene.Instance.AdvertManager.BannerVisible);
 		Assert.Equal(income * 1.1f, game.TechnologyGlobal.State.MelonIncomeFactor, 3);
 
@@ -190,8 +200,20 @@ public class JobsPlatformTests
 		OpenMenu();
 		Play.Press("BTN_SignIn");
 		Play.Wait(0.5f);
-		Play.Press("BTN_Cloud");
-		Play.Wait(2f);
+		var output = new StringWriter();
+		TextWriter stdout = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			Play.Press("BTN_Cloud");
+			Play.Wait(2f);
+		}
+		finally
+		{
+			Console.SetOut(stdout);
+		}
+		// No cloud save yet: the local one is uploaded once the cloud has answered, and only once.
+		Assert.Single(output.ToString().Split('\n'), line => line.StartsWith("[PlayGames] commit saved game"));
 		string cloudChannel = Persistence.ChannelId;
 
 		// A second device on the same account: a fresh data folder that shares only the Play Games folder.
@@ -246,6 +268,13 @@ public class JobsPlatformTests
 		PlayerPrefs.SetString(Persistence.GameSaveKey, Convert.ToBase64String(save, 0, save.Length / 2));
 		PlayerPrefs.Save();
 
+		game = Play.Restart();
+		Assert.True(game.IsLoaded());
+		Assert.Equal(300f, game.SpaceMelons.Amount);
+
+		// A save text that is no longer base64 falls back the same way.
+		PlayerPrefs.SetString(Persistence.GameSaveKey, "damaged!");
+		PlayerPrefs.Save();
 		game = Play.Restart();
 		Assert.True(game.IsLoaded());
 		Assert.Equal(300f, game.SpaceMelons.Amount);

@@ -147,10 +147,13 @@ public class JobsWorldEntitiesTests
 		{
 			int fleas = mother.FleaBots.Count;
 			PointH melon = World.WrapPoint(new PointH(mother.FleaBots[0].transform.position.XZ()));
-			Assert.IsType<PlantFriendly>(World.GetCellEntity(melon, true));
+			var plant = Assert.IsType<PlantFriendly>(World.GetCellEntity(melon, true));
+			bool ready = plant.IsReadyForPick;
 			Play.TapCell(melon.PackedX, melon.PackedY);
 			Play.Wait(0.2f);
 			Assert.True(mother.FleaBots.Count < fleas);
+			// The tap that kills a flea does not also pick its melon.
+			Assert.Equal(ready, plant.IsReadyForPick);
 		}
 		Assert.False(mother.IsHostile);
 

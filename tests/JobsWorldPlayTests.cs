@@ -22,6 +22,8 @@ public class JobsWorldPlayTests
 		for (; taps < 80 && !plant.IsGrown; taps++)
 			Play.TapCell(3, 4);
 		Assert.Equal(taps, game.Stats.GetStat(GameStats.StatTypes.TapCount, GameStats.StatScopes.Total));
+		// Tap growth counts the growth the taps gave, not the taps.
+		Assert.Equal(game.Stats.GetStat(GameStats.StatTypes.AllGrowth, GameStats.StatScopes.Total), game.Stats.GetStat(GameStats.StatTypes.TapGrowth, GameStats.StatScopes.Total), 3);
 		for (int i = 0; i < 100 && !plant.IsReadyForPick; i++)
 			Play.Wait(0.1f);
 
