@@ -60,7 +60,8 @@ public class WorldGenerator : MonoBehaviour
             {
                 get
                 {
-                    return this.Max - this.Min;
+                    // A type with no region has no spread.
+                    return this.Count == 0 ? 0 : this.Max - this.Min;
                 }
             }
         }

@@ -185,5 +185,11 @@ public class JobsTutorialTests
 		Assert.Equal(8, generator.DataStr.Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Length);
 		Assert.Contains("D", first);
 		Assert.Contains(".", first);
+
+		// A small map still keeps both land and water
+		generator.Width = generator.Height = 2;
+		generator.GenerateRandom();
+		Assert.Contains("D", generator.DataStr);
+		Assert.Contains(".", generator.DataStr);
 	}
 }
