@@ -218,8 +218,9 @@ public class DecorManager : MonoBehaviour
 
         var ct = world.GetCellType((char)cell);
         var pos = pnt.ToVector2().Y(ct.ModulateHeightI(seed));
-        // Chooses one of three hex directions, shifted by column parity and seed parity.
-        int edgePos = (pnt.PackedX + (pnt.IsHalf ? 0 : 1) + ((seed % 2 == 0) ? 0 : 3)) % 3;
+        // Chooses one of three hex directions by column parity; an odd seed turns it to the
+        // opposite side.
+        int edgePos = (pnt.PackedX + (pnt.IsHalf ? 0 : 1)) % 3 + ((seed % 2 == 0) ? 0 : 3);
         Vector2 dir = PointH.Directions[edgePos].ToVector2();
         Vector2 per = new Vector2(dir.y, -dir.x);
         float inset = Mathf.Lerp(decor.InsetVarianceMin, decor.InsetVarianceMax, (seed % 9) / 9f);
@@ -278,7 +279,8 @@ public class DecorManager : MonoBehaviour
                 int j = 0;
                 for (; j < decor.Used; j++)
                 {
-                    if (decor.Items[j].Position == pnt)
+                    // Items already being removed are passed over.
+                    if (decor.Items[j].Position == pnt && decor.Items[j].ActiveTime >= 0f)
                     {
                         i = decorSet.Count;
                         break;
@@ -306,18 +308,19 @@ public class DecorManager : MonoBehaviour
             {
                 int decorIndex = decorSet[i];
                 var decor = DecorationTypes[decorIndex];
-                if (System.Array.IndexOf(decor.CellTypes, GetTypeCode(newCell)) >= 0)
-                {
-                    // If the new type still allows this decoration, the existing items are kept
-                    // and no new ones are made.
-                    return;
-                }
                 var decor2 = decorInstances[decorIndex];
                 int j = 0;
                 for (; j < decor2.Used; j++)
                 {
-                    if (decor2.Items[j].Position == pnt)
+                    // Items already being removed are passed over.
+                    if (decor2.Items[j].Position == pnt && decor2.Items[j].ActiveTime >= 0f)
                     {
+                        if (System.Array.IndexOf(decor.CellTypes, GetTypeCode(newCell)) >= 0)
+                        {
+                            // If the new type still allows this decoration, the existing items are
+                            // kept and no new ones are made.
+                            return;
+                        }
                         i = decorSet.Count;
                         break;
                     }
