@@ -70,7 +70,7 @@ public class CombineChildren: MonoBehaviour
       Matrix4x4 matrix = transform.worldToLocalMatrix * mf.transform.localToWorldMatrix;
 
       vertices.AddRange( mesh.vertices.Select( v => matrix.MultiplyPoint3x4( v ) ).ToArray() );
-      if( mesh.normals != null )
+      if( mesh.normals.Length > 0 )
       {
         normals.AddRange( mesh.normals.Select( v => matrix.MultiplyVector( v ).normalized ).ToArray() );
       }
@@ -80,7 +80,8 @@ public class CombineChildren: MonoBehaviour
         normals.AddRange( mesh.vertices.Select( v => Vector3.up ).ToArray() );
       }
 
-      texcoords.AddRange( mesh.uv );
+      // A mesh without UVs gets zeros, so the UVs stay in step with the vertices as well.
+      texcoords.AddRange( mesh.uv.Length > 0 ? mesh.uv : new Vector2[ mesh.vertexCount ] );
 
       // Hiding the source renderer avoids drawing it twice; Restore turns it back on.
       mr.enabled = false;

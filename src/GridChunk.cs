@@ -132,10 +132,10 @@ public class GridChunk : MonoBehaviour
         }
 
         /// <summary>
-        /// Keyed by mesh only, yet the transform baked in depends on the cell type's random
-        /// rotation; later uses of the same mesh reuse whatever the first one stored.
+        /// Keyed by mesh and the transform baked in, as that depends on the cell type's random
+        /// rotation.
         /// </summary>
-        private static Dictionary<Mesh, MeshDataCache> meshDataCaches = new Dictionary<Mesh, MeshDataCache> ();
+        private static Dictionary<(Mesh, Matrix4x4), MeshDataCache> meshDataCaches = new Dictionary<(Mesh, Matrix4x4), MeshDataCache> ();
 
         private Batch RequireBatch(Material material) {
             for (int a = 0; a < batches.Count; a++) {
@@ -180,7 +180,7 @@ public class GridChunk : MonoBehaviour
 
                     var selectedMesh = cellType.ModulateSelectI(seed);
                     if (!selectedMesh.enabled) { continue; }
-                    var localMtx = (Matrix4x4.TRS(Vector3.zero, cellType.ModulateRotationI(seed), Vector3.one)) * selectedMesh.transform.localToWorldMatrix * cellType.transform.worldToLocalMatrix;
+                    var localMtx = (Matrix4x4.TRS(Vector3.zero, cellType.ModulateRotationI(seed), Vector3.one)) * cellType.transform.worldToLocalMatrix * selectedMesh.transform.localToWorldMatrix;
                     // Translation is removed; the cell position is added separately through rpos.
                     localMtx.m03 = 0;
                     localMtx.m13 = 0;
@@ -194,7 +194,7 @@ public class GridChunk : MonoBehaviour
                     if (srcUVs != null && srcUVs.Length == 0) { srcUVs = null; }
                     if (srcColors != null && srcColors.Length == 0) { srcColors = null; }
                     MeshDataCache meshCache;
-                    if (!meshDataCaches.TryGetValue (mesh, out meshCache)) {
+                    if (!meshDataCaches.TryGetValue ((mesh, localMtx), out meshCache)) {
                         meshCache = new MeshDataCache ();
                         meshCache.Vertices = new Vector3 [srcVertices.Length];
                         meshCache.VDPs = new float[srcVertices.Length * PointH.Directions.Length];
@@ -215,7 +215,7 @@ public class GridChunk : MonoBehaviour
                                 meshCache.VDPs [src * PointH.Directions.Length + f] = pow;
                             }
                         }
-                        meshDataCaches.Add (mesh, meshCache);
+                        meshDataCaches.Add ((mesh, localMtx), meshCache);
                     }
 
                     for (int src = 0; src < srcVertices.Length; src++) {

@@ -52,6 +52,8 @@ public class GridChunkMelt : MonoBehaviour
 
     public void Clear() {
         for (int a = 0; a < instances.Count; a++) {
+            // The material copies made in Melt go with the copy.
+            foreach (var mtl in instances[a].Visuals.materials) { Destroy(mtl); }
             Destroy(instances[a].Visuals.gameObject);
         }
         instances.Clear();
@@ -65,6 +67,7 @@ public class GridChunkMelt : MonoBehaviour
             // Copies are removed 2s after their (possibly delayed) start; the index steps back to
             // make up for RemoveAt.
             if (lifetime > 2) {
+                foreach (var mtl in inst.Visuals.materials) { Destroy(mtl); }
                 Destroy(inst.Visuals.gameObject);
                 instances.RemoveAt(a--);
             }

@@ -206,8 +206,7 @@ public class PlanetMesh : MonoBehaviour
 							if(b)
 							{
 								var off = p - offset;
-								// This compares PackedY with GWidth, not GHeight.
-								if(off.PackedX < 0 || off.PackedX >= GWidth || off.PackedY < 0 || off.PackedY >= GWidth)
+								if(off.PackedX < 0 || off.PackedX >= GWidth || off.PackedY < 0 || off.PackedY >= GHeight)
 									continue;
 								var np = polyMeshes[off.PackedX, off.PackedY];
 								if(np.Indices != null)

@@ -241,7 +241,7 @@ public class PlanetMeshDyn : MonoBehaviour
 			else
 				mesh.vertices = vertices;
 
-			return false;
+			return true;
 		}
 	}
 }
