@@ -311,7 +311,9 @@ public class CameraManager : MonoBehaviour
         }
 
         UpdateCameraEnableds();
-        UpdateBounds();
+        // The bounds scale the field of view that Apply set, so they wait for a blended camera.
+        if (wt.ViewportRect.width > 0f)
+            UpdateBounds();
 
         if (wt.ViewportRect.width > 0f && MainCamera.isActiveAndEnabled)
         {

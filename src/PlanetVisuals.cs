@@ -122,7 +122,8 @@ public class PlanetVisuals : MonoBehaviour
 			if(compDT.Set(Planet.Stats.CompletePercentage, false))
 				TXT_Complete.text = (100f * compDT.Value).ToString("0") + "%";
 
-			TXT_Complete.color = Color.Lerp(Color.white, world.WorldColour, 0.45f);
+			if(world != null)
+				TXT_Complete.color = Color.Lerp(Color.white, world.WorldColour, 0.45f);
 		}
 	}
 }

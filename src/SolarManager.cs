@@ -114,10 +114,10 @@ public class SolarManager : MonoBehaviour
 
         AugmentExtents(planeC, planeDirs, 2);
         // A value still near MinValue means nothing contributed on the first pass, so a second
-        // pass is made.
+        // pass is made at the next lower threshold.
         if (planeC[0] < -1000f)
         {
-            AugmentExtents(planeC, planeDirs, 2);
+            AugmentExtents(planeC, planeDirs, 1);
         }
 
         for (var k = 0; k < planeC.Length; k++)

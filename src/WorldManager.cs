@@ -230,10 +230,11 @@ public class WorldManager : MonoBehaviour
 
     private void ResetCameraCentre()
     {
-        // At level start the camera snaps instead of easing.
+        // At level start the camera snaps instead of easing: the start is put 10 s back, but not
+        // before 0, as a negative time marks no centring.
         if (Time.timeSinceLevelLoad == 0)
         {
-            this.cameraCentreTime = -10;
+            this.cameraCentreTime = Mathf.Max(0, Time.time - 10);
             this.Update();
             return;
         }
