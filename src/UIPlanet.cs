@@ -347,8 +347,8 @@ public class UIPlanet : UIGamePage {
             // Update the game planet when not a merchant is selected
             Planet targetPlanet = item as Planet;
 
-            // Any selection that is not a planet, including null, clears the active planet.
-            if (Game.Planet != targetPlanet)
+            // Any other selection that is not a planet, including null, clears the active planet.
+            if (Game.Planet != targetPlanet && !(item is SMerchant))
                 Game.SetActivePlanet(targetPlanet);
         }
 
@@ -360,8 +360,7 @@ public class UIPlanet : UIGamePage {
                 // Leave merchant payload
                 Scene.Instance.AudioManager.TuckerExit.PlayOrNull();
 
-                if (!soft)
-                    Scene.Instance.CameraManager.PopCamera(((SMerchant) selectedItem).FocusCamera, duration: 0.75f);
+                Scene.Instance.CameraManager.PopCamera(((SMerchant) selectedItem).FocusCamera, duration: 0.75f);
 
             } else if (selectedItem is Planet) {
                 if (!soft)

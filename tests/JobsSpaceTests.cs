@@ -111,6 +111,14 @@ public class JobsSpaceTests
 		Assert.True(ui.World.IsActive);
 		Assert.Same(galaxy0.Planets[0], game.Planet);
 		Assert.Same(game.Planet, game.WorldManager.World.Planet);
+
+		// Leaving the shop for the galaxy view keeps the planet it was opened from.
+		Play.Press("BTN_BlastOff");
+		Play.Wait(2f);
+		Play.TalkThrough();
+		OpenShop(game);
+		Play.Press("BTN_Universe");
+		Assert.Same(galaxy0.Planets[0], game.Planet);
 		Assert.Empty(Engine.Exceptions);
 	}
 
