@@ -13,7 +13,7 @@ public class DLG_MessageBox : DialogBox {
 	
 	public void Initialise(string title, string text, Sprite icon=null, string okBtnTxt="OK") {
 		// A null title or text leaves the existing label unchanged, which DLG_PlanetLaunch uses to
-		// keep the prefab text.
+		// keep the prefab text; it passes the prefab's own icon back in.
 		if (TXT_Title != null && title != null) {
 			TXT_Title.text = title;
 		}

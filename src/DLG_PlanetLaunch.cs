@@ -10,7 +10,7 @@ public class DLG_PlanetLaunch : DLG_MessageBox {
 	#endregion
 
 	public void Initialise(EPortal portal) {
-		Initialise(null, null);
+		Initialise(null, null, ICO_Icon != null ? ICO_Icon.sprite : null);
 		Portal = portal;
 		DynamicText.Require();
 

@@ -125,7 +125,7 @@ public class UITTechOffers : UITTech, IUpgradeIntercept {
 
 
     private void NotifyAdWatched() {
-        nextAdTime = DateTime.UtcNow;
+        nextAdTime = DateTime.UtcNow.AddMinutes(10);
     }
 
     public override void Purchase(UITechItem item) {

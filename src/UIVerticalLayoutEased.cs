@@ -126,7 +126,7 @@ public class UIVerticalLayoutEased : UIBehaviour
             var iMax = inst.offsetMax;
             // Each item takes a share of the height weighted by its eased activation; y is its
             // start in those units.
-            iMin.y = rt.rect.height / 2f - (x * (y+1f) / count - Spacing) + dz;
+            iMin.y = rt.rect.height / 2f - (x * end / count - Spacing) + dz;
             // With two full items and a height of 90 at spacing 10, x is 100, so the first item
             // spans 45 down to -5.
             iMax.y = rt.rect.height / 2f - (x * (y) / count) + dz;

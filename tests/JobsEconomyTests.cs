@@ -129,6 +129,13 @@ public class JobsEconomyTests
 		Assert.Equal(melons - 1, game.SpaceMelons.Amount);
 		Assert.Equal(1, game.WorldManager.World.TechnologyState.GetToolStock(0));
 		Assert.Equal("Hoe  2  Level 1", tile.text);
+
+		// The upgrades tab's tiles grow into their slots: each ends a spacing above the next.
+		Play.Press("BTN_Upgrades");
+		Play.Wait(0.1f);
+		var list = game.GameUI.World.TAB_Upgrades.ItemPrefab.transform.parent.GetComponent<UIVerticalLayoutEased>();
+		var tiles = list.GetComponentsInChildren<UITechItem>().Select(t => (RectTransform)t.transform).ToArray();
+		Assert.Equal(tiles[1].offsetMax.y + list.Spacing, tiles[0].offsetMin.y, 2);
 		Assert.Empty(Engine.Exceptions);
 	}
 
@@ -166,6 +173,7 @@ public class JobsEconomyTests
 		Play.Press("BTN_AdBonus");
 		Play.Wait(2f);
 		Assert.Equal(melons + 100, game.SpaceMelons.Amount);
+		Assert.Contains("Next ad in 9 min", store.Buttons[0].Texts[0].text);
 
 		Play.Wait(12f);
 		Play.Press("BTN_AdDouble");

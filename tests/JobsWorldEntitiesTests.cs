@@ -198,8 +198,11 @@ public class JobsWorldEntitiesTests
 
 		PlantGrow(9, 5);
 		Play.Talk(10);
+		// The dialog's own (animated) icon.
+		game.DialogBoxes.DLG_PlantLaunch.ICO_Icon.sprite = new Sprite();
 		Play.TapCell(8, 5);
 		var launch = Play.Active<DLG_PlanetLaunch>();
+		Assert.True(launch.ICO_Icon.enabled);
 		Assert.StartsWith("Planet 0 (", launch.DynamicText.Items[0].text);
 		Assert.EndsWith(") to Planet 1", launch.DynamicText.Items[0].text);
 		Play.Press("BTN_Launch");
