@@ -175,8 +175,8 @@ public class DLG_IdleIncome : DLG_MessageBox {
 			int floorI = ceil-1;
 			float floorF = (ceilPow * Mathf.InverseLerp(1f, 0f, zeroTimeFrac)) % 1f;
 
-			float ceilFrac = Mathf.Max(valueInc % Mathf.Pow(11, ceil), 2f*Mathf.Pow(11, ceil)/10f);
-			float floorFrac = Mathf.Max(valueInc % Mathf.Pow(11, floorI), 2f*Mathf.Pow(11, floorI)/10f);
+			float ceilFrac = Mathf.Max(valueInc % Mathf.Pow(10, ceil), 2f*Mathf.Pow(10, ceil)/10f);
+			float floorFrac = Mathf.Max(valueInc % Mathf.Pow(10, floorI), 2f*Mathf.Pow(10, floorI)/10f);
 			
 			valueInc -= Mathf.Lerp(floorFrac, ceilFrac, floorF);
 		}

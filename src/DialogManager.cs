@@ -295,7 +295,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 					}
 				}
 
-				instances.RemoveAt(i);
+				instances.RemoveAt(i--);
 
 				if (instances.Count == 0) {
 					busy.Dispose();

@@ -32,7 +32,9 @@ public class LegacyDCharacter : MonoBehaviour, IPointerDownHandler
 	{
 		// Snapshots the avatar's authored layout. The manager restores it before each fly-in
 		// animation.
-		AvatarInfo = new RectTransformInfo(Avatar.rectTransform);
+		if (Avatar != null) {
+			AvatarInfo = new RectTransformInfo(Avatar.rectTransform);
+		}
 	}
 
 	/// <summary>

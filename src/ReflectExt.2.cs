@@ -515,7 +515,7 @@ public struct DynamicText
     {
         float tis = TimeSinceChange;
         // The extra 0.1 s keeps updating after the bob has decayed, so the last frame written has
-        // a power of 0 and the pivot's y is 0.5.
+        // a power of 0 and the pivot's y is back at the original.
         if (tis < duration + 0.1f)
         {
             List<MaskableGraphic> items = GetTextItems();
@@ -526,7 +526,7 @@ public struct DynamicText
             {
                 var rt = items[i].rectTransform;
                 var piv = rt.pivot;
-                piv.y = 0.5f + bob;
+                piv.y = pivot.y + bob;
                 rt.pivot = piv;
             }
         }
@@ -576,9 +576,9 @@ public static class TextExt
     {
         // Compares the rounded value as it would be displayed, so changes too small to show report
         // false and leave dest alone.
-        float val = (amnt >= 1000000000 ? (float)MinifyMagnitude(amnt, 1000000000, "b") :
-            amnt >= 1000000 ? (float)MinifyMagnitude(amnt, 1000000, "m") :
-            amnt >= 1000 ? (float)MinifyMagnitude(amnt, 1000, "k") :
+        float val = (amnt >= 1000000000 ? (float)(MinifyMagnitude(amnt, 1000000000, "b") * 1000000000) :
+            amnt >= 1000000 ? (float)(MinifyMagnitude(amnt, 1000000, "m") * 1000000) :
+            amnt >= 1000 ? (float)(MinifyMagnitude(amnt, 1000, "k") * 1000) :
             (float)MinifyMagnitude(amnt, 1, string.Empty, fraction ? 1 : 0));
         if (val == dest)
             return false;

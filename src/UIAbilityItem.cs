@@ -280,7 +280,7 @@ public class UIAbilityItem : MonoBehaviour, IUIItem<UIAbilityItem, Ability>, IPo
 		/*unlocked*/	("\n"
 				+ "Power " + Item.Power + "x     " + Item.PowerLevel + " / " + Item.PowerTech.ComputeAvailableLevels()
 				+ "\n"
-				+ "Duration " + Item.Duration + "min     " + Item.DurationLevel + " / " + Item.DurationTech.ComputeAvailableLevels()
+				+ "Duration " + Item.Duration / 60f + "min     " + Item.DurationLevel + " / " + Item.DurationTech.ComputeAvailableLevels()
 			));
 		Game.ShowMessage(Item.Name, str, Item.Icon, null, "Back");
 	}

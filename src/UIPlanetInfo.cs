@@ -173,12 +173,12 @@ public class UIPlanetInfo : UITab
 
 				for (int i = 0; i < EnableHarvest.Length; i++)
 				{
-					// Here world is used without a null check, unlike the income line above.
-					EnableHarvest[i].SetActive(world.HasHarvest);
+					// A planet without a loaded world has no harvest.
+					EnableHarvest[i].SetActive(world != null && world.HasHarvest);
 				}
 				for (int i = 0; i < EnableNoHarvest.Length; i++)
 				{
-					EnableNoHarvest[i].SetActive(!world.HasHarvest);
+					EnableNoHarvest[i].SetActive(world == null || !world.HasHarvest);
 				}
 
 				if (Grape.IMG_Prefab != null)
@@ -269,7 +269,7 @@ public class UIPlanetInfo : UITab
 					: planet.Stats.PlanetState == PlanetStates.Cleared
 					? se.Cleared
 					: planet.Stats.PlanetState == PlanetStates.Covered
-					? se.Cleared
+					? se.Covered
 					: false
 				);
 			}

@@ -190,7 +190,8 @@ public class UITTech : UITab {
     }
 
     public void BuySelected() {
-        selectedItem.Purchase();
+        if (selectedItem != null)
+            selectedItem.Purchase();
     }
 
     public override int GetNotificationCount() {
