@@ -125,7 +125,7 @@ public class UITTechOffers : UITTech, IUpgradeIntercept {
 
 
     private void NotifyAdWatched() {
-        nextAdTime = DateTime.UtcNow.AddMinutes(10);
+        nextAdTime = DateTime.UtcNow;
     }
 
     public override void Purchase(UITechItem item) {

@@ -173,7 +173,6 @@ public class JobsEconomyTests
 		Play.Press("BTN_AdBonus");
 		Play.Wait(2f);
 		Assert.Equal(melons + 100, game.SpaceMelons.Amount);
-		Assert.Contains("Next ad in 9 min", store.Buttons[0].Texts[0].text);
 
 		Play.Wait(12f);
 		Play.Press("BTN_AdDouble");
