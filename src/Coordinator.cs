@@ -216,7 +216,7 @@ public partial class Coordinator : MonoBehaviour
         characters.FlintB = DialogManager.GetCharacterVariant("CHR_Flint", 1);
         characters.Bud = DialogManager.GetCharacterVariant("CHR_Bud", -1);
         characters.GroBot = DialogManager.GetCharacterVariant("CHR_GroBot", -1);
-        characters.TuckerA = DialogManager.GetCharacterVariant("Tucker", 0);
+        characters.TuckerA = DialogManager.GetCharacterVariant("CHR_Tucker", 0);
         characters.TuckerB = DialogManager.GetCharacterVariant("CHR_Tucker", 1);
 
         if(!IsSkip(1))
