@@ -26,6 +26,23 @@ public class JobsPlatformTests
 		return Play.Active<UIMenu>();
 	}
 
+	/// <summary>What the game prints to standard output while <paramref name="play"/> runs.</summary>
+	static string Logged(Action play)
+	{
+		var output = new StringWriter();
+		TextWriter stdout = Console.Out;
+		Console.SetOut(output);
+		try
+		{
+			play();
+		}
+		finally
+		{
+			Console.SetOut(stdout);
+		}
+		return output.ToString();
+	}
+
 	static void OpenSettings()
 	{
 		OpenMenu();
@@ -163,23 +180,16 @@ public class JobsPlatformTests
 		OpenMenu();
 		Assert.False(GPGames.Instance.IsLoggedIn);
 
-		var output = new StringWriter();
-		TextWriter stdout = Console.Out;
-		Console.SetOut(output);
-		try
+		string log = Logged(() =>
 		{
 			Play.Press("BTN_SignIn");
 			// Income is reported at most every 10 s; the menu's board shows it.
 			Play.Wait(11f);
 			Play.Press("BTN_Leaderboards");
-		}
-		finally
-		{
-			Console.SetOut(stdout);
-		}
+		});
 		Assert.True(GPGames.Instance.IsLoggedIn);
-		Assert.Contains("[PlayGames] achievement achievement_gardener: ", output.ToString());
-		Assert.Contains("[PlayGames] leaderboard UI " + GPGSIds.leaderboard_high_rollers + ": best ", output.ToString());
+		Assert.Contains("[PlayGames] achievement achievement_gardener: ", log);
+		Assert.Contains("[PlayGames] leaderboard UI " + GPGSIds.leaderboard_high_rollers + ": best ", log);
 		Play.Press("BTN_Settings");
 		Play.Wait(0.5f);
 		Assert.Equal(GPGames.Instance.Username, Play.Active<UISettings>().TXT_Username.text);
@@ -200,20 +210,13 @@ public class JobsPlatformTests
 		OpenMenu();
 		Play.Press("BTN_SignIn");
 		Play.Wait(0.5f);
-		var output = new StringWriter();
-		TextWriter stdout = Console.Out;
-		Console.SetOut(output);
-		try
+		string log = Logged(() =>
 		{
 			Play.Press("BTN_Cloud");
 			Play.Wait(2f);
-		}
-		finally
-		{
-			Console.SetOut(stdout);
-		}
+		});
 		// No cloud save yet: the local one is uploaded once the cloud has answered, and only once.
-		Assert.Single(output.ToString().Split('\n'), line => line.StartsWith("[PlayGames] commit saved game"));
+		Assert.Single(log.Split('\n'), line => line.StartsWith("[PlayGames] commit saved game"));
 		string cloudChannel = Persistence.ChannelId;
 
 		// A second device on the same account: a fresh data folder that shares only the Play Games folder.
@@ -365,10 +368,7 @@ public class JobsPlatformTests
 	public void MenuLinksOpenTheirPagesAndSettingChangesAreReported()
 	{
 		StartPastIntro();
-		var output = new StringWriter();
-		TextWriter stdout = Console.Out;
-		Console.SetOut(output);
-		try
+		string log = Logged(() =>
 		{
 			OpenMenu();
 			Play.Press("BTN_Twitter");
@@ -377,12 +377,7 @@ public class JobsPlatformTests
 			Play.Wait(0.5f);
 			Play.Press("TGL_ScreenShake = false");
 			Play.Press("TGL_ScreenShake = false");
-		}
-		finally
-		{
-			Console.SetOut(stdout);
-		}
-		string log = output.ToString();
+		});
 		Assert.Contains("[Analytics] url {type=Twitter, source=menu}", log);
 		Assert.Contains("[OpenURL] http://studio.example/", log);
 		Assert.Single(log.Split('\n'), l => l.StartsWith("[Analytics] setting {type=sshake, value=False}"));
