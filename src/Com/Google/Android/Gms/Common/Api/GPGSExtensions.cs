@@ -9,7 +9,7 @@ namespace Com.Google.Android.Gms.Common.Api {
         Status getStatus();
     }
     public interface ResultCallback <R> where R : Result {
-        void onResult(R arg_Result_1);
+        void onResult(R result);
     }
 }
 namespace Com.Google.Android.Gms.Games.Stats {
@@ -29,7 +29,7 @@ namespace Com.Google.Android.Gms.Games.Stats {
         float getTotalSpendNext28Days();
     }
     public interface Stats {
-        Com.Google.Android.Gms.Common.Api.PendingResult<Stats_LoadPlayerStatsResultObject> loadPlayerStats(Com.Google.Android.Gms.Common.Api.GoogleApiClient arg_GoogleApiClient_1, bool arg_bool_2);
+        Com.Google.Android.Gms.Common.Api.PendingResult<Stats_LoadPlayerStatsResultObject> loadPlayerStats(Com.Google.Android.Gms.Common.Api.GoogleApiClient apiClient, bool forceReload);
     }
 }
 #endif
