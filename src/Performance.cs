@@ -323,11 +323,11 @@ public class Performance
 
 	private bool CanReceiveEvent(MonoBehaviour behaviour, string eventName)
 	{
-		return behaviour.GetType().GetMethod(eventName, perfArr1) != null;
+		return behaviour.GetType().GetMethod(eventName, eventParameterTypes) != null;
 	}
 
-	private static Type[] perfArr1 = new Type[] { typeof(Performance) };
-	private static object[] array1 = new object[1];
+	private static Type[] eventParameterTypes = new Type[] { typeof(Performance) };
+	private static object[] eventArguments = new object[1];
 
 	private bool SendInteractionEvent(MonoBehaviour behaviour, string eventName, string fallback = null)
 	{
@@ -347,14 +347,14 @@ public class Performance
 			{
 				if (methodCache == null)
 				{
-					methodCache = behaviour.GetType().GetMethod(eventName, perfArr1);
+					methodCache = behaviour.GetType().GetMethod(eventName, eventParameterTypes);
 				}
 				
 				if (methodCache != null)
 				{
 					// The argument array is static and reused, so a handler must not keep it.
-					Performance.array1[0] = this;
-					methodCache.Invoke(behaviour, Performance.array1);
+					Performance.eventArguments[0] = this;
+					methodCache.Invoke(behaviour, Performance.eventArguments);
 					return true;
 				}
 				else if (fallback != null)
