@@ -93,17 +93,17 @@ public class Performance
 		get
 		{
 			var total  = Vector2.zero;
-			var average = 0.0f;
+			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
 				total += this.Devices[activeTouches[i]].ClickPosition;
-				average++;
+				count++;
 			}
 			
 			// With no devices the divisor is zero, giving NaN components rather than an exception.
-			return total / average;
+			return total / count;
 		}
 	}
 	
@@ -112,16 +112,16 @@ public class Performance
 		get
 		{
 			var total   = Vector2.zero;
-			var average = 0.0f;
+			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
 				total += this.Devices[activeTouches[i]].Position;
-				average++;
+				count++;
 			}
 			
-			return total / average;
+			return total / count;
 		}
 	}
 	
@@ -130,16 +130,16 @@ public class Performance
 		get
 		{
 			var total   = Vector2.zero;
-			var average = 0.0f;
+			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
 				total += this.Devices[activeTouches[i]].OldPosition;
-				average++;
+				count++;
 			}
 			
-			return total / average;
+			return total / count;
 		}
 	}
 	
@@ -153,16 +153,16 @@ public class Performance
 		{
 			var current = (Vector3)this.CurrentPosition;
 			var total   = 0.0f;
-			var average = 0.0f;
+			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
 				total += Vector2.Distance((Vector2)current, this.Devices[activeTouches[i]].Position);
-				average++;
+				count++;
 			}
 			
-			return total / average;
+			return total / count;
 		}
 	}
 
@@ -172,16 +172,16 @@ public class Performance
 		{
 			var current = (Vector3)this.OldPosition;
 			var total   = 0.0f;
-			var average = 0.0f;
+			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
 				total += Vector2.Distance((Vector2)current, this.Devices[activeTouches[i]].OldPosition);
-				average++;
+				count++;
 			}
 			
-			return total / average;
+			return total / count;
 		}
 	}
 	
