@@ -151,14 +151,14 @@ public class Performance
 	{
 		get
 		{
-			var current = (Vector3)this.CurrentPosition;
+			var current = this.CurrentPosition;
 			var total   = 0.0f;
 			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
-				total += Vector2.Distance((Vector2)current, this.Devices[activeTouches[i]].Position);
+				total += Vector2.Distance(current, this.Devices[activeTouches[i]].Position);
 				count++;
 			}
 			
@@ -170,14 +170,14 @@ public class Performance
 	{
 		get
 		{
-			var current = (Vector3)this.OldPosition;
+			var current = this.OldPosition;
 			var total   = 0.0f;
 			var count = 0.0f;
 			var activeTouches = this.GetActiveTouches();
 			
 			for (var i = 0; i < activeTouches.Count; i++)
 			{
-				total += Vector2.Distance((Vector2)current, this.Devices[activeTouches[i]].OldPosition);
+				total += Vector2.Distance(current, this.Devices[activeTouches[i]].OldPosition);
 				count++;
 			}
 			
