@@ -160,7 +160,7 @@ public class AudioManager : MonoBehaviour
         var game = Scene.Instance.Game;
 
         // The menu plays the world prefab's ambience and does not start the music.
-        bool atMenu = !Scene.Instance.Game.Coordinator.HasPassed(5);
+        bool atMenu = !Scene.Instance.Game.Coordinator.HasPassed(Coordinator.IntroDoneId);
 
         {
             AudioClip clip = null;

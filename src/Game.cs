@@ -623,7 +623,7 @@ public class Game : MonoBehaviour {
         //dialogbox
         if (idle) {
             if (forceIdle || elapsed > TimeSpan.FromSeconds(70)) {
-                if (Coordinator.HasPassed(300)) {
+                if (Coordinator.HasPassed(Coordinator.BackgroundCollectId)) {
                     TechItem tiGrobot = TechnologyGlobal.GetItem("GroBotDuration");
                     if (tiGrobot.PurchaseCount == 0) {
                         DialogBoxes.DLG_GenericAction.Initialise("Income", "Upgrade your GroBot battery to collect in the background!", "Unlock GroBot battery.", Actions.IdleCollectTech, Graphics.IMG_Grobot);
@@ -777,7 +777,7 @@ public class Game : MonoBehaviour {
             if (printError) {
                 Debug.Log("Insufficient seedlings ready " + gpos);
                 ShowInformation("Seedlings", "You need a seedling for this plant!");
-                if (Coordinator.HasPassed(200)) {
+                if (Coordinator.HasPassed(Coordinator.TutorialFinishId)) {
                     if (Actions.FreeGrow.Unlocked) {
                         Coordinator.FlashButton(Coordinator.UI.TAB_Abilities.Button, GameUI.World.AbilitiesBar.GetItem(Actions.FreeGrow));
                         Coordinator.DelayFlash(0.7f);
