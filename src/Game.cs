@@ -624,7 +624,7 @@ public class Game : MonoBehaviour {
         if (idle) {
             if (forceIdle || elapsed > TimeSpan.FromSeconds(70)) {
                 if (Coordinator.HasPassed(Coordinator.BackgroundCollectId)) {
-                    TechItem tiGrobot = TechnologyGlobal.GetItem("GroBotDuration");
+                    TechItem tiGrobot = TechnologyGlobal.GetItem(Coordinator.IdleGatherTech);
                     if (tiGrobot.PurchaseCount == 0) {
                         DialogBoxes.DLG_GenericAction.Initialise("Income", "Upgrade your GroBot battery to collect in the background!", "Unlock GroBot battery.", Actions.IdleCollectTech, Graphics.IMG_Grobot);
                         DialogBoxes.DLG_GenericAction.Show();
