@@ -959,7 +959,7 @@ public partial class Coordinator : MonoBehaviour
 
                 // Waits until this busy claim at priority 2 is active, so conversations that hold
                 // the scene finish first.
-                using (Scene.Busy busy = new Scene.Busy(2))
+                using (Scene.Busy busy = new Scene.Busy(Scene.BusyId_Wait))
                 while (!busy.IsActive)
                     yield return Wait;
 
@@ -976,7 +976,7 @@ public partial class Coordinator : MonoBehaviour
                 while (!IsSkip() &&
                     waiter.IsWaiting()) yield return Wait;
 
-                using (Scene.Busy busy = new Scene.Busy(2))
+                using (Scene.Busy busy = new Scene.Busy(Scene.BusyId_Wait))
                 while (!busy.IsActive)
                     yield return Wait;
 
@@ -1657,7 +1657,7 @@ public partial class Coordinator : MonoBehaviour
 
             // The busy claim at priority 10 is taken even for a null conversation and is released
             // in Dispose.
-            busy = new Scene.Busy(10);
+            busy = new Scene.Busy(Scene.BusyId_Conversation);
         }
 
         public bool IsActive
