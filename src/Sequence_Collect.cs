@@ -46,7 +46,7 @@ public class Sequence_Collect : MonoBehaviour
         // t0 is the previous frame's time minus a small margin, so a sound whose time falls
         // exactly on a frame boundary still fires once.
         float t0 = RevealOverlay.TimeSinceBegin - Time.deltaTime - 0.001f, t1 = RevealOverlay.TimeSinceBegin;
-        if(t0 <= 0 && t1 > 0) {
+        if(t0 <= Sound1 && t1 > Sound1) {
             Scene.Instance.AudioManager.BeginSilence(2.5f, 0.5f, 1f);
             Scene.Instance.AudioManager.GrapeStart.PlayOrNull();
         }
