@@ -28,9 +28,9 @@ public class ConversationSet : Conversation
             case Orders.PrestigeOnce:
                 // Plays once per prestige count; further calls at the same count give -1 and use
                 // the fallback.
-                int i2 = Scene.Instance.Game.Stats.PrestigeCount;
-                if (selectCount < i2) selectCount = i2;
-                index = i2 == selectCount? i2 : -1;
+                int prestigeCount = Scene.Instance.Game.Stats.PrestigeCount;
+                if (selectCount < prestigeCount) selectCount = prestigeCount;
+                index = prestigeCount == selectCount? prestigeCount : -1;
                 break;
             case Orders.Random:
                 index = Random.Range(0, Conversations.Length);
