@@ -44,11 +44,8 @@ public class Conversation : MonoBehaviour
 
     protected string GetAssetName()
     {
-        string resultName = GetPathName();
-
         // File name comes from the path name, so renaming or moving objects changes it.
-        string pathString = "Assets/UI/Dialog/ENGText/" + resultName + ".txt";
-        return pathString;
+        return "Assets/UI/Dialog/ENGText/" + GetPathName() + ".txt";
     }
 
     public virtual void ReadFromFile()

@@ -39,9 +39,7 @@ public class ConversationSet : Conversation
                 index = selectCount;
                 break;
             case Orders.FargateRegulator:
-                Game game = Scene.Instance.Game;
-                Galaxy space = game.Galaxy;
-                index = space.Fargate.GetRegulatorUnlockCount();
+                index = Scene.Instance.Game.Galaxy.Fargate.GetRegulatorUnlockCount();
                 break;
         }
 
