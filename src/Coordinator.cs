@@ -1433,13 +1433,13 @@ public partial class Coordinator : MonoBehaviour
             return SeededPlant;
         }
 
-        public bool RequireAttacking(EPlant enemy1)
+        public bool RequireAttacking(EPlant enemy)
         {
             if (IsWaiting()) return false;
 
             // Only a plant exactly one hex from the enemy counts. Any other plant re-arms the
             // intercept and waits again.
-            if (PointH.Distance(SeededPlant.GridPosition, enemy1.GridPosition) != 1)
+            if (PointH.Distance(SeededPlant.GridPosition, enemy.GridPosition) != 1)
             {
                 Reset();
                 return false;
