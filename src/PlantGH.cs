@@ -23,7 +23,7 @@ public class PlantGH : PlantFriendly
 	{
 		get
 		{
-			return completeTime - (float) time;
+			return completeTime - time;
 		}
 	}
 
@@ -34,7 +34,7 @@ public class PlantGH : PlantFriendly
 		if (spawnTime != 0) {
 			// A newly spawned plant starts ripe, with its completion set to now.
 			GrowthProgress = 1f;
-			completeTime = (float) time;
+			completeTime = time;
 		}
 	}
 
@@ -95,7 +95,7 @@ public class PlantGH : PlantFriendly
 			SLD_Grow.fillRect.gameObject.SetActive(SLD_Grow.value > 0.01f);
 
 			float v = SLD_Grow.value;
-			float finishTime = (float) (time - completeTime);
+			float finishTime = time - completeTime;
 			SLD_Grow.transform.localScale =
 				Vector3.one
 				* 0.005f * (
@@ -107,15 +107,15 @@ public class PlantGH : PlantFriendly
 
 	void UpdateGrowthProgress()
 	{
-		GrowthProgress = Mathf.Clamp01(1f - (completeTime - (float) time) / GrowDuration);
+		GrowthProgress = Mathf.Clamp01(1f - (completeTime - time) / GrowDuration);
 	}
 
 	void UpdateCompleteTime()
 	{
 		if (GrowthProgress >= 1f)
-			this.completeTime = (float) time - EstimatedPickDuration;
+			this.completeTime = time - EstimatedPickDuration;
 		else
-			this.completeTime = (float) time + GrowDuration * (1f - GrowthProgress);
+			this.completeTime = time + GrowDuration * (1f - GrowthProgress);
 	}
 
 	public override char GetData()

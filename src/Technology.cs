@@ -285,7 +285,7 @@ public class Technology : MonoBehaviour
 	private List<UpgradeItem> ugItems = new List<UpgradeItem>();
 
 	public bool HasAbility(int abilityId)
-		=> (((long)(ulong)this.State.AbilityMask & (1 << abilityId)) != 0L);
+		=> (((long)this.State.AbilityMask & (1 << abilityId)) != 0L);
 
 	public static void Serialize(Serializer serializer, Technology tree)
 	{
