@@ -31,8 +31,8 @@ public class PlantMother : MapEntity, ITapInteractable
 	[NonSerialized]
 	public List<EFleaBotEgg> FleaEggs = new List<EFleaBotEgg>();
 
-	List<PlantFriendly> _plants1 = new List<PlantFriendly>();
-	List<PlantFriendly> _plants2 = new List<PlantFriendly>();
+	List<PlantFriendly> _floweredPlants = new List<PlantFriendly>();
+	List<PlantFriendly> _fallbackPlants = new List<PlantFriendly>();
 
 	public bool IsHostile
 	{
@@ -135,8 +135,8 @@ public class PlantMother : MapEntity, ITapInteractable
 			UpdateBots(PickerBots, dt, true);
 			UpdateBots(FleaBots, dt, false);
 
-			List<PlantFriendly> pif = _plants1;
-			List<PlantFriendly> pig = _plants2;
+			List<PlantFriendly> flowered = _floweredPlants;
+			List<PlantFriendly> fallback = _fallbackPlants;
 
 			for (int i = 0; i < World.EPlantFriendlys.Count; i++) {
 
@@ -147,27 +147,27 @@ public class PlantMother : MapEntity, ITapInteractable
 				if (plant.IsAttacking)
 					continue;
 
-				// pig holds every plant that is not attacking; pif holds only flowered plants that
-				// have settled for 0.2 s.
-				pig.Add(plant);
+				// fallback holds every plant that is not attacking; flowered holds only flowered plants
+				// that have settled for 0.2 s.
+				fallback.Add(plant);
 
 				if (plant.IsFlowered && plant.TimeSinceState > 0.2f) {
-					pif.Add(plant);
+					flowered.Add(plant);
 				}
 			}
 
-			PruneTargets(PickerBots, pif);
-			PruneTargets(FleaBots, pif);
+			PruneTargets(PickerBots, flowered);
+			PruneTargets(FleaBots, flowered);
 
 			// Bots fall back to any plant only when nothing is flowered.
-			if (pif.Count == 0) {
-				PruneTargets(PickerBots, pig);
-				PruneTargets(FleaBots, pig);
+			if (flowered.Count == 0) {
+				PruneTargets(PickerBots, fallback);
+				PruneTargets(FleaBots, fallback);
 			}
 
 			// Picker bots get no new target while any flea bot exists.
-			FindTargetsForBots(PickerBots, FleaBots.Count > 0 ? null : pif);
-			FindTargetsForBots(FleaBots, pif.Count > 0 ? pif : pig);
+			FindTargetsForBots(PickerBots, FleaBots.Count > 0 ? null : flowered);
+			FindTargetsForBots(FleaBots, flowered.Count > 0 ? flowered : fallback);
 
 			if (Game.IsBackgroundSim) {
 				for (int i = 0; i < PickerBots.Count; i++) {
@@ -191,8 +191,8 @@ public class PlantMother : MapEntity, ITapInteractable
 				}
 			}
 
-			pif.Clear();
-			pig.Clear();
+			flowered.Clear();
+			fallback.Clear();
 		}
 	}
 
@@ -221,10 +221,10 @@ public class PlantMother : MapEntity, ITapInteractable
 			}
 
 			if (plants != null && plants.Count > 0) {
-				int fd = UnityEngine.Random.Range(0, plants.Count);
-				bot.SetTarget(plants[fd]);
+				int chosen = UnityEngine.Random.Range(0, plants.Count);
+				bot.SetTarget(plants[chosen]);
 				// The chosen plant is removed so no two bots get the same target this tick.
-				plants.RemoveAt(fd);
+				plants.RemoveAt(chosen);
 			}
 			else if (bot is GroBot && !(bot.TargetPlant is PlantMother)) {
 				bot.SetTarget(this, 0.17f);
