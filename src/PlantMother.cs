@@ -212,11 +212,11 @@ public class PlantMother : MapEntity, ITapInteractable
 				continue;
 
 			if (bot is FleaBot) {
-				if(bot.TimeSinceTarget <= 4f + bot.Random)
+				if(bot.TimeSinceTarget <= FleaBot.TotalDuration + bot.Random)
 					continue;
 			}
 			else {
-				if (bot.TimeSinceTarget <= 0.7f + 0.04f)
+				if (bot.TimeSinceTarget <= PickerBot.JumpDuration + 0.04f)
 					continue;
 			}
 
@@ -227,7 +227,7 @@ public class PlantMother : MapEntity, ITapInteractable
 				plants.RemoveAt(chosen);
 			}
 			else if (bot is GroBot && !(bot.TargetPlant is PlantMother)) {
-				bot.SetTarget(this, 0.17f);
+				bot.SetTarget(this, PickerBot.SkipInitJump);
 			}
 		}
 	}
@@ -256,7 +256,7 @@ public class PlantMother : MapEntity, ITapInteractable
 			if (!(bot.TargetPlant is PlantFriendly))
 				continue;
 
-			float pickTime = (bot is GroBot) ? 5.0f : 4.0f;
+			float pickTime = (bot is GroBot) ? GroBot.TotalDuration : FleaBot.TotalDuration;
 			// A higher harvest factor moves pick time toward 0.7 s; for example factor 2 and base
 			// 4 gives Lerp(0.7, 4, 0.5), about 2.35 s.
 			pickTime = Mathf.Lerp(0.7f, pickTime + bot.Random, 1f / World.TechnologyState.HarvestBotFactor);
