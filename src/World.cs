@@ -88,9 +88,9 @@ public class World : Map
 	{
 		get
 		{
-			int id1 = Planet.GalaxyBinding.Galaxy.UniverseBinding.GalaxyId;
-			int id = Planet.GalaxyBinding.PlanetId;
-			return 1 + (id1 * (id1 + 1) / 2) + id * 0.1f;
+			int galaxyId = Planet.GalaxyBinding.Galaxy.UniverseBinding.GalaxyId;
+			int planetId = Planet.GalaxyBinding.PlanetId;
+			return 1 + (galaxyId * (galaxyId + 1) / 2) + planetId * 0.1f;
 		}
 	}
 
@@ -804,15 +804,15 @@ public class World : Map
 			}
 
 			// Create critical
-			float andCritical = TechnologyState.GetToolCritical(tool.Id);
+			float criticalChance = TechnologyState.GetToolCritical(tool.Id);
 			// A critical roll is made once here and passed to the tool when it starts.
-			bool and = Random.value < andCritical;
+			bool critical = Random.value < criticalChance;
 
 			ETerraform ter = tool.Instantiate(transform, true);
 			ter.transform.position = pnt.ToVector2().Y(tile.ModulateHeightI(pnt.GetCellRandomI()));
 			SetCellEntity(pnt, ter, true);
 			Arrange(WorldManager.Camera, ter);
-			ter.BeginTerraforming(and);
+			ter.BeginTerraforming(critical);
 		}
 		else
 			ETerraform.Perform(this, pnt);
@@ -872,8 +872,8 @@ public class World : Map
 		// Skip some cells
 		if (cell.Entity is EPlantCost)
 		{
-			EPlantCost plant = (EPlantCost)cell.Entity;
-			if (!plant.IsReady)
+			EPlantCost cost = (EPlantCost)cell.Entity;
+			if (!cost.IsReady)
 			{
 				if (printError)
 					Debug.Log("Plantcost not ready");
@@ -1074,10 +1074,10 @@ public class World : Map
 				for (int i = 0; i < PointH.Directions.Length; i++)
 				{
 					PointH dir = PointH.Directions[i];
-					MapEntity cell = GetCellEntity_Wrap(pos + dir, true);
+					MapEntity entity = GetCellEntity_Wrap(pos + dir, true);
 
 					// Inform interactables that a plant is complete
-					IInteractable interact = cell as IInteractable;
+					IInteractable interact = entity as IInteractable;
 					if (interact != null)
 						interact.Trigger();
 				}
@@ -1283,14 +1283,14 @@ public class World : Map
 		PointH pos = WrapPoint(item.GridPosition);
 		for (int i = 0; i < Entities.Count; i++)
 		{
-			T plant = Entities[i] as T;
-			if (plant == null)
+			T entity = Entities[i] as T;
+			if (entity == null)
 				continue;
 
-			if (plant == item)
+			if (entity == item)
 				break;
 
-			PointH diffP = WrapPoint(plant.GridPosition) - pos;
+			PointH diffP = WrapPoint(entity.GridPosition) - pos;
 			// Packs the wrapped offset into one ordering key, x first and then y, to count
 			// matching entities that come before the item; the scan stops at the item itself.
 			if ((diffP.PackedX * 10000 + diffP.PackedY) < 0)
