@@ -11,7 +11,7 @@ public class EPlantCost : MapEntity
 
     private Vector3 initialScale;
     private float spawnTime;
-    private int _costHash;
+    private int _shownCost;
 
     public float TimeSinceSpawn => Time.time - spawnTime;
     /// <summary>
@@ -50,9 +50,9 @@ public class EPlantCost : MapEntity
             int cost = this.World.ComputePlantCost(GridPosition);
             // The text is rebuilt only when the cost changes, avoiding a string allocation every
             // frame.
-            if (cost != _costHash)
+            if (cost != _shownCost)
             {
-                Text.text = (_costHash = cost).ToString();
+                Text.text = (_shownCost = cost).ToString();
             }
 
             Text.transform.localScale = Vector3.one * Easing.PowerOut(0, 1, 3, Mathf.InverseLerp(0.0f, 0.2f, TimeSinceSpawn));

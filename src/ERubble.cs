@@ -47,12 +47,12 @@ public class ERubble : MapEntity, ITapInteractable
 	{
 		if(tapRotation != Quaternion.identity)
 		{
-			float macratio = Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 0.6f, TimeSinceLastTap - UnityEngine.Time.deltaTime));
-			float mcratio =  Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 0.6f, TimeSinceLastTap));
+			float lastRatio = Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 0.6f, TimeSinceLastTap - UnityEngine.Time.deltaTime));
+			float ratio = Easing.BubbleEase(0, 1, 1, 5, Mathf.InverseLerp(0, 0.6f, TimeSinceLastTap));
 			// Undoes last frame's wobble and applies this frame's, so the sway does not add up on
 			// the base rotation.
-			transform.localRotation *= Quaternion.Inverse(Quaternion.LerpUnclamped(Quaternion.identity, tapRotation, macratio)) * 
-				Quaternion.LerpUnclamped(Quaternion.identity, tapRotation, mcratio);
+			transform.localRotation *= Quaternion.Inverse(Quaternion.LerpUnclamped(Quaternion.identity, tapRotation, lastRatio)) * 
+				Quaternion.LerpUnclamped(Quaternion.identity, tapRotation, ratio);
 			if(TimeSinceLastTap >= 0.6f)
 				tapRotation = Quaternion.identity;
 		}

@@ -166,11 +166,11 @@ public class ETerraform : MapEntity, ITapInteractable
 			// let the decorations bump
 			if(TimeTillComplete > 0.1f) // don't play on the last second to allow mowers to trigger
 			{
-				float dt = UnityEngine.Time.time - UnityEngine.Time.deltaTime;
+				float lastTime = UnityEngine.Time.time - UnityEngine.Time.deltaTime;
 				float now = UnityEngine.Time.time;
 				// l and r differ only when a 0.15 second boundary was crossed this frame, which
 				// limits the fallback dirt bursts.
-				int l = Mathf.FloorToInt(dt / 0.15f);
+				int l = Mathf.FloorToInt(lastTime / 0.15f);
 				int r = Mathf.FloorToInt(now / 0.15f);
 				if(kickDirtTime >= 0)
 				{
