@@ -184,7 +184,7 @@ public class GameActions : MonoBehaviour
 		else
 		{
 			// Hittest.
-			var screenP = this.Hittest(ray);
+			var hitP = this.Hittest(ray);
 
 			// Designate input mode.
 			var originObject = world.GetCellEntity_Wrap(this.ProjectH(performance.ClickPosition), false);
@@ -201,7 +201,7 @@ public class GameActions : MonoBehaviour
 			{
 				this.BeginInteraction(InputModes.Harvest, originObject);
 			}
-			else if (world.CanCreatePlant(screenP, false))
+			else if (world.CanCreatePlant(hitP, false))
 			{
 				this.BeginInteraction(InputModes.Plant);
 			}
@@ -407,8 +407,8 @@ public class GameActions : MonoBehaviour
 		// A plain tap on a revealed hostile cell explains why nothing was planted there.
 		if (!handled && !this.IsDrag(performance))
 		{
-			var action = this.ProjectH(performance.ClickPosition);
-			if (world.GetCell_Wrap(action).Revealed && world.IsHostile(action))
+			var point = this.ProjectH(performance.ClickPosition);
+			if (world.GetCell_Wrap(point).Revealed && world.IsHostile(point))
 			{
 				this.Game.ShowInformation("Hostile", "Clear an enemy before planting here.");
 			}
