@@ -127,8 +127,8 @@ public class ResourceZoomer : MonoBehaviour {
         if(conveyor != null) {
             // The conveyor effect runs until 0.05 s before arrival, then lingers another 1.5 s.
             var time = visualsInstance.EndTime - 0.05f;
-            var duration1 = time - Time.time;
-            var instance = conveyor.AddInstance(Color.white, 0.2f, 2f, duration1);
+            var conveyorDuration = time - Time.time;
+            var instance = conveyor.AddInstance(Color.white, 0.2f, 2f, conveyorDuration);
             instance.Duration += 1.5f;
         }
 
