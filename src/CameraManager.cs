@@ -33,7 +33,7 @@ public class CameraManager : MonoBehaviour
         public Vector3 Position;
         public Vector3 Look;
         public Vector3 Up;
-        public float OrthoSize;
+        public float FieldOfView;
         public Rect ViewportRect;
         public Color BackgroundColor;
 
@@ -59,9 +59,7 @@ public class CameraManager : MonoBehaviour
             res.Position += pos * amnt;
             res.Look += look * amnt;
             res.Up += camera.transform.TransformDirection(Vector3.up) * amnt;
-            // OrthoSize actually carries field of view and is written back to fieldOfView in
-            // Apply.
-            res.OrthoSize += fov * amnt;
+            res.FieldOfView += fov * amnt;
             res.ViewportRect = RectEx.Add(res.ViewportRect, viewport);
             res.BackgroundColor += camera.backgroundColor * amnt;
             return res;
@@ -72,7 +70,7 @@ public class CameraManager : MonoBehaviour
             var tr = camera.transform;
             tr.position = Position;
             tr.LookAt(Look, Up);
-            camera.fieldOfView = OrthoSize;
+            camera.fieldOfView = FieldOfView;
             camera.rect = ViewportRect;
         }
     }
@@ -329,11 +327,11 @@ public class CameraManager : MonoBehaviour
             {
                 camCenterY = Easing.PowerOut(camCenterY, targetCenterY, 1f, Mathf.Clamp01(Time.deltaTime * BoundsCorrectionRate));
             }
-            float po = (camCenterY - camera.rect.center.y) / (float)camera.rect.height;
+            float centreOffset = (camCenterY - camera.rect.center.y) / camera.rect.height;
             // Converts the centre offset into a pitch angle in degrees; 57.29578 is degrees per
             // radian.
-            float gh = Mathf.Asin(po * camera.fieldOfView * ((float)Math.PI / 180f)) * 57.29578f;
-            camera.transform.rotation = camera.transform.rotation * Quaternion.AngleAxis(gh, Vector3.right);
+            float pitch = Mathf.Asin(centreOffset * camera.fieldOfView * ((float)Math.PI / 180f)) * 57.29578f;
+            camera.transform.rotation = camera.transform.rotation * Quaternion.AngleAxis(pitch, Vector3.right);
 
             var sky = GetFirstCamera();
             if (sky != null)
