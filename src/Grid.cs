@@ -399,12 +399,12 @@ public partial class Map : MonoBehaviour
 
 		bool firstLoad = Chunks.Count == 0;
 		// Chunks cover 4x4 cells; counts round up, e.g. a width of 10 gives 3 chunk columns.
-		for (int y = 0; y < (Height + 4 - 1) / 4; y++)
+		for (int y = 0; y < (Height + GridChunk.Size - 1) / GridChunk.Size; y++)
 		{
-			for (int x = 0; x < (Width + 4 - 1) / 4; x++)
+			for (int x = 0; x < (Width + GridChunk.Size - 1) / GridChunk.Size; x++)
 			{
 				GridChunk chunk = null;
-				PointH min = new PointH(x * 4, y * 4);
+				PointH min = new PointH(x * GridChunk.Size, y * GridChunk.Size);
 				// On a reload, chunks that already cover this origin are reused instead of
 				// spawning duplicates.
 				if (!firstLoad)

@@ -10,8 +10,7 @@ public class GridChunk : MonoBehaviour
     public bool FilterFOW = true;
 
     /// <summary>
-    /// Chunks are 4x4 cells; Centre and Max use the literal offsets 2 and 4, so they must change
-    /// together with this value.
+    /// Chunks are 4x4 cells.
     /// </summary>
     public const int Size = 4;
 
@@ -19,8 +18,8 @@ public class GridChunk : MonoBehaviour
     /// Slightly under the full hex radius, which leaves a small gap between cells.
     /// </summary>
     public static readonly float CellRadius = PointH.HexOuterRadius * 0.97f;
-    public PointH Centre { get { return Min + new PointH(2, 2); } }
-    public PointH Max { get { return Min + new PointH(4, 4); } }
+    public PointH Centre { get { return Min + new PointH(Size / 2, Size / 2); } }
+    public PointH Max { get { return Min + new PointH(Size, Size); } }
 
     public void Initialise(Map map, PointH min) {
         Map = map;
