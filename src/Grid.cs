@@ -823,7 +823,7 @@ public partial class Map : MonoBehaviour
 
 					// '-' means the type matches the source layout; data equal to the source
 					// becomes '\0'. Both are restored from the source on read.
-					char typeData = topologyData == saveData ? (char)'-' : saveData;
+					char typeData = topologyData == saveData ? '-' : saveData;
 					if(cellData == source[x, y].Data)
 						cellData = '\0';
 
@@ -873,9 +873,7 @@ public partial class Map : MonoBehaviour
 						for (int x = 0; x < truthWidth; x++)
 						{
 							PointH gpos = new PointH(x, y);
-							Cell cellSource;
-							cellSource = default(Cell);
-							cellSource = source[x, y];
+							Cell cellSource = source[x, y];
 							if (serializer.Version >= 17)
 							{
 								if (!CellType.IsAvailable(cellSource))

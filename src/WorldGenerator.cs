@@ -104,7 +104,7 @@ public class WorldGenerator : MonoBehaviour
         this.Data = new Map.Cell[this.Width, this.Height];
         for (int y = 0; y < this.Height; ++y)
             for (int x = 0; x < this.Width; ++x)
-                this.Data[x, y] = new Map.Cell((char)(random.Next(0, 2) == 0 ? '.' : 'D'), false);
+                this.Data[x, y] = new Map.Cell(random.Next(0, 2) == 0 ? '.' : 'D', false);
 
         for (int i = 0; i < this.GenerationIterations; ++i)
         {
@@ -117,7 +117,7 @@ public class WorldGenerator : MonoBehaviour
             // Five random cells are redrawn, possibly the same cell twice. A redraw may also keep
             // the old type.
             for (int t = 0; t < 5; ++t)
-                ndata[random.Next(0, this.Width), random.Next(0, this.Height)] = new Map.Cell((char)(random.Next(0, 2) == 0 ? '.' : 'D'), false);
+                ndata[random.Next(0, this.Width), random.Next(0, this.Height)] = new Map.Cell(random.Next(0, 2) == 0 ? '.' : 'D', false);
 
             WorldStats nstats = this.GenerateStats(ndata);
 
