@@ -269,7 +269,7 @@ public class Planet : SolarEntity, ISerializedItemChar, ISerializedItemNotable, 
     /// Only the low four bits are tested, matching PortalMask, so collectable bits do not count as
     /// open connections.
     /// </summary>
-    public bool IsAnyPlantConnectionEnabled() => (Stats.ActiveMask & 0xf) != 0;
+    public bool IsAnyPlantConnectionEnabled() => (Stats.ActiveMask & PlanetStats.PortalMask) != 0;
     public void SetPlanetConnectionReveal(int index)
     {
         // The cast throws if the connected entity does not implement IUnlockable.
@@ -631,10 +631,10 @@ public class Planet : SolarEntity, ISerializedItemChar, ISerializedItemNotable, 
         // serialized first to decide whether to read them.
         if (stats.Visited)
         {
-            byte _4i1f = 0;
+            byte discarded = 0;
             // Version 4 and older wrote an extra byte here; it is read and discarded.
             if (serializer.Version <= 4)
-                serializer.Serialize(ref _4i1f);
+                serializer.Serialize(ref discarded);
 
             serializer.Serialize(ref stats.CompletePercentageB);
             serializer.Serialize(ref stats.ActiveMask);
