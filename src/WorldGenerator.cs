@@ -38,7 +38,7 @@ public class WorldGenerator : MonoBehaviour
     /// Holds the region ids from the last GenerateStats call and is shared by all instances. Width
     /// and Height must not exceed 32, or the id writes go out of range.
     /// </summary>
-    private static readonly int[,] _data0 = new int[32, 32];
+    private static readonly int[,] _regionIds = new int[32, 32];
 
     public struct WorldStats
     {
@@ -126,7 +126,7 @@ public class WorldGenerator : MonoBehaviour
                 this.Data = ndata;
         }
 
-        // This also refills _data0 with this layout's region ids, which the log string below
+        // This also refills _regionIds with this layout's region ids, which the log string below
         // reads.
         WorldStats stats = this.GenerateStats(this.Data);
 
@@ -139,7 +139,7 @@ public class WorldGenerator : MonoBehaviour
                 this.DataStr += " ";
             for (int x = 0; x < this.Width; ++x)
             {
-                str += string.Empty + this.Data[x, y].Type + _data0[x, y] + " ";
+                str += string.Empty + this.Data[x, y].Type + _regionIds[x, y] + " ";
                 this.DataStr += this.Data[x, y].Type + " ";
             }
             str += '\n';
@@ -165,7 +165,7 @@ public class WorldGenerator : MonoBehaviour
         int width = data.GetLength(0);
         int height = data.GetLength(1);
         // Ids live in the shared buffer; only the width by height corner is reset and read.
-        int[,] ids = _data0;
+        int[,] ids = _regionIds;
         int effectiveId = 0;
 
         for (int y = 0; y < height; ++y)

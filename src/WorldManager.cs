@@ -321,18 +321,18 @@ public class WorldManager : MonoBehaviour
         Planet planet = world.Planet;
         if (world.IsLoaded)
         {
-            int num;
-            float nump = world.ComputeCompletePercentage(out num);
-            planet.Stats.PlantCount = (short)num;
+            int plants;
+            float complete = world.ComputeCompletePercentage(out plants);
+            planet.Stats.PlantCount = (short)plants;
             // Completion is clamped and stored as a byte, e.g. 0.5 becomes 127.
-            planet.Stats.CompletePercentageB = (byte)(Mathf.Clamp01(nump) * 255);
+            planet.Stats.CompletePercentageB = (byte)(Mathf.Clamp01(complete) * 255);
 
             // Only planets that started with enemies can be marked cleared.
             if (!planet.Stats.Cleared && world.EntityCount<Enemy>() == 0 && planet.WorldData.InitialEnemyCount > 0)
                 planet.Stats.MarkCleared();
 
             // The count and notification happen only while Covered is false.
-            if (!planet.Stats.Covered && nump >= 1.0f)
+            if (!planet.Stats.Covered && complete >= 1.0f)
             {
                 planet.Stats.MarkCovered();
                 planet.Stats.CompleteCount++;
