@@ -54,9 +54,9 @@ public class GridIslandShore : MonoBehaviour
             batches.Add(indices2);
         }
 
-        public Generator(GridIslandShore islands)
+        public Generator(GridIslandShore shore)
         {
-            this.Shore = islands;
+            this.Shore = shore;
         }
 
         public void UpdateMesh()
@@ -165,8 +165,7 @@ public class GridIslandShore : MonoBehaviour
 
                 for (int i = 0; i < _points.Count; i++)
                 {
-                    Vector2 p2 = _points[i];
-                    Vector3 point = p2.Y(0);
+                    Vector3 point = _points[i].Y(0);
                     Vector3 norm = _normals[i].Y(0);
 
                     int i0 = AddVertex(

@@ -128,40 +128,40 @@ public class GridWaterUnder : MonoBehaviour {
 			mesh.Clear ();
 
 			int count = includeRepeats ? 4 : 1;
-			int num = vertices.Count * count;
+			int vertCount = vertices.Count * count;
 
-			var verts = new Vector3[num];
-			var uvss = new Vector2[num];
-			var colsss = new Color[num];
+			var verts = new Vector3[vertCount];
+			var uvsOut = new Vector2[vertCount];
+			var colorsOut = new Color[vertCount];
 
-			for (int B = 0; B < count; B++) {
-				int A = vertices.Count * B;
-				// B runs 0..3: B / 2 picks the x tile and B % 2 the z tile, giving offsets (0,0),
-				// (0,H), (W,0), (W,H).
-				var offset = new Vector3 ((B / 2) * WaterUnder.Islands.Map.Width * PointH.HexHSize, 0, (B % 2) * WaterUnder.Islands.Map.Height * PointH.HexVSize);
+			for (int copy = 0; copy < count; copy++) {
+				int vertOffset = vertices.Count * copy;
+				// copy runs 0..3: copy / 2 picks the x tile and copy % 2 the z tile, giving offsets
+				// (0,0), (0,H), (W,0), (W,H).
+				var offset = new Vector3 ((copy / 2) * WaterUnder.Islands.Map.Width * PointH.HexHSize, 0, (copy % 2) * WaterUnder.Islands.Map.Height * PointH.HexVSize);
 				for (int i = 0; i < vertices.Count; i++) {
-					verts[A + i] = offset + vertices[i];
-					uvss[A + i] = uvs[i];
-					colsss[A + i] = colors[i];
+					verts[vertOffset + i] = offset + vertices[i];
+					uvsOut[vertOffset + i] = uvs[i];
+					colorsOut[vertOffset + i] = colors[i];
 				}
 			}
 
 			mesh.vertices = verts;
-			mesh.uv = uvss;
-			mesh.colors = colsss;
+			mesh.uv = uvsOut;
+			mesh.colors = colorsOut;
 
 
 			mesh.subMeshCount = batches.Count;
 			for (int i = 0; i < batches.Count; i++) {
-				var indi = batches[i];
-				var indices = new int[indi.Count * count];
-				for (int B = 0; B < count; B++) {
-					int A = vertices.Count * B;
-					int C = indi.Count * B;
-					for (int j = 0; j < indi.Count; j++) {
-						// Indices for copy B are shifted by B times the base vertex count to
-						// address that copy's vertices.
-						indices[C + j] = A + indi[j];
+				var batch = batches[i];
+				var indices = new int[batch.Count * count];
+				for (int copy = 0; copy < count; copy++) {
+					int vertOffset = vertices.Count * copy;
+					int indexOffset = batch.Count * copy;
+					for (int j = 0; j < batch.Count; j++) {
+						// Indices for each copy are shifted by its number times the base vertex
+						// count to address that copy's vertices.
+						indices[indexOffset + j] = vertOffset + batch[j];
 					}
 				}
 				mesh.SetTriangles (indices, i);
