@@ -247,14 +247,14 @@ public class DecorManager : MonoBehaviour
         for (int i = 0; i < count; i++)
         {
             int di = Require(pnt, decorIndex, animate, chunk.transform);
-            var di2 = decorInstances[decorIndex].Items[di];
-            var tvis = decor.Visuals[di2.VisualId];
-            di2.Visuals.rotation = Quaternion.AngleAxis(yr, Vector3.up) * decor.Visuals[di2.VisualId].localRotation;
-            di2.Visuals.localScale = animate ? Vector3.zero : tvis.localScale * scl;
-            di2.Visuals.localPosition = pos - chunk.Min.ToVector2().Y(0);
+            var instance = decorInstances[decorIndex].Items[di];
+            var tvis = decor.Visuals[instance.VisualId];
+            instance.Visuals.rotation = Quaternion.AngleAxis(yr, Vector3.up) * decor.Visuals[instance.VisualId].localRotation;
+            instance.Visuals.localScale = animate ? Vector3.zero : tvis.localScale * scl;
+            instance.Visuals.localPosition = pos - chunk.Min.ToVector2().Y(0);
             if (count > 1)
             {
-                di2.Visuals.localPosition += Quaternion.AngleAxis(yr, Vector3.up) * tvis.localPosition * scl;
+                instance.Visuals.localPosition += Quaternion.AngleAxis(yr, Vector3.up) * tvis.localPosition * scl;
             }
             // Shifting the seed gives each copy of a multi-count placement different later bits.
             seed = seed >> 1;
@@ -308,12 +308,12 @@ public class DecorManager : MonoBehaviour
             {
                 int decorIndex = decorSet[i];
                 var decor = DecorationTypes[decorIndex];
-                var decor2 = decorInstances[decorIndex];
+                var decorInfo = decorInstances[decorIndex];
                 int j = 0;
-                for (; j < decor2.Used; j++)
+                for (; j < decorInfo.Used; j++)
                 {
                     // Items already being removed are passed over.
-                    if (decor2.Items[j].Position == pnt && decor2.Items[j].ActiveTime >= 0f)
+                    if (decorInfo.Items[j].Position == pnt && decorInfo.Items[j].ActiveTime >= 0f)
                     {
                         if (System.Array.IndexOf(decor.CellTypes, GetTypeCode(newCell)) >= 0)
                         {
@@ -325,13 +325,13 @@ public class DecorManager : MonoBehaviour
                         break;
                     }
                 }
-                for (; j < decor2.Used; j++)
+                for (; j < decorInfo.Used; j++)
                 {
-                    var di = decor2.Items[j];
+                    var di = decorInfo.Items[j];
                     if (di.Position != pnt) break;
                     di.Deactivate(true);
-                    decor2.Items[j] = di;
-                    decor2.HasDynamics = true;
+                    decorInfo.Items[j] = di;
+                    decorInfo.HasDynamics = true;
                 }
             }
         }

@@ -65,10 +65,10 @@ public class HexHighlight : MonoBehaviour {
 				var cell = world.GetCell_Wrap (hex);
 				var type = world.GetCellType (cell);
 
-				var x = hex.GetCellRandomI ();
+				var seed = hex.GetCellRandomI ();
 				// The 0.01 lift sits the highlight just above the terrain surface so the two do
 				// not z-fight.
-				var center = hex.ToVector2 ().Y (type.ModulateHeightI (x) + 0.01f);
+				var center = hex.ToVector2 ().Y (type.ModulateHeightI (seed) + 0.01f);
 
 				int vertStart = vertices.Count;
 

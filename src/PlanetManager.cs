@@ -46,7 +46,7 @@ public class PlanetManager : SolarManager
     public override void AugmentExtents(float[] planeC, Vector3[] planeDirs, int importanceThreshold)
     {
         SolarEntity lastImportant = null;
-        var asp = PlanetUI;
+        var planetUI = PlanetUI;
         float latestImportance = float.MinValue;
 
         for (var n = 0; n < Entities.Count; n++)
@@ -65,7 +65,7 @@ public class PlanetManager : SolarManager
                 {
                     // During the merchant intro the merchant gets maximum importance, so no planet
                     // can outrank it.
-                    if (asp.Intro_IsMerchant())
+                    if (planetUI.Intro_IsMerchant())
                     {
                         lastImportant = entity;
                         latestImportance = float.MaxValue;
@@ -78,7 +78,7 @@ public class PlanetManager : SolarManager
                 {
                     // Prevent magic jumping for new boys
                     int importance =
-                        (Game.Planet == entity ? 1000 : asp.GetTimeSinceReveal(planet) < 1000 ? 100 : 0) 
+                        (Game.Planet == entity ? 1000 : planetUI.GetTimeSinceReveal(planet) < 1000 ? 100 : 0) 
                         + planet.GalaxyBinding.PlanetId;
                     
                     if (importance > latestImportance)

@@ -56,8 +56,8 @@ public static class UnityExt
     if( children )
     {
       // Passing true also includes inactive children.
-      Transform[] children2 = component.GetComponentsInChildren< Transform >( true );
-      foreach( Transform child in children2 )
+      Transform[] transforms = component.GetComponentsInChildren< Transform >( true );
+      foreach( Transform child in transforms )
       {
         child.gameObject.layer = layer;
       }
