@@ -28,8 +28,7 @@ public class GridChunk : MonoBehaviour
     }
 
     public CellData RequireCells() {
-        var map = Map;
-        return new CellData(Min, map);
+        return new CellData(Min, Map);
     }
 
     /// <summary>

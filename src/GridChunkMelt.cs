@@ -31,9 +31,7 @@ public class GridChunkMelt : MonoBehaviour
         // Staggers start times by at least 0.1s after every existing melt, so melts added together
         // play one after another.
         for (int a = 0; a < instances.Count; a++) {
-            var start = meltInst.BeginTime;
-            var other = instances [a];
-            meltInst.BeginTime = Mathf.Max (start, other.BeginTime + 0.1f);
+            meltInst.BeginTime = Mathf.Max (meltInst.BeginTime, instances [a].BeginTime + 0.1f);
         }
 
         foreach (var mtl in instance.materials) {

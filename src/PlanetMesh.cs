@@ -42,8 +42,7 @@ public class PlanetMesh : MonoBehaviour
 		// lands on the front pole.
 		var dir = dst > 0f ? (offsetted / dst) : Vector2.zero;
 		dst = Mathf.Min(dst, Mathf.PI);
-		var @out = (dir * Mathf.Sin(dst)).Z(-Mathf.Cos(dst));
-		return @out;
+		return (dir * Mathf.Sin(dst)).Z(-Mathf.Cos(dst));
 	}
 
 	public void UpdateWithPlanet(Planet planet)
@@ -202,8 +201,7 @@ public class PlanetMesh : MonoBehaviour
 							if(p.PackedX < 0 || p.PackedX >= cache.Width || p.PackedY < 0 || p.PackedY >= cache.Height)
 								continue;
 							var neighbour = map[p.PackedX, p.PackedY];
-							var b = neighbour == '.' == isWater;
-							if(b)
+							if((neighbour == '.') == isWater)
 							{
 								var off = p - offset;
 								if(off.PackedX < 0 || off.PackedX >= GWidth || off.PackedY < 0 || off.PackedY >= GHeight)
