@@ -399,12 +399,12 @@ public partial class Map : MonoBehaviour
 
 		bool firstLoad = Chunks.Count == 0;
 		// Chunks cover 4x4 cells; counts round up, e.g. a width of 10 gives 3 chunk columns.
-		for (int y = 0; y < (Height + 4 - 1) / 4; y++)
+		for (int y = 0; y < (Height + GridChunk.Size - 1) / GridChunk.Size; y++)
 		{
-			for (int x = 0; x < (Width + 4 - 1) / 4; x++)
+			for (int x = 0; x < (Width + GridChunk.Size - 1) / GridChunk.Size; x++)
 			{
 				GridChunk chunk = null;
-				PointH min = new PointH(x * 4, y * 4);
+				PointH min = new PointH(x * GridChunk.Size, y * GridChunk.Size);
 				// On a reload, chunks that already cover this origin are reused instead of
 				// spawning duplicates.
 				if (!firstLoad)
@@ -823,7 +823,7 @@ public partial class Map : MonoBehaviour
 
 					// '-' means the type matches the source layout; data equal to the source
 					// becomes '\0'. Both are restored from the source on read.
-					char typeData = topologyData == saveData ? (char)'-' : saveData;
+					char typeData = topologyData == saveData ? '-' : saveData;
 					if(cellData == source[x, y].Data)
 						cellData = '\0';
 
@@ -873,9 +873,7 @@ public partial class Map : MonoBehaviour
 						for (int x = 0; x < truthWidth; x++)
 						{
 							PointH gpos = new PointH(x, y);
-							Cell cellSource;
-							cellSource = default(Cell);
-							cellSource = source[x, y];
+							Cell cellSource = source[x, y];
 							if (serializer.Version >= 17)
 							{
 								if (!CellType.IsAvailable(cellSource))

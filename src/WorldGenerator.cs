@@ -38,7 +38,7 @@ public class WorldGenerator : MonoBehaviour
     /// Holds the region ids from the last GenerateStats call and is shared by all instances. Width
     /// and Height must not exceed 32, or the id writes go out of range.
     /// </summary>
-    private static readonly int[,] _data0 = new int[32, 32];
+    private static readonly int[,] _regionIds = new int[32, 32];
 
     public struct WorldStats
     {
@@ -104,7 +104,7 @@ public class WorldGenerator : MonoBehaviour
         this.Data = new Map.Cell[this.Width, this.Height];
         for (int y = 0; y < this.Height; ++y)
             for (int x = 0; x < this.Width; ++x)
-                this.Data[x, y] = new Map.Cell((char)(random.Next(0, 2) == 0 ? '.' : 'D'), false);
+                this.Data[x, y] = new Map.Cell(random.Next(0, 2) == 0 ? '.' : 'D', false);
 
         for (int i = 0; i < this.GenerationIterations; ++i)
         {
@@ -117,7 +117,7 @@ public class WorldGenerator : MonoBehaviour
             // Five random cells are redrawn, possibly the same cell twice. A redraw may also keep
             // the old type.
             for (int t = 0; t < 5; ++t)
-                ndata[random.Next(0, this.Width), random.Next(0, this.Height)] = new Map.Cell((char)(random.Next(0, 2) == 0 ? '.' : 'D'), false);
+                ndata[random.Next(0, this.Width), random.Next(0, this.Height)] = new Map.Cell(random.Next(0, 2) == 0 ? '.' : 'D', false);
 
             WorldStats nstats = this.GenerateStats(ndata);
 
@@ -126,7 +126,7 @@ public class WorldGenerator : MonoBehaviour
                 this.Data = ndata;
         }
 
-        // This also refills _data0 with this layout's region ids, which the log string below
+        // This also refills _regionIds with this layout's region ids, which the log string below
         // reads.
         WorldStats stats = this.GenerateStats(this.Data);
 
@@ -139,7 +139,7 @@ public class WorldGenerator : MonoBehaviour
                 this.DataStr += " ";
             for (int x = 0; x < this.Width; ++x)
             {
-                str += string.Empty + this.Data[x, y].Type + _data0[x, y] + " ";
+                str += string.Empty + this.Data[x, y].Type + _regionIds[x, y] + " ";
                 this.DataStr += this.Data[x, y].Type + " ";
             }
             str += '\n';
@@ -165,7 +165,7 @@ public class WorldGenerator : MonoBehaviour
         int width = data.GetLength(0);
         int height = data.GetLength(1);
         // Ids live in the shared buffer; only the width by height corner is reset and read.
-        int[,] ids = _data0;
+        int[,] ids = _regionIds;
         int effectiveId = 0;
 
         for (int y = 0; y < height; ++y)
