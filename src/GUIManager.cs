@@ -33,11 +33,11 @@ public class GUIManager : MonoBehaviour
 			for (var i = 0; i < this.transform.childCount; i++)
 			{
 				var child  = this.transform.GetChild(i);
-				var subMgr = child.GetComponent<UIPage>();
+				var page   = child.GetComponent<UIPage>();
 				
-				if (subMgr != null && subMgr != this.Entry)
+				if (page != null && page != this.Entry)
 				{
-					subMgr.gameObject.SetActive(false);
+					page.gameObject.SetActive(false);
 				}
 			}
 			
