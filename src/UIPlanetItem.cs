@@ -150,14 +150,14 @@ public class UIPlanetItem : MonoBehaviour, IUIItem<UIPlanetItem, Planet>
 
 		var rTrans = (RectTransform)transform;
 		var cameraManager = Scene.Instance.CameraManager;
-		var cameraManga = cameraManager.MainCamera;
+		var cameraMain = cameraManager.MainCamera;
 		var cameraUI = cameraManager.UICamera;
 		var cameraPlanet = PlanetUI.Camera;
 		// Ratio of the planet camera height to the main camera height, clamped to 0.01..1000 so a
 		// zero or extreme height cannot break the scale or the division below.
-		var rtScale = Mathf.Clamp(cameraPlanet.transform.position.y / cameraManga.transform.position.y, 0.01f, 1000);
-		var rayPos = cameraUI.ScreenPointToRay(cameraManga.WorldToScreenPoint(Item.transform.position));
-		var rayRad = cameraUI.ScreenPointToRay(cameraManga.WorldToScreenPoint(Item.transform.position + new Vector3(Planet.WorldData.Size, 0, 0)));
+		var rtScale = Mathf.Clamp(cameraPlanet.transform.position.y / cameraMain.transform.position.y, 0.01f, 1000);
+		var rayPos = cameraUI.ScreenPointToRay(cameraMain.WorldToScreenPoint(Item.transform.position));
+		var rayRad = cameraUI.ScreenPointToRay(cameraMain.WorldToScreenPoint(Item.transform.position + new Vector3(Planet.WorldData.Size, 0, 0)));
 		var pos = rayPos.ProjectTo(Vector3.forward, transform.parent.position);
 		var edge = rayRad.ProjectTo(Vector3.forward, transform.parent.position);
 		// Half the screen-projected distance from centre to the point one Size along x, clamped to
