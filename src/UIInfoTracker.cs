@@ -104,12 +104,12 @@ public class UIInfoTracker : MonoBehaviour
 
 		if(pulseTime > 0)
 		{
-			var pulseTime = TimeSincePulse;
+			var timeSincePulse = TimeSincePulse;
 			RectTransform rect = TXT_Text.rectTransform;
 
 			// Scale wobbles by up to 10% and decays sharply; after 0.5 s the factor is 0.0004^0.5
 			// = 0.02.
-			rect.localScale = Vector3.one * (1 + ClearDur * Mathf.Sin(pulseTime * 20) * Mathf.Pow(0.0004f, pulseTime));
+			rect.localScale = Vector3.one * (1 + 0.1f * Mathf.Sin(timeSincePulse * 20) * Mathf.Pow(0.0004f, timeSincePulse));
 		}
 	}
 }
