@@ -213,7 +213,7 @@ public class UIGalaxy : UIGamePage
 
 		this.focusItem = this.SelectedItem;
 
-		this.Game.SetActiveGalaxy((Galaxy)this.Game.GalaxyManager.GreenhouseGalaxy);
+		this.Game.SetActiveGalaxy(this.Game.GalaxyManager.GreenhouseGalaxy);
 		// The greenhouse always opens its first planet.
 		this.Game.SetActivePlanet(0);
 
