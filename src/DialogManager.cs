@@ -187,7 +187,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 		if (instances.Count == 0) {
 			// The Busy object spans from the first queued line until the list empties again, where
 			// LateUpdate disposes it.
-			busy = new Scene.Busy(10);
+			busy = new Scene.Busy(Scene.BusyId_Conversation);
 		}
 
 		// Find a start time so that the speech simulates perfect sequential
@@ -327,7 +327,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 		SpeechInstance inst = instances[instanceId];
 		DCharacterVariant chara = inst.Character;
 		DDialogTemplate template = Templates[inst.TemplateId];
-		float		startTime = inst.TimeSinceActive;
+		float		timeSinceActive = inst.TimeSinceActive;
 		bool		isActive = inst.IsActive;
 
 		// Live instance management: if another speech started after this one,
@@ -336,11 +336,11 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 			var nextSpch = instances[instanceId + 1];
 
 			if(!isActive) {
-				startTime = Mathf.Max(startTime, nextSpch.TimeSinceActive);
+				timeSinceActive = Mathf.Max(timeSinceActive, nextSpch.TimeSinceActive);
 			} else {
 				// if another speech started, we want to mimic exactly the next
 				// animation
-				startTime = nextSpch.TimeSinceActive;
+				timeSinceActive = nextSpch.TimeSinceActive;
 				isActive = !nextSpch.IsActive;
 			}
 		}
@@ -354,7 +354,7 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 
 		// Animate the character avatar
 		Vector3 wantedScale = Vector3.one;
-		float typeTime = startTime;
+		float typeTime = timeSinceActive;
 
 		var activationCount = 0;
 		// Typing is only simulated for the instance that receives input. The text is rebuilt from
@@ -371,9 +371,9 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 					
 					// Stops at the first character whose reveal time is still ahead. The deltaTime
 					// window means only a character first reached this frame can trigger a beep.
-					if (startTime - UnityEngine.Time.deltaTime < time) {
+					if (timeSinceActive - UnityEngine.Time.deltaTime < time) {
 						// Check for sound-triggering moment
-						if (startTime >= time) {
+						if (timeSinceActive >= time) {
 							bool isWordStart =
 								!char.IsWhiteSpace(text[i])
 								&& (i == 0 || char.IsWhiteSpace(text[i - 1]));
@@ -417,8 +417,8 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 		if(template.TapCue != null) {
 			// The tap cue appears only for lines with a duration, once that duration has passed.
 			// It fades in over 0.5s.
-			template.TapCue.gameObject.SetActive(inst.Duration >= 0 && startTime > inst.Duration);
-			template.TapCue.color = template.TapCue.color.SetA(Mathf2.Unlerp(0f, 0.5f, startTime - inst.Duration));
+			template.TapCue.gameObject.SetActive(inst.Duration >= 0 && timeSinceActive > inst.Duration);
+			template.TapCue.color = template.TapCue.color.SetA(Mathf2.Unlerp(0f, 0.5f, timeSinceActive - inst.Duration));
 		}
 
 		if (avatar != null) {
@@ -442,8 +442,8 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 
 					Vector3 fromPosition = avatarRt.position;
 
-					float phase1 = Mathf.InverseLerp(0f, 0.8f, startTime);
-					float phase2 = Mathf.InverseLerp(0.8f, 1.3f, startTime);
+					float phase1 = Mathf.InverseLerp(0f, 0.8f, timeSinceActive);
+					float phase2 = Mathf.InverseLerp(0.8f, 1.3f, timeSinceActive);
 					wantedScale = new Vector3(0.3f, 0.3f, 1);
 					Vector2 endPivot = GetDesiredPivot(template.Avatar, chara);
 					Vector2 pivot = Vector2.Lerp(new Vector2(0.5f, 0.5f), endPivot, phase2);
@@ -461,8 +461,8 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 			} else if(template.AllowParentChange) {
 				avatarRt.localScale = Vector3.one * (
 						isActive ?
-							Easing.BackOut(0, 1, 0.2f, Mathf2.Unlerp(0, 0.25f, startTime)) :
-							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, startTime))
+							Easing.BackOut(0, 1, 0.2f, Mathf2.Unlerp(0, 0.25f, timeSinceActive)) :
+							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, timeSinceActive))
 					);
 			} else {
 				if (template.AvatarInfo != null) {
@@ -471,14 +471,14 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 
 				avatarRt.localScale = Vector3.one * (
 						isActive ?
-							Easing.BackOut(0.5f, 1, 0.2f, Mathf2.Unlerp(0, 0.35f, startTime)) :
-							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, startTime))
+							Easing.BackOut(0.5f, 1, 0.2f, Mathf2.Unlerp(0, 0.35f, timeSinceActive)) :
+							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, timeSinceActive))
 					);
 				avatarRt.localPosition += (chara.Character.Position == DCharacter.Positions.Left ?
 					Vector3.left : Vector3.right)
 						* (isActive ?
-							Easing.PowerOut(100, 0, 3, Mathf2.Unlerp(0, 0.35f, startTime)) :
-							Easing.PowerIn(0, 200, 3, Mathf2.Unlerp(0.05f, 0.2f, startTime))
+							Easing.PowerOut(100, 0, 3, Mathf2.Unlerp(0, 0.35f, timeSinceActive)) :
+							Easing.PowerIn(0, 200, 3, Mathf2.Unlerp(0.05f, 0.2f, timeSinceActive))
 						);
 			}
 		}
@@ -486,17 +486,17 @@ public class DialogManager : MonoBehaviour, IPointerDownHandler
 		// Animate speech bubble
 		if (speechBubble != null) {
 			if (isActive) {
-				float scaleEase = Easing.BubbleEase(-200, 0, 0.5f, 2, Mathf2.Unlerp(0, 0.8f, startTime));
+				float scaleEase = Easing.BubbleEase(-200, 0, 0.5f, 2, Mathf2.Unlerp(0, 0.8f, timeSinceActive));
 				SetOffsetMin(speechBubble, new Vector2(0, Mathf.Min(0, scaleEase)));
 				speechBubble.localScale = new Vector3(1, 1 + Mathf.Max(0, scaleEase) / 300, 1);
 				if (cgroup != null) {
-					cgroup.alpha = Mathf2.Unlerp(0f, 0.2f, startTime);
+					cgroup.alpha = Mathf2.Unlerp(0f, 0.2f, timeSinceActive);
 				}
 			} else {
-				SetOffsetMin(speechBubble, new Vector2(0, Easing.PowerIn(0f, -200, 3, Mathf2.Unlerp(0f, 0.15f, startTime))));
-				speechBubble.localScale = new Vector3(1, Easing.PowerIn(1f, 0.9f, 2, Mathf2.Unlerp(0f, 0.15f, startTime)), 1);
+				SetOffsetMin(speechBubble, new Vector2(0, Easing.PowerIn(0f, -200, 3, Mathf2.Unlerp(0f, 0.15f, timeSinceActive))));
+				speechBubble.localScale = new Vector3(1, Easing.PowerIn(1f, 0.9f, 2, Mathf2.Unlerp(0f, 0.15f, timeSinceActive)), 1);
 				if (cgroup != null) {
-					cgroup.alpha = Mathf2.Unlerp(0.15f, 0f, startTime);
+					cgroup.alpha = Mathf2.Unlerp(0.15f, 0f, timeSinceActive);
 				}
 			}
 		}

@@ -227,13 +227,13 @@ public class LegacyDialogManager : MonoBehaviour, IPointerDownHandler
 			LegacyDCharacter avatar = Characters[i];
 			SpeechInstance speech = ActiveInstances[controlInstanceId[i]];
 
-			float startTime = speech.TimeSinceActive;
+			float timeSinceActive = speech.TimeSinceActive;
 			bool isActive = speech.IsActive;
 			// A character that is not receiving input plays its outro on the clock of the
 			// character that is, so the two swap smoothly.
 			if (controlAvatarId != i && isActive) {
 				SpeechInstance newSpeech = ActiveInstances[controlInstanceId[controlAvatarId]];
-				startTime = newSpeech.TimeSinceActive;
+				timeSinceActive = newSpeech.TimeSinceActive;
 				isActive = false;
 			}
 
@@ -243,8 +243,8 @@ public class LegacyDialogManager : MonoBehaviour, IPointerDownHandler
 			Vector3 wantedScale = Vector3.one;
 			
 			if(avatar.TapCue != null) {
-				avatar.TapCue.gameObject.SetActive(speech.Duration >= 0 && startTime > speech.Duration);
-				avatar.TapCue.color = avatar.TapCue.color.SetA(Mathf2.Unlerp(0f, 0.5f, startTime - speech.Duration));
+				avatar.TapCue.gameObject.SetActive(speech.Duration >= 0 && timeSinceActive > speech.Duration);
+				avatar.TapCue.color = avatar.TapCue.color.SetA(Mathf2.Unlerp(0f, 0.5f, timeSinceActive - speech.Duration));
 			}
 
 			if (avatar.Avatar != null) {
@@ -262,8 +262,8 @@ public class LegacyDialogManager : MonoBehaviour, IPointerDownHandler
 
 						Vector3 fromPosition = avatar.Avatar.transform.position;
 
-						float phase1 = Mathf.InverseLerp(0f, 0.8f, startTime);
-						float phase2 = Mathf.InverseLerp(0.8f, 1.3f, startTime);
+						float phase1 = Mathf.InverseLerp(0f, 0.8f, timeSinceActive);
+						float phase2 = Mathf.InverseLerp(0.8f, 1.3f, timeSinceActive);
 						wantedScale = new Vector3(0.3f, 0.3f, 1);
 
 						wantedScale.y = Easing.BubbleEase(0, wantedScale.y, 1, 3, phase1);
@@ -278,8 +278,8 @@ public class LegacyDialogManager : MonoBehaviour, IPointerDownHandler
 				} else {
 					avatar.Avatar.transform.localScale = Vector3.one * (
 						isActive ?
-							Easing.BackOut(0, 1, 0.2f, Mathf2.Unlerp(0, 0.25f, startTime)) :
-							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, startTime))
+							Easing.BackOut(0, 1, 0.2f, Mathf2.Unlerp(0, 0.25f, timeSinceActive)) :
+							Easing.PowerIn(1, 0, 3, Mathf2.Unlerp(0.05f, 0.3f, timeSinceActive))
 					);
 				}
 			}
@@ -287,17 +287,17 @@ public class LegacyDialogManager : MonoBehaviour, IPointerDownHandler
 			// Animate speech bubble
 			if (speechBubble != null) {
 				if (isActive) {
-					float scaleEase = Easing.BubbleEase(-200, 0, 0.5f, 2, Mathf2.Unlerp(0, 0.8f, startTime));
+					float scaleEase = Easing.BubbleEase(-200, 0, 0.5f, 2, Mathf2.Unlerp(0, 0.8f, timeSinceActive));
 					SetOffsetMin(speechBubble, new Vector2(0, Mathf.Min(0, scaleEase)));
 					speechBubble.localScale = new Vector3(1, 1 + Mathf.Max(0, scaleEase) / 300, 1);
 					if (avatar.Group != null) {
-						avatar.Group.alpha = Mathf2.Unlerp(0f, 0.2f, startTime);
+						avatar.Group.alpha = Mathf2.Unlerp(0f, 0.2f, timeSinceActive);
 					}
 				} else {
-					SetOffsetMin(speechBubble, new Vector2(0, Easing.PowerIn(0f, -200, 3, Mathf2.Unlerp(0f, 0.15f, startTime))));
-					speechBubble.localScale = new Vector3(1, Easing.PowerIn(1f, 0.9f, 2, Mathf2.Unlerp(0f, 0.15f, startTime)), 1);
+					SetOffsetMin(speechBubble, new Vector2(0, Easing.PowerIn(0f, -200, 3, Mathf2.Unlerp(0f, 0.15f, timeSinceActive))));
+					speechBubble.localScale = new Vector3(1, Easing.PowerIn(1f, 0.9f, 2, Mathf2.Unlerp(0f, 0.15f, timeSinceActive)), 1);
 					if (avatar.Group != null) {
-						avatar.Group.alpha = Mathf2.Unlerp(0.15f, 0f, startTime);
+						avatar.Group.alpha = Mathf2.Unlerp(0.15f, 0f, timeSinceActive);
 					}
 				}
 			}
