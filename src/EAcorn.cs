@@ -48,7 +48,7 @@ public class EAcorn : MapEntity, IInteractable, ITapInteractable
         triggerTime = Time.time;
         Game.NotifyAcornActivated(this);
         // Kept busy until OnDisable disposes it, covering the whole spread sequence.
-        busy = new Scene.Busy(3);
+        busy = new Scene.Busy(Scene.BusyId_Acorn);
 
         Scene.Instance.AudioManager.SFX_Swoosh.PlayOrNull(transform.position);
     }

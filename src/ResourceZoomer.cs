@@ -116,7 +116,7 @@ public class ResourceZoomer : MonoBehaviour {
         if(modifier != null) modifier.StartTime = visualsInstance.EndTime;
         // The busy marker is created on the first instance and disposed when the list empties in
         // LateUpdate, so the two must stay paired.
-        if(instances.Count == 0) busy = new Scene.Busy(40);
+        if(instances.Count == 0) busy = new Scene.Busy(Scene.BusyId_Zoomer);
         instances.Add(visualsInstance);
         // Instances scheduled for later stay hidden; LateUpdate shows and positions them when
         // their start time arrives.

@@ -55,8 +55,8 @@ public class UIAchievementBar : MonoBehaviour, IPointerClickHandler
 
 	public void Initialise(Achievement achievement, Achievements.UpgradeIntercept intercept)
 	{
-		busyBegin = new Scene.Busy(20);
-		busyHold = new Scene.Busy(5);
+		busyBegin = new Scene.Busy(Scene.BusyId_AchievementBegin);
+		busyHold = new Scene.Busy(Scene.BusyId_Achievement);
 
 
 		Achievement = achievement;
