@@ -120,9 +120,9 @@ public class PlantMother : MapEntity, ITapInteractable
 		}
 
 		if (PickerBotPrefab != null) {
-			// Harvest bots appear only after coordinator step 72; the two loops then add or remove
-			// bots to match the tech count.
-			var botCount = Game.Coordinator.HasPassed(72) ? World.TechnologyState.HarvestBotCount : 0;
+			// Harvest bots appear only after the tutorial has introduced them; the two loops then add
+			// or remove bots to match the tech count.
+			var botCount = Game.Coordinator.HasPassed(Tutorialisation.Steps.TutorialHarvestBot) ? World.TechnologyState.HarvestBotCount : 0;
 
 			for (int i = PickerBots.Count; i > botCount; i--) {
 				KillBot();
