@@ -920,8 +920,8 @@ public class World : Map
 
 		plantDest.gameObject.SetActive(true);
 
-		// ComputeCompletePercentage returns a fraction, so this compares against 1.
-		if (ComputeCompletePercentage() >= 1f)
+		// ComputeCompletePercentage returns a fraction, so this compares against 100, not 1.
+		if (ComputeCompletePercentage() >= 100f)
 			Game.NotifyPlanetComplete(Planet);
 
 		return plantDest;

@@ -27,7 +27,7 @@ public class JobsPlatformTests
 	}
 
 	/// <summary>What the game prints to standard output while <paramref name="play"/> runs.</summary>
-	static string Logged(Action play)
+	internal static string Logged(Action play)
 	{
 		var output = new StringWriter();
 		TextWriter stdout = Console.Out;

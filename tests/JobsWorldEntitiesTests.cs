@@ -222,15 +222,28 @@ public class JobsWorldEntitiesTests
 	{
 		var game = ContinueFirstWorld();
 		World world = World;
+		PointH last = default(PointH);
 		for (int y = 0; y < world.Height; y++)
 			for (int x = 0; x < world.Width; x++)
 				if (CellType.IsAvailable((char)world.GetCell(new PointH(x, y))))
-					world.SetCellType(new PointH(x, y), CellType.Plant, EntityLoadState.Initialised);
-
+				{
+					last = new PointH(x, y);
+					world.SetCellType(last, CellType.Plant, EntityLoadState.Initialised);
+				}
+		world.SetCellType(last, CellType.GrassPlantable, EntityLoadState.Initialised);
 		Play.Wait(0.5f);
+		Assert.False(world.Planet.Stats.Covered);
+
+		// The player's last plant fills the planet: completion is signalled once.
+		string log = JobsPlatformTests.Logged(() =>
+		{
+			Assert.NotNull(world.CreatePlant(last));
+			Play.Wait(0.5f);
+		});
 
 		Assert.True(world.Planet.Stats.Covered);
 		Assert.True(game.Sequence_PlanetComplete.isActiveAndEnabled);
+		Assert.Single(log.Split('\n'), l => l.StartsWith("[Analytics] pcomplete"));
 		Play.Wait(5f);
 		Assert.False(game.Sequence_PlanetComplete.isActiveAndEnabled);
 		Assert.Empty(Engine.Exceptions);
